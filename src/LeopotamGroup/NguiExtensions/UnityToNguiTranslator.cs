@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace LeopotamGroup.NguiExtensions {
+    sealed class UnityToNguiTranslator : MonoBehaviour {
+	    void OnMouseDown () {
+	    }
+    }
+}

@@ -1,0 +1,19 @@
+using LevelBuilder;
+using TiledObjects.MovingObjects;
+using Common;
+using UnityEngine;
+using Universal.Patterns;
+
+using LeopotamGroup.FX;
+using GamePlay;
+
+using Pathfinding;
+
+using Universal.Common;
+
+public class PathBall: MonoBehaviour
+{
+	void OnTriggerEnter(Collider other)
+	{
+	}
+}
