@@ -1,0 +1,10 @@
+namespace Data
+{
+    public class Statistics
+    {
+        public int NoWins;
+        public int NoLoses;
+        public int NoRetreats;
+        public int NoPieces;
+    }
+}

@@ -1,0 +1,4 @@
+namespace LeopotamGroup.Network
+{
+    public delegate void NetworkClientConnectHandler(string userLogin, string groupAddress);
+}

@@ -1,0 +1,4 @@
+namespace LeopotamGroup.Network
+{
+    public delegate void NetworkDisconnectedHandler(string reason);
+}
