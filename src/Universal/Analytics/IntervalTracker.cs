@@ -1,0 +1,12 @@
+using Universal.Patterns;
+
+namespace Universal.Analytics
+{
+    public class IntervalTracker : SingletonBehaviour<IntervalTracker>
+    {
+        protected override void OnAwake()
+        {
+            MarkGlobal();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the YoutubeExtractor plug-in's VideoInfo.
+namespace YoutubeExtractor
+{
+    public class VideoInfo
+    {
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test starts on a fresh device: no objects, time at zero, its own PlayerPrefs folder.
+public abstract class TestHost : IDisposable
+{
+    protected TestHost()
+    {
+        Host.Reset();
+        Host.DataPath = Path.Combine(Path.GetTempPath(), "treasure-hunt-tests", Guid.NewGuid().ToString("N"));
+    }
+
+    public virtual void Dispose()
+    {
+        Host.Reset();
+        if (Directory.Exists(Host.DataPath))
+            Directory.Delete(Host.DataPath, true);
+    }
+}
