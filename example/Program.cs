@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using LeopotamGroup.Network;
 using MainScreen;
 using Player;
 using StartUp;
@@ -10,7 +11,7 @@ using Universal.Sfx;
 // The host's part: builds what Unity's scenes would hold, runs frames and prints what the game does.
 static class Program
 {
-    static void Main()
+    static void Main(string[] args)
     {
         Host.DataPath = Path.Combine(Path.GetTempPath(), "treasure-hunt-example");
         if (Directory.Exists(Host.DataPath))
@@ -19,6 +20,69 @@ static class Program
         StartUpToMainMenu();
         AccountOnTheDevice();
         RateUsReminder();
+
+        GameServer.Server server = null;
+        string entryPoint = args.Length > 0 ? args[0] : null;
+        if (entryPoint == null)
+        {
+            server = new GameServer.Server(0);
+            server.Start();
+            entryPoint = "http://127.0.0.1:" + server.Port + "/";
+        }
+        Host.SleepPerFrameMs = 1;
+        LogIn(entryPoint);
+        if (server != null)
+            server.Stop();
+    }
+
+    static void LogIn(string entryPoint)
+    {
+        Console.WriteLine("== Log in to " + entryPoint);
+        NetworkManager network = NetworkManager.Instance;
+        network.EntryPointAddress = entryPoint;
+        network.OnNetworkDisconnectedEvent += reason => Console.WriteLine("disconnected: " + reason);
+
+        string socketAddress = null;
+        network.RequestEntryPoint(entryPoint, (err, url) => socketAddress = url);
+        Host.RunUntil(() => socketAddress != null);
+        Console.WriteLine("entry point: " + socketAddress);
+
+        bool created = false;
+        network.CreateAccount(entryPoint + "account", null, (err, login, password) =>
+        {
+            Console.WriteLine("account created: " + login + (err == null ? "" : " " + err));
+            Player.Credentials.Instance.Set(login, password);
+            created = true;
+        });
+        Host.RunUntil(() => created);
+
+        bool answered = false;
+        network.ReConnect((err, data) => { Console.WriteLine("connected: " + network.IsConnected + (err == null ? "" : " " + err)); answered = true; });
+        Host.RunUntil(() => answered);
+
+        answered = false;
+        network.GetStatistics(Player.Credentials.Instance.DisplayName, (name, statistics) =>
+        {
+            Console.WriteLine("statistics of " + name + ": wins " + statistics.NoWins + ", loses " + statistics.NoLoses + ", retreats " + statistics.NoRetreats + ", pieces " + statistics.NoPieces);
+            answered = true;
+        });
+        Host.RunUntil(() => answered);
+
+        answered = false;
+        network.CheckCompetition(competition => { Console.Write("competition:\n" + competition); answered = true; });
+        Host.RunUntil(() => answered);
+
+        answered = false;
+        network.EnrollInCompetition(number => answered = true);
+        Host.RunUntil(() => answered);
+
+        network.Disconnect();
+        Host.Frame();
+
+        answered = false;
+        network.Connect(socketAddress, Player.Credentials.Instance.UserName, "wrong password", (err, data) => { Console.WriteLine("with a wrong password: " + err); answered = true; });
+        Host.RunUntil(() => answered);
+        Host.Quit();
     }
 
     static void StartUpToMainMenu()

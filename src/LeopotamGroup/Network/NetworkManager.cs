@@ -20,6 +20,7 @@ namespace LeopotamGroup.Network {
 	    public const string CantCreateAccountError = "network.cant-create-account";
 
 	    public string UserAgent = "Unity/1.0.0";
+	    public string EntryPointAddress = "http://entry.example:5000";
 
         readonly Queue<NetworkMessage> _inputMessages = new Queue<NetworkMessage>(MessageQueueSize);
 	    readonly Dictionary<int, CallbackHandler> _callbacks = new Dictionary<int, CallbackHandler>();
@@ -209,7 +210,7 @@ namespace LeopotamGroup.Network {
 			    return;
 		    }
 
-		    RequestEntryPoint("http://entry.example:5000", (rerr, entryUrl) => {
+		    RequestEntryPoint(EntryPointAddress, (rerr, entryUrl) => {
 			    if (rerr != null) {
 				    cb (rerr, null);
 				    return;

@@ -1,0 +1,126 @@
+using System.Collections.Generic;
+using Data;
+using LeopotamGroup.Network;
+using LeopotamGroup.Serialization;
+using Player;
+using UnityEngine;
+using Xunit;
+
+public class NetworkTests : TestHost
+{
+    readonly GameServer.Server _server = new GameServer.Server(0);
+    readonly string _entryPoint;
+
+    public NetworkTests()
+    {
+        _server.Start();
+        _entryPoint = "http://127.0.0.1:" + _server.Port + "/";
+        NetworkManager.Instance.EntryPointAddress = _entryPoint;
+    }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        _server.Stop();
+    }
+
+    static T Wait<T>(System.Action<System.Action<T>> call)
+    {
+        bool done = false;
+        T result = default(T);
+        call(r => { result = r; done = true; });
+        Assert.True(Host.RunUntil(() => done, 10f));
+        return result;
+    }
+
+    string LogIn()
+    {
+        string[] account = Wait<string[]>(done => NetworkManager.Instance.CreateAccount(_entryPoint + "account", null, (err, login, password) => done(new[] { err, login, password })));
+        Assert.Null(account[0]);
+        Credentials.Instance.Set(account[1], account[2]);
+        Assert.Null(Wait<string>(done => NetworkManager.Instance.ReConnect((err, data) => done(err))));
+        return account[1];
+    }
+
+    [Fact]
+    public void LogInCreatesAnAccountConnectsAndAnswersRequests()
+    {
+        LogIn();
+        Assert.True(NetworkManager.Instance.IsConnected);
+
+        Statistics statistics = Wait<Statistics>(done => NetworkManager.Instance.GetStatistics(Credentials.Instance.DisplayName, (name, s) => done(s)));
+        Assert.Equal(0, statistics.NoWins);
+        CompetitionData competition = Wait<CompetitionData>(done => NetworkManager.Instance.CheckCompetition(done));
+        Assert.Same(competition, CompetitionData.Current);
+        Assert.Equal(competition.Number, Wait<int>(done => NetworkManager.Instance.EnrollInCompetition(done)));
+    }
+
+    [Fact]
+    public void WrongCredentialsAreRefusedWithTheirReason()
+    {
+        LogIn();
+        string url = Wait<string>(done => NetworkManager.Instance.RequestEntryPoint(_entryPoint, (err, data) => done(data)));
+        NetworkManager.Instance.Disconnect();
+        Host.Frame();
+
+        string disconnected = null;
+        NetworkManager.Instance.OnNetworkDisconnectedEvent += reason => disconnected = reason;
+        string error = Wait<string>(done => NetworkManager.Instance.Connect(url, Credentials.Instance.UserName, "wrong", (err, data) => done(err)));
+
+        Assert.Equal(NetworkManager.InvalidCredentialsError, error);
+        Assert.Equal(NetworkManager.InvalidCredentialsError, disconnected);
+        Assert.False(NetworkManager.Instance.IsConnected);
+    }
+
+    [Fact]
+    public void PendingCallbacksFailWithTheReasonWhenTheConnectionIsLost()
+    {
+        LogIn();
+        string disconnected = null;
+        NetworkManager.Instance.OnNetworkDisconnectedEvent += reason => disconnected = reason;
+        string error = null;
+        NetworkManager.Instance.Send("unknown", null, (err, data) => error = err);
+        _server.Stop();
+
+        Assert.True(Host.RunUntil(() => disconnected != null, 10f));
+        Assert.Equal(NetworkManager.UnknownError, disconnected);
+        Assert.Equal(NetworkManager.UnknownError, error);
+        Assert.Equal(NetworkManager.DisconnectedError, Wait<string>(done => NetworkManager.Instance.Send("gst", "x", (err, data) => done(err))));
+    }
+
+    [Fact]
+    public void RepliesGoToTheirCallbackAndEventsToTheirCommand()
+    {
+        string login = LogIn();
+        var joined = new List<string>();
+        NetworkManager.Instance.OnJoinedGroupEvent += (user, group) => joined.Add(user + "@" + group);
+        NetworkMessage created = null;
+        bool owner = false;
+        NetworkManager.Instance.OnCreateNetworkObjectEvent += (isOwner, msg) => { owner = isOwner; created = msg; };
+
+        string count = null, group = null;
+        NetworkManager.Instance.JoinToGroup("room", (err, data) => group = data);
+        NetworkManager.Instance.GetGroupUserCount("room", (err, data) => count = data);
+        NetworkManager.Instance.CreateGroupObject("room", "unit");
+        Assert.True(Host.RunUntil(() => count != null && created != null && joined.Count == 1, 10f));
+
+        Assert.Equal("room", group);
+        Assert.Equal("1", count);
+        Assert.Equal(login + "@room", joined[0]);
+        Assert.True(owner);
+        Assert.Equal("unit", created.Payload);
+    }
+
+    [Fact]
+    public void MessagesUseTheWireNames()
+    {
+        string json = JsonSerialization.Serialize(new NetworkMessage { ID = 7, Command = "gst", Payload = "{\"a\":1}" });
+        Assert.Equal("{\"i\":7,\"c\":\"gst\",\"p\":\"{\\\"a\\\":1}\"}", json);
+
+        NetworkMessage msg = JsonSerialization.Deserialize<NetworkMessage>("{\"c\":\"s2g\",\"t\":\"g\",\"p\":\"x\"}");
+        Assert.Null(msg.ID);
+        Assert.Equal("g", msg.Target);
+        Assert.Equal(5, JsonSerialization.Deserialize<int>("5"));
+        Assert.Equal(3, JsonSerialization.Deserialize<CompetitionData>("{\"num\":3,\"act\":true}").Number);
+    }
+}
