@@ -1,0 +1,12 @@
+namespace Common.Types
+{
+    public enum Direction
+    {
+        Up,
+        Down,
+        Left,
+        Right,
+        Forward,
+        Backward
+    }
+}
