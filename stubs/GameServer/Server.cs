@@ -15,7 +15,7 @@ using LeopotamGroup.Serialization;
 
 namespace GameServer
 {
-    public class Server
+    public partial class Server
     {
         const string WebSocketGuid = "258EAFA5-E914-47DA-95CA-C5AB0DC85B11";
 
@@ -48,7 +48,28 @@ namespace GameServer
                 { "newGrpObj", CreateGroupObject },
                 { "delGrpObj", RemoveGroupObject },
                 { "joinToMatch", JoinMatcher },
-                { "leaveMatch", LeaveMatcher }
+                { "leaveMatch", LeaveMatcher },
+                { "cnn", ChangeNickname },
+                { "bcnn", BuyNicknameChange },
+                { "bunc", BuyUnit },
+                { "aun", ActivateUnit },
+                { "unu", UnlockUnit },
+                // its payload is int[].ToString(), which names no unit
+                { "uluns", (client, payload) => null },
+                { "bpu", BuyPowerup },
+                { "eqp", EquipPowerup },
+                { "cpu", ConsumePowerup },
+                { "bus", BuySlot },
+                { "adp", AddPiece },
+                { "spi", SellPiece },
+                { "sar", SellArtefact },
+                { "adc", AddCoins },
+                { "ecs", EarnCoins },
+                { "cec", ConsumeEarnedCoins },
+                { "biap", BuyIapDone },
+                { "smr", SubmitMatchResult },
+                { "tot", GetTopTen },
+                { "gra", GetRank }
             };
 
             // CreatePlayerInfoInstance also sets PlayerProfile.Current, which belongs to the client when both run in one process.
@@ -306,14 +327,20 @@ namespace GameServer
 
         string GetStatistics(Connection client, string nickname)
         {
+            Account account = FindAccount(nickname);
+            return JsonSerialization.Serialize(account != null ? account.Statistics : new Statistics());
+        }
+
+        Account FindAccount(string name)
+        {
             foreach (Account account in _accounts.Values)
             {
-                if (account.DisplayName == nickname || account.Login == nickname)
+                if (account.DisplayName == name || account.Login == name)
                 {
-                    return JsonSerialization.Serialize(account.Statistics);
+                    return account;
                 }
             }
-            return JsonSerialization.Serialize(new Statistics());
+            return null;
         }
 
         string GetCompetition(Connection client, string payload)
