@@ -10,6 +10,8 @@ namespace UnityEngine
 
         public static bool isPlaying { get { return true; } }
 
+        public static void OpenURL(string url) { Debug.Log("Open URL: " + url); }
+
         public static string persistentDataPath
         {
             get
