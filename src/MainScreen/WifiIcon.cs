@@ -6,6 +6,7 @@ namespace MainScreen
 	public class WifiIcon : MonoBehaviour
 	{
 		public UISprite NoWifiIcon;
+		public string MasterAddress = "http://master.example:5000";
 		UISprite _sprite;
 
 		public enum Status
@@ -37,7 +38,7 @@ namespace MainScreen
 
 			NetworkManager.Instance.RequestEntryPoint
 			(
-				"http://master.example:5000",
+				MasterAddress,
 				(rerr, entryUrl) =>
 				{
 					if (rerr != null)

@@ -1,0 +1,8 @@
+namespace Universal.Common.CustomTypes
+{
+    public enum Direction
+    {
+        Forward,
+        Backward
+    }
+}
