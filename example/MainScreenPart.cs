@@ -1,0 +1,117 @@
+using System;
+using LeopotamGroup.Network;
+using MainScreen;
+using NGUIExtensions;
+using Player;
+using UI.Dialogs;
+using UnityEngine;
+using Universal.Animation;
+
+// The host's part for the main screen: the objects its scene holds, the dialogs' prefabs, clicks, frames, and what the game does with them.
+static class MainScreenPart
+{
+    const string Unreachable = "http://127.0.0.1:1/";
+
+    public static void Run(string entryPoint)
+    {
+        Console.WriteLine("== Main screen");
+        RegisterDialog("RateUsDialog", "YesButton", "NoButton", "LaterButton");
+        RegisterDialog("ConnectionProblemDialog", "YesButton", "NoButton");
+
+        WifiIcon wifi = NewWifiIcon(entryPoint);
+        Console.WriteLine("Wi-Fi icon checking " + wifi.MasterAddress);
+        Console.WriteLine("Wi-Fi icon: " + wifi.WifiStatus + ", blinking " + wifi.GetComponent<TweenAlpha>().enabled);
+        Host.RunUntil(() => wifi.WifiStatus != WifiIcon.Status.Connecting, 10f);
+        Console.WriteLine("Wi-Fi icon: " + wifi.WifiStatus + ", alpha " + wifi.GetComponent<UISprite>().alpha + ", no-Wi-Fi sign shown " + wifi.NoWifiIcon.gameObject.activeSelf);
+        wifi.MasterAddress = Unreachable;
+        wifi.CheckConnection();
+        Host.RunUntil(() => wifi.WifiStatus != WifiIcon.Status.Connecting, 10f);
+        Console.WriteLine("Wi-Fi icon, server unreachable: " + wifi.WifiStatus + ", no-Wi-Fi sign shown " + wifi.NoWifiIcon.gameObject.activeSelf);
+
+        var version = new GameObject("GameVersion");
+        version.AddComponent<UILabel>();
+        version.AddComponent<GameVersion>();
+        Host.Frame();
+        Console.WriteLine("game version: " + version.GetComponent<UILabel>().text);
+
+        var rateUs = new RateUsDialog();
+        Host.Frame();
+        Console.WriteLine("dialog \"" + rateUs.RootGO.name + "\" shown: " + rateUs.Visible + ", under " + rateUs.RootGO.transform.parent.name);
+        rateUs.LaterButton.SendMessage("OnClick");
+        Console.WriteLine("\"Later\" pressed: dialog shown " + rateUs.Visible + ", rate-us state " + RateUsManager.Instance.State);
+        rateUs.Kill();
+        Host.Frame();
+        Console.WriteLine("dialog killed: " + (rateUs.RootGO == null));
+
+        LogInAgain(entryPoint);
+        TickTheClock();
+        Host.Quit();
+    }
+
+    static void LogInAgain(string entryPoint)
+    {
+        NetworkManager network = NetworkManager.Instance;
+        network.EntryPointAddress = Unreachable;
+        Console.WriteLine("log in with the server unreachable, saved account: " + (Credentials.Instance.IsSavedBefore() ? Credentials.Instance.UserName : "none"));
+        MainMenuController.Instance.LoginOnNextFrame();
+        Host.RunUntil(() => GameObject.Find("ConnectionProblemDialog") != null, 10f);
+        GameObject dialog = GameObject.Find("ConnectionProblemDialog");
+        Console.WriteLine("connection-problem dialog shown: " + dialog.activeSelf);
+
+        network.EntryPointAddress = entryPoint;
+        dialog.transform.Find("YesButton").SendMessage("OnClick");
+        Console.WriteLine("\"Try again\" pressed: dialog shown " + dialog.activeSelf);
+        Host.RunUntil(() => network.IsConnected || dialog.activeSelf, 10f);
+        Console.WriteLine("connected: " + network.IsConnected + " as " + Credentials.Instance.UserName);
+    }
+
+    static void TickTheClock()
+    {
+        var clock = new GameObject("Clock");
+        NewChild(clock, "Arrow1");
+        UISprite fill = NewChild(clock, "Fill").AddComponent<UISprite>();
+        UILabel text = NewChild(clock, "Text").AddComponent<UILabel>();
+        Clock component = clock.AddComponent<Clock>();
+        Console.Write("clock, ticked each second (colour, fill): " + text.text);
+        for (int i = 0; i < 11; i++)
+        {
+            Host.Seconds(1f);
+            component.Tick();
+            Console.Write(" " + text.text + (text.color == Color.red ? " (red" : " (white") + ", " + fill.fillAmount.ToString("0.0") + ")");
+        }
+        Console.WriteLine();
+    }
+
+    static WifiIcon NewWifiIcon(string masterAddress)
+    {
+        var go = new GameObject("WifiIcon");
+        go.SetActive(false);
+        go.AddComponent<UISprite>();
+        WifiIcon wifi = go.AddComponent<WifiIcon>();
+        wifi.NoWifiIcon = NewChild(go, "NoWifi").AddComponent<UISprite>();
+        wifi.MasterAddress = masterAddress;
+        go.SetActive(true);
+        Host.Frame();
+        return wifi;
+    }
+
+    static GameObject NewChild(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform);
+        return child;
+    }
+
+    static void RegisterDialog(string path, params string[] buttons)
+    {
+        GameObject prefab = Host.NewPrefab(path);
+        NewChild(prefab, "DialogFade").AddComponent<UISprite>();
+        GameObject text = NewChild(prefab, "DialogText");
+        text.AddComponent<UILabel>();
+        text.AddComponent<UILocalizeRtlSupport>();
+        foreach (string button in buttons)
+            NewChild(prefab, button).AddComponent<UIButton>();
+        prefab.AddComponent<PlayAnimationOnTrigger>();
+        Host.Register(path, prefab);
+    }
+}
