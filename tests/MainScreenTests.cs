@@ -1,0 +1,133 @@
+using BattleScene;
+using LeopotamGroup.Network;
+using MainScreen;
+using Player;
+using UI.MainScreen;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class MainScreenTests : TestHost
+{
+    const string Unreachable = "http://127.0.0.1:1/";
+    readonly GameServer.Server _server = new GameServer.Server(0);
+    readonly string _entryPoint;
+
+    public MainScreenTests()
+    {
+        _server.Start();
+        _entryPoint = "http://127.0.0.1:" + _server.Port + "/";
+        NetworkManager.Instance.EntryPointAddress = _entryPoint;
+        DialogTests.RegisterDialog("ConnectionProblemDialog", "YesButton", "NoButton");
+    }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        _server.Stop();
+    }
+
+    static WifiIcon NewWifiIcon(string masterAddress)
+    {
+        var go = new GameObject("WifiIcon");
+        go.SetActive(false);
+        go.AddComponent<UISprite>();
+        WifiIcon wifi = go.AddComponent<WifiIcon>();
+        wifi.NoWifiIcon = DialogTests.Child(go, "NoWifi").AddComponent<UISprite>();
+        wifi.MasterAddress = masterAddress;
+        go.SetActive(true);
+        return wifi;
+    }
+
+    [Fact]
+    public void WifiIconBlinksWhileCheckingThenShowsWhetherTheServerAnswers()
+    {
+        WifiIcon wifi = NewWifiIcon(_entryPoint);
+        UISprite sprite = wifi.GetComponent<UISprite>();
+        Host.Frame();
+        Assert.Equal(WifiIcon.Status.Connecting, wifi.WifiStatus);
+        float alpha = sprite.alpha;
+        Host.Frame();
+        Assert.NotEqual(alpha, sprite.alpha);
+
+        Assert.True(Host.RunUntil(() => wifi.WifiStatus != WifiIcon.Status.Connecting, 10f));
+        Assert.Equal(WifiIcon.Status.WifiFound, wifi.WifiStatus);
+        Assert.False(wifi.NoWifiIcon.gameObject.activeSelf);
+        Assert.False(wifi.GetComponent<TweenAlpha>().enabled);
+        Assert.Equal(0.7f, sprite.alpha);
+
+        wifi.MasterAddress = Unreachable;
+        wifi.CheckConnection();
+        Assert.True(wifi.GetComponent<TweenAlpha>().enabled);
+        Assert.True(Host.RunUntil(() => wifi.WifiStatus != WifiIcon.Status.Connecting, 10f));
+        Assert.Equal(WifiIcon.Status.NoWifi, wifi.WifiStatus);
+        Assert.True(wifi.NoWifiIcon.gameObject.activeSelf);
+        Assert.Equal(0.7f, sprite.alpha);
+    }
+
+    [Fact]
+    public void TryAgainCreatesAnAccountWhenNoneIsSavedAndConnects()
+    {
+        var dialog = new ConnectionProblemDialog();
+        dialog.OkButton.SendMessage("OnClick");
+        Assert.False(dialog.Visible);
+
+        Assert.True(Host.RunUntil(() => NetworkManager.Instance.IsConnected, 10f));
+        Assert.True(Credentials.Instance.IsSavedBefore());
+        Assert.StartsWith("player", Credentials.Instance.UserName);
+    }
+
+    [Fact]
+    public void TryAgainConnectsWithTheSavedAccount()
+    {
+        string[] account = null;
+        NetworkManager.Instance.CreateAccount(_entryPoint + "account", null, (err, login, password) => account = new[] { login, password });
+        Assert.True(Host.RunUntil(() => account != null, 10f));
+        Credentials.Instance.Set(account[0], account[1]);
+
+        new ConnectionProblemDialog().OkButton.SendMessage("OnClick");
+        Assert.True(Host.RunUntil(() => NetworkManager.Instance.IsConnected, 10f));
+        Assert.Equal(account[0], Credentials.Instance.UserName);
+    }
+
+    [Fact]
+    public void TryAgainThatFailsShowsTheDialogAgain()
+    {
+        NetworkManager.Instance.EntryPointAddress = Unreachable;
+        var dialog = new ConnectionProblemDialog();
+        dialog.OkButton.SendMessage("OnClick");
+        Assert.True(Host.RunUntil(() => GameObject.Find("ConnectionProblemDialog") != null, 10f));
+        Assert.False(NetworkManager.Instance.IsConnected);
+        Assert.False(Credentials.Instance.IsSavedBefore());
+    }
+
+    [Fact]
+    public void VersionAndLevelLabelsShowTheirValues()
+    {
+        SceneManager.LoadScene("Level3");
+        Host.Frame();
+        UILabel version = new GameObject("Version").AddComponent<UILabel>();
+        version.gameObject.AddComponent<GameVersion>();
+        UILabel level = new GameObject("Level").AddComponent<UILabel>();
+        level.gameObject.AddComponent<LevelIndexViewer>();
+        Host.Frame();
+
+        Assert.Equal("1.0.0", version.text);
+        Assert.Equal("Level3", level.text);
+        Assert.False(level.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void DelayedTweenMovesByItsDirectionAfterTheDelay()
+    {
+        var go = new GameObject("Title");
+        go.AddComponent<DelayedTween>().Direction = new Vector3(0f, -100f, 0f);
+
+        Host.Seconds(1f);
+        Assert.Equal(Vector3.zero, go.transform.position);
+        Host.Seconds(0.5f);
+        Assert.InRange(go.transform.position.y, -90f, -10f);
+        Host.Seconds(1f);
+        Assert.Equal(new Vector3(0f, -100f, 0f), go.transform.position);
+    }
+}
