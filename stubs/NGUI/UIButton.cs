@@ -32,12 +32,21 @@ public class UIButton : UIButtonColor
 {
     public List<EventDelegate> onClick = new List<EventDelegate>();
 
+    // As in NGUI: the button's collider is switched when it has one, else the button itself.
     public bool isEnabled
     {
-        get { return enabled; }
+        get
+        {
+            Collider collider = GetComponent<Collider>();
+            return enabled && (collider == null || collider.enabled);
+        }
         set
         {
-            enabled = value;
+            Collider collider = GetComponent<Collider>();
+            if (collider != null)
+                collider.enabled = value;
+            else
+                enabled = value;
             SetState(value ? State.Normal : State.Disabled, false);
         }
     }
