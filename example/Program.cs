@@ -31,6 +31,7 @@ static class Program
         }
         Host.SleepPerFrameMs = 1;
         LogIn(entryPoint);
+        MainScreenPart.Run(entryPoint);
         if (server != null)
             server.Stop();
     }
