@@ -30,4 +30,11 @@ public static class GameObjectExtensions
 	
 		return r.sharedMaterial.color.a;
 	}
+
+	public static void SetLayerRecursively(this GameObject go, int layer)
+	{
+		go.layer = layer;
+		foreach (Transform child in go.transform)
+			child.gameObject.SetLayerRecursively(layer);
+	}
 }

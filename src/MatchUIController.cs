@@ -7,7 +7,6 @@ using Universal.Patterns;
 using UnityEngine;
 using UI.Dialogs;
 using UnityEngine.SceneManagement;
-using BaseDialog = UI.Dialogs.BaseDialog;
 
 public class MatchUIController : MonoBehaviour
 {
@@ -167,7 +166,7 @@ public class MatchUIController : MonoBehaviour
 		SetSkipButtonVisible(false);
 		
 		CloseQuestionDialog();
-		Match.Instance.EndMatch(Match.MatchStatusEnum.RETREAT);
+		Match.Instance.EndMatch(Match.MatchStatusEnum.RETREAT, null);
 		GoogleAnalyticsV4Extensions.LogEvent(@"Match", @"Retreat", cnt);
 	}
 

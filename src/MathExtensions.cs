@@ -12,17 +12,22 @@ public static class MathExtensions
 			value = max; 
 	}
 
-	public static bool WithinRange(float value, float min, float max)
+	public static bool WithinRange(this float value, float min, float max)
 	{
 		return value <= max && value >= min;
 	}
 
-    public static bool WithinRangeExactly(float value, float min, float max)
+	public static bool WithinRange(this int value, float min, float max)
+	{
+		return WithinRange((float)value, min, max);
+	}
+
+    public static bool WithinRangeExactly(this float value, float min, float max)
     {
         return value < max && value >= min;
     }
 
-	public static T GetClosest<T> ( Vector3 position, IEnumerable<T> objects ) where T : Component
+	public static T GetClosest<T> ( this Vector3 position, IEnumerable<T> objects ) where T : Component
 	{
 		float minDist = float.MaxValue;
 		float dist;

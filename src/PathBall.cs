@@ -7,7 +7,6 @@ using Universal.Patterns;
 using LeopotamGroup.FX;
 using GamePlay;
 
-using Pathfinding;
 
 using Universal.Common;
 

@@ -11,7 +11,6 @@ using TiledObjects;
 using Universal.Core;
 using Layer = LevelBuilder.Layer;
 using Random = UnityEngine.Random;
-using Universal.Debugging;
 
 namespace AI
 {

@@ -9,11 +9,8 @@ using Universal.Common;
 using Universal.Patterns;
 using Universal.Geometry;
 using Universal.Math;
-using Universal.Utilities;
 using GamePlay;
 using TiledObjects;
-using TiledObjects.Serialized;
-using TiledObjects.Serialized.Props;
 using LevelBuilder;
 
 namespace AI

@@ -129,7 +129,7 @@ namespace BattleScene
 							CreateTreasure (vase);
 
 							// invoke remote player to create treasure
-							if (Game.PlayMode == Game.Mode.Offline)
+							if (Game.PlayMode == Game.Mode.Online)
 								Match.Instance.LocalPlayer.GetController ().InvokeRemoteToCreateTreasure (vase.transform.position);
 
 							treasuresCreated++;

@@ -89,7 +89,7 @@ namespace GamePlay {
 			ResetOffset(0);
 		}
 
-		public void ResetOffset(float afterSeconds)
+		public void ResetOffset(float afterSeconds = 0)
 		{
 			StartCoroutine(DelayedResetOffset(afterSeconds));
 		}

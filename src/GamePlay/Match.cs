@@ -1,11 +1,10 @@
 using Common;
-using Persistency;
 using System;
 using System.Collections.Generic;
-using LeopotamGroup.Global;
 using LeopotamGroup.Network;
 using UI.BattleScene;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using Universal.Common;
 using Universal.Patterns;
 using TiledObjects;
@@ -469,7 +468,7 @@ namespace GamePlay
       EndMatch(MatchStatusEnum.LOSE, null, 3);
     }
 
-    public void EndMatch(MatchStatusEnum matchResult, Artefact artefact, float afterSeconds)
+    public void EndMatch(MatchStatusEnum matchResult, Artefact artefact, float afterSeconds = 3)
     {
       _isMatchAvailable = false;
 

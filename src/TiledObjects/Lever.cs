@@ -47,7 +47,7 @@ namespace TiledObjects
 		void Awake(){
 			Handle = transform.SeekChild("leverhandle");
 			if (TargetPlatform == null) {
-				Debug.LogError("Forgot to assign target platform to lever.");
+				UnityEngine.Debug.LogError("Forgot to assign target platform to lever.");
 			}
 		}
 

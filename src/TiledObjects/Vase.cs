@@ -63,7 +63,7 @@ namespace TiledObjects
 				go = GameObject.Find("SmallVase");
 			}
 			if (go == null) {
-				Debug.LogWarning ("No vase in level.");
+				UnityEngine.Debug.LogWarning ("No vase in level.");
 				return;
 			}
 			Material material = go.GetComponentInChildren<MeshRenderer>().sharedMaterial;

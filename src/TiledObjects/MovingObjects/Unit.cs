@@ -1,7 +1,7 @@
 using LeopotamGroup.FX;
 using System;
 using System.Collections;
-using TiledObjects.AI;
+using AI;
 using UnityEngine;
 
 namespace TiledObjects.MovingObjects
@@ -90,7 +90,6 @@ namespace TiledObjects.MovingObjects
       this.tweenConfig.clearProperties();
     }
 
-    [HideInInspector]
     public float VisualYCenter => this.CachedTransform.position.y + 0.5f;
 
     public void ResetMoves()

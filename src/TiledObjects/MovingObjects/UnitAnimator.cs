@@ -1,6 +1,6 @@
 using GamePlay;
 using System;
-using TiledObjects.AI;
+using AI;
 using Universal.Patterns;
 using UnityEngine;
 

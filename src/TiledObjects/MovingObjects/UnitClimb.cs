@@ -1,6 +1,6 @@
 using GamePlay;
 using System.Collections;
-using TiledObjects.AI;
+using AI;
 using LeopotamGroup.FX;
 using Universal.Patterns;
 using UnityEngine;
@@ -75,7 +75,7 @@ namespace TiledObjects.MovingObjects
     {
       if (entity.UnitType1 != Unit.UnitType.Brutal || !entity.Animator.IsIdle() || entity.GetController().IsFeatureConsumed)
         return false;
-      TiledObjects.AI.Grid grid = LevelBuilder.Map.Instance.GetComponent<TiledObjects.AI.Grid>();
+      AI.Grid grid = LevelBuilder.Map.Instance.GetComponent<AI.Grid>();
       Node entityNode = entity.GetController().EntityNode;
       if (!(bool) (Universal.Core.NullableCheck) entityNode || !entityNode.HasPlatform())
         return false;

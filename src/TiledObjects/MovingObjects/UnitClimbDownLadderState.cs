@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using Patterns;
+using TiledObjects.Patterns;
 using UnityEngine;
 
 namespace TiledObjects.MovingObjects

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using Patterns;
+using TiledObjects.Patterns;
 using Universal.Common;
 using Universal.Patterns;
 using UnityEngine;
@@ -88,7 +88,7 @@ namespace TiledObjects.MovingObjects
         {
             if (entity.PathFinder.IsEmpty == true || entity.NextPointIndex >= entity.PathFinder.Path.Length)
             {
-                Debug.Log("Null path in UnitCLimbDownPlatform....");
+                UnityEngine.Debug.Log("Null path in UnitCLimbDownPlatform....");
                 return false;
             }
 

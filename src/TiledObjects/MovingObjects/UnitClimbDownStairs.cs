@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using AI;
-using Patterns;
+using TiledObjects.Patterns;
 using Universal.Common;
 using Universal.Patterns;
 using UnityEngine;

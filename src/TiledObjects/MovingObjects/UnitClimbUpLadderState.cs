@@ -2,8 +2,9 @@ using System;
 using System.Collections;
 using Common;
 using GamePlay;
-using Patterns;
+using TiledObjects.Patterns;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using Universal.Common;
 using Universal.Patterns;
 

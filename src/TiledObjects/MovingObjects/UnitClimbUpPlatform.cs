@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
-using MovingObjects;
-using Patterns;
+using TiledObjects.Patterns;
 using UnityEngine;
 using Universal.Common;
 using Universal.Core;

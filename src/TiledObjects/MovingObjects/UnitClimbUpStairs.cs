@@ -1,6 +1,6 @@
 using System.Collections;
 using Universal.Patterns;
-using TiledObjects.Common;
+using Common;
 using Universal.Common;
 using UnityEngine;
 
@@ -43,7 +43,7 @@ namespace TiledObjects.MovingObjects
                 entity.Animator.Animator.SetBool(UnitAnimator.Parameters.MOVE, false);
                 entity.StartCoroutine(OnStairsClimbed());
 
-            }, editZ : false);
+            }, false);
         }
 
         public override void Exit()
@@ -55,7 +55,7 @@ namespace TiledObjects.MovingObjects
             entity.Animator.Animator.SetBool(UnitAnimator.Parameters.STAIRS_UP_START, false);
             entity.Animator.Animator.SetBool(UnitAnimator.Parameters.MOVE, false);
 
-            entity.GetController().ConsumeStep();
+            entity.GetController().ConsumeStep(false);
 
             yield return Globals.Instance.NextFrameWaiter;
 
@@ -73,11 +73,11 @@ namespace TiledObjects.MovingObjects
         }
         void ClimbUpStairs()
         {
-            entity.GetController().ConsumeStep();
+            entity.GetController().ConsumeStep(false);
 
             if (_is2mStairs)
             {
-                entity.GetController().ConsumeStep();
+                entity.GetController().ConsumeStep(false);
             }
         }
         static bool TransitionCheck(Unit entity)

@@ -3,6 +3,7 @@ using Common;
 using GamePlay;
 using TiledObjects.Patterns;
 using UnityEngine;
+using Universal.Common;
 using Universal.Patterns;
 using States = TiledObjects.MovingObjects.MovingObject.States;
 

@@ -6,7 +6,7 @@ using LeopotamGroup.Network;
 using Player;
 using GamePlay;
 using Universal.Patterns;
-using Slime = TiledObjects.Particles.Slime;
+using Slime = TiledObjects.Slime;
 
 namespace TiledObjects.MovingObjects
 {
@@ -302,7 +302,7 @@ namespace TiledObjects.MovingObjects
             );
 		}
 		
-		public static void SubmitMatchResult(int winState, float elapsedSeconds, CallbackHandler cb)
+		public static void SubmitMatchResult(int winState, float elapsedSeconds, CallbackHandler cb = null)
 		{
             var msg = new NetworkMessage();
 			msg.Target = Player.Credentials.Instance.DisplayName;
@@ -558,12 +558,17 @@ namespace TiledObjects.MovingObjects
 			_unit.GetController().FollowPath();
 		}
 		
+		private void CheckForSlime(string payload)
+		{
+			_unit.GetController().CheckForSlime();
+		}
+		
 		private void PlantTNT(string atStr)
 		{			
 			var atPos = JsonSerialization.Deserialize<SerializableVector>(atStr);
 			var at = Vector3.zero;
 			atPos.ToVector3(ref at);
-			var plantedTNT = MovingObjects.TNT.PlantTNT(at);
+			var plantedTNT = TNT.PlantTNT(at);
 			
 			_cameraBehaviour.trackedObject = plantedTNT;			
 		}
@@ -638,7 +643,7 @@ namespace TiledObjects.MovingObjects
                 var match = DestructiveTiledObject.Plant(obj, null, "FirePlaceHolder", (string tag) =>
                 {
                     return Tags.IsWood(tag);
-                });
+                }, false);
 				StartCoroutine(FlameDelayed(1f, match));
 			}
 			else

@@ -5,7 +5,6 @@ namespace TiledObjects.MovingObjects
 	using System.Collections;
 	using AI;
 	using Common;
-	using Common.Extensions;
 	using Patterns;
 	using LeopotamGroup.FX;
     using UnityEngine.SceneManagement;
@@ -103,7 +102,7 @@ namespace TiledObjects.MovingObjects
 
 			if ( entity.HandOffsetLever != Vector3.zero )
 			{
-				Debug.Log( 1 );
+				UnityEngine.Debug.Log( 1 );
 				_torch.transform.localPosition = entity.HandOffsetLever * scale;
 			}
 

@@ -1,9 +1,7 @@
 namespace TiledObjects.MovingObjects
 {
 	using System.Collections;
-	using Universal.AI;
 	using Common;
-	using Common.Extensions;
 	using Patterns;
 	using Universal.Patterns;
 	using UnityEngine;
@@ -139,7 +137,7 @@ namespace TiledObjects.MovingObjects
 			entity.MoveToNextTarget( 3.5f, ( x ) =>
 				{
 					entity.Animator.Animator.SetBool( UnitAnimator.Parameters.MOVE, false );
-				}, checkForTeleport : true );
+				}, true );
 		}
 
 		//-----------------------------------

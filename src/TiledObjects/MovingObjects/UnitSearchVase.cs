@@ -4,7 +4,7 @@ namespace TiledObjects.MovingObjects
 	using Universal.Patterns;
 	using UnityEngine;
 	using System.Collections;
-	using Names;
+	using static Names;
 
 	public class UnitSearchVase : FSMState<Unit, MovingObject.States>
 	{
@@ -28,7 +28,7 @@ namespace TiledObjects.MovingObjects
 			entity.StartCoroutine( DelayedTransiteToIdle() );
 
 			if ( vaseCoins > 0 &&
-				 Match.Instance.LocalPlayerTurn )
+				 GamePlay.Match.Instance.LocalPlayerTurn )
 			{
 				UnitNetworkController.EarnCoins( vaseCoins );
 			}

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using LeopotamGroup.Pooling;
 
 namespace TiledObjects.Props
 {
@@ -74,7 +73,7 @@ namespace TiledObjects.Props
         {
             if ( !_dataItemsReady )
             {
-                Debug.LogError( "Missing data items, logic would be broken....." );
+                UnityEngine.Debug.LogError( "Missing data items, logic would be broken....." );
             }
 
             _gatheredPieces = previouslyGathered;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using BattleScene;
 using Data;
 using GamePlay;
-using Notifications;
 using TiledObjects.Props;
 using UI;
 using Universal.Common;

@@ -3,10 +3,8 @@ using System.Security.Policy;
 using BattleScene;
 using Data;
 using GamePlay;
-using Notifications;
 using NGUIExtensions;
 using UI;
-using UI.Extras;
 using Universal.Common;
 using Universal.Patterns;
 

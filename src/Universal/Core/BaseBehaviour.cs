@@ -4,7 +4,20 @@ namespace Universal.Core
 {
     public class BaseBehaviour : MonoBehaviour
     {
-        public Transform CachedTransform { get; protected set; }
+        Transform _cachedTransform;
+
+        public Transform CachedTransform
+        {
+            get
+            {
+                if (_cachedTransform == null)
+                {
+                    _cachedTransform = transform;
+                }
+                return _cachedTransform;
+            }
+            protected set { _cachedTransform = value; }
+        }
 
         void Awake()
         {

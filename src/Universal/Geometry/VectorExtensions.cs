@@ -24,7 +24,7 @@ namespace Universal.Geometry
 		/// <summary>
 		/// Checks if move action is diagonal
 		/// </summary>
-		public static bool IsDiagonal(Vector3 v1, Vector3 v2)
+		public static bool IsDiagonal(this Vector3 v1, Vector3 v2)
 		{
 			if(v1.x == v2.x && v1.y == v2.y || 
 				v1.x == v2.x && v1.z == v2.z ||
