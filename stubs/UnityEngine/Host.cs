@@ -40,6 +40,7 @@ namespace UnityEngine
             Time.Advance(FrameStep);
             RunStarts();
             ForEachLive("FixedUpdate");
+            Physics.Step();
             ResumeCoroutines(Coroutine.Phase.Fixed);
             RunStarts();
             ForEachLive("Update");

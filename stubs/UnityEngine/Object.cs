@@ -101,6 +101,8 @@ namespace UnityEngine
                 if (pair.Key is Component && !(pair.Key is Transform))
                     CopyFields(pair.Key, pair.Value, map);
             root.name = sourceObject.name + "(Clone)";
+            foreach (GameObject go in map.Values.OfType<GameObject>())
+                go.IsAsset = false;
             if (parent != null)
                 root.transform.SetParent(parent, false);
             root.transform.ActivateTree();

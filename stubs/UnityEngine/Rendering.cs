@@ -46,10 +46,12 @@ namespace UnityEngine
             set { sharedMaterial = value; }
         }
 
-        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
+        public Bounds bounds { get { return Physics.BoxOf(transform, Vector3.zero, Vector3.one).Bounds; } }
     }
 
     public class MeshRenderer : Renderer { }
+
+    public class MeshFilter : Component { }
 
     public class SkinnedMeshRenderer : Renderer { }
 
@@ -64,6 +66,14 @@ namespace UnityEngine
         public static Color color;
 
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
+    }
+
+    public enum FontStyle
+    {
+        Normal,
+        Bold,
+        Italic,
+        BoldAndItalic
     }
 
     public enum TextureFormat
