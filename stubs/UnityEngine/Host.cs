@@ -193,14 +193,18 @@ namespace UnityEngine
 
         static void RunStarts()
         {
-            foreach (MonoBehaviour b in LiveBehaviours())
+            List<MonoBehaviour> pending;
+            while ((pending = LiveBehaviours().Where(b => !b.Started && b.enabled && !b.IsDestroyed && b.Awoken).ToList()).Count > 0)
             {
-                if (b.Started || !b.enabled || b.IsDestroyed || !b.Awoken)
-                    continue;
-                b.Started = true;
-                object result = Call(b, "Start");
-                if (result is System.Collections.IEnumerator)
-                    b.StartCoroutine((System.Collections.IEnumerator)result);
+                foreach (MonoBehaviour b in pending)
+                {
+                    if (b.Started || b.IsDestroyed)
+                        continue;
+                    b.Started = true;
+                    object result = Call(b, "Start");
+                    if (result is System.Collections.IEnumerator)
+                        b.StartCoroutine((System.Collections.IEnumerator)result);
+                }
             }
         }
 
