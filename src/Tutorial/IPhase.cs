@@ -1,0 +1,13 @@
+namespace Tutorial
+{
+	public interface IPhase
+	{
+		void Apply(TutorialController controller);
+
+		void Update();
+
+		bool IsDone();
+
+		void Finish();
+	}
+}
