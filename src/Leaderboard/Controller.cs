@@ -2,10 +2,8 @@ using System;
 using Common;
 using Data;
 using GamePlay;
-using GamePlay.Prompts;
 using Leaderboard;
 using LeopotamGroup.Network;
-using Localization;
 using NGUIExtensions;
 using Player;
 using TiledObjects.MovingObjects;
@@ -14,6 +12,7 @@ using UnityEngine;
 using Universal.Analytics;
 using Universal.NGUI;
 using Universal.Patterns;
+using Debug = UnityEngine.Debug;
 
 namespace Leaderboard {
 

@@ -7,6 +7,7 @@ using Universal.NGUI;
 using Universal.Patterns;
 using Common;
 using Player;
+using Debug = UnityEngine.Debug;
 using TopTen = TiledObjects.MovingObjects.UnitNetworkController.TopTen;
 using GetRankResponse = TiledObjects.MovingObjects.UnitNetworkController.GetRankResponse;
 using LeaderboardType = TiledObjects.MovingObjects.UnitNetworkController.LeaderboardType;
@@ -161,7 +162,7 @@ namespace Leaderboard
                     amIInTopScores = true;
                 }
                 item = AddScoreItemAt(order -1, UserScoreVisualItemPrefab);
-                item.Fill(order, us.name, us.score);
+                item.Set(order, us.name, us.score);
                 order++;
                 yield return null;
             }
@@ -171,7 +172,7 @@ namespace Leaderboard
                 {
                     item = AddScoreItemAt(topTen.Scores.Count, UserScoreVisualItemPrefab);
                     GetRankResponse rank = (GetRankResponse)rankInfo;
-                    item.Fill(rank.rank+1, userName, rank.result);
+                    item.Set(rank.rank+1, userName, rank.score);
                 }
                 else
                 {

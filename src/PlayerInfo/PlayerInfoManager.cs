@@ -18,6 +18,7 @@ using Universal.Analytics;
 using NickNameChoose;
 using NGUIExtensions;
 using ArabicSupport;
+using Debug = UnityEngine.Debug;
 
 namespace PlayerInfo
 {

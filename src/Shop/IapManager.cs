@@ -11,6 +11,7 @@ using UnityEngine;
 using Universal.NGUI;
 using System.Collections.Generic;
 using Universal.Patterns;
+using Debug = UnityEngine.Debug;
 
 namespace Shop
 {
@@ -94,7 +95,7 @@ namespace Shop
 							if(string.IsNullOrEmpty(err))
 							{
 								Debug.Log("res = "+data);
-								PlayerProfile.Current.Coins = (uint)data.Value.coins;
+								PlayerProfile.Current.Coins = data.Value.coins;
 								IapItemsStore.ResetVirtualCurrencyBalance();
                                
 								UI.Shop.CoinsButton.Current.UpdateValue();
@@ -181,7 +182,7 @@ namespace Shop
 						{
 							if(string.IsNullOrEmpty(err))
 							{
-								PlayerProfile.Current.Coins = (uint)data.Value.coins;
+								PlayerProfile.Current.Coins = data.Value.coins;
 								IapItemsStore.ResetVirtualCurrencyBalance();
 								LoadingIndicator.Instance().Visible = false;
 								OnDone(true);

@@ -6,8 +6,11 @@ namespace LeopotamGroup.FX
 {
     public sealed class SoundManager : SingletonBehaviour<SoundManager>
     {
+        const string CoinsClipPath = "Sfx/coins";
+
         AudioSource _music;
         AudioSource _fx;
+        AudioClip _coinsClip;
         float _musicVolume = 1f;
 
         public float SoundVolume = 1f;
@@ -59,6 +62,20 @@ namespace LeopotamGroup.FX
         public void PlayFX(string path, bool forceInterrupt = false)
         {
             PlayFX(Resources.Load<AudioClip>(path), forceInterrupt);
+        }
+
+        public void LoadShopClips()
+        {
+            _coinsClip = Resources.Load<AudioClip>(CoinsClipPath);
+        }
+
+        public void PlayCoinsSound()
+        {
+            if (_coinsClip == null)
+            {
+                LoadShopClips();
+            }
+            PlayFX(_coinsClip, true);
         }
 
         public void DelayedPlayedFx(string path, float seconds)

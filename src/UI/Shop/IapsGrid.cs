@@ -10,6 +10,7 @@ using UnityEngine;
 using LeopotamGroup.Network;
 using Soomla.Store;
 using Soomla;
+using Debug = UnityEngine.Debug;
 
 namespace UI.Shop
 {

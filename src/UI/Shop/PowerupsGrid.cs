@@ -1,5 +1,4 @@
 using GamePlay;
-using TiledObjects.MovingObjects.Controllers;
 using UnityEngine;
 using LeopotamGroup.Network;
 using Universal.Common;

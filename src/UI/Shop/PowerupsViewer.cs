@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using GamePlay;
 using TiledObjects.MovingObjects;
-using TiledObjects.MovingObjects.Controllers;
 using UnityEngine;
 using Common;
 using LeopotamGroup.Network;
@@ -12,6 +11,7 @@ using Universal.Common;
 using Universal.NGUI;
 using Universal.Patterns;
 using Universal.Sfx;
+using Debug = UnityEngine.Debug;
 
 namespace UI.Shop
 {
@@ -343,7 +343,7 @@ namespace UI.Shop
 
                     Debug.Log("Not enought coins, redirect user to iap screen.");
                 }
-                LoadingIndicator.Instance().SetHiddenDelayed();
+                LoadingIndicator.Instance().SetHiddenDelayed(1f);
             });
 
             Invoke("UnlockInput", 2.0f);

@@ -1,4 +1,3 @@
-using TiledObjects.MovingObjects.Controllers;
 using Universal.Analytics;
 using Universal.Patterns;
 using Universal.Sfx;

@@ -1,4 +1,3 @@
-using TiledObjects.MovingObjects.Controllers;
 using Universal.Sfx;
 using UnityEngine;
 using Universal.Common;

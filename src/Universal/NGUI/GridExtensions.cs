@@ -38,5 +38,15 @@ namespace Universal.NGUI
 
             _scroller.ResetPosition();
         }
+
+        // Prefixes each child's name with its place, so that a grid sorted by name keeps the order laid out.
+        public void MarkPositions()
+        {
+            for (int i = 0; i < _grid.transform.childCount; i++)
+            {
+                Transform child = _grid.transform.GetChild(i);
+                child.name = i.ToString("D2") + " " + child.name;
+            }
+        }
     }
 }
