@@ -1,6 +1,6 @@
-// Stand-in for the NGUI plug-in's UIWidgetContainer: the base of the controls that hold widgets.
+// Stand-in for the NGUI plug-in's UIWidgetContainer: the base of the controls that hold widgets, also put on an object alone.
 using UnityEngine;
 
-public abstract class UIWidgetContainer : MonoBehaviour
+public class UIWidgetContainer : MonoBehaviour
 {
 }
