@@ -11,6 +11,7 @@ using TiledObjects.MovingObjects;
 using UI.Shop;
 using UnityEngine;
 using Universal.FX;
+using static ShopScenes;
 
 // The host's part for the screens the server backs: the player-info screen with its characters, the shop of power-ups and coins,
 // the leaderboard; the scenes' objects, clicks, frames, and what the game does with them.
@@ -51,10 +52,10 @@ static class ShopPart
 
         IapManager.Instance.OnRestoreTransactionsEnded += result => Console.WriteLine("restore of purchases ended: " + result);
         Click("RestorePurchasesButton");
-        Click(Find("RestorePurchasesDialog/YesButton"));
+        Click("RestorePurchasesDialog/YesButton");
         Host.RunUntil(() => Find("ErrorDialog1") != null && NetworkManager.Instance.IsConnected);
         Console.WriteLine("error dialog: " + Find("ErrorDialog1/DialogText").GetComponent<UILabel>().text);
-        Click(Find("ErrorDialog1/Close"));
+        Click("ErrorDialog1/Close");
 
         screen.NickNameField.value = "";
         screen.NickNameField.Submit();
@@ -62,16 +63,16 @@ static class ShopPart
         screen.NickNameField.value = "Digger";
         screen.NickNameField.Submit();
         Console.WriteLine("\"Digger\" submitted: " + Find("QuestionDialog1/DialogText").GetComponent<UILabel>().text);
-        Click(Find("QuestionDialog1/YesButton"));
+        Click("QuestionDialog1/YesButton");
         Host.RunUntil(() => Credentials.Instance.DisplayName == "Digger");
         Console.WriteLine("nickname now " + Credentials.Instance.DisplayName);
 
         Find("SwipeArea").SendMessage("OnDrag", new Vector2(-100f, 0f));
         Host.Seconds(0.5f);
         Console.WriteLine("swiped: " + frame.CharacterData.Name + " in the frame, locked " + frame.IsLocked);
-        Click(frame.Lock.gameObject);
+        Click("CharacterFrame/Lock");
         Console.WriteLine("unlock dialog: " + Find("UnlockDialog/CoinsUnlock/Price").GetComponent<UILabel>().text + " coins or $" + Find("UnlockDialog/UsdUnlock/Price").GetComponent<UILabel>().text);
-        Click(Find("UnlockDialog/CoinsUnlock"));
+        Click("UnlockDialog/CoinsUnlock");
         Host.RunUntil(() => !frame.IsLocked);
         Console.WriteLine("bought with coins: " + Profile());
         Click("Back");
@@ -100,7 +101,7 @@ static class ShopPart
         Click("BuySlotButton(Clone)");
         Console.WriteLine("slot dialog: " + Find("BuySlotDialog/Hint").GetComponent<UILabel>().text);
         Host.Seconds(0.2f);
-        Click(Find("BuySlotDialog/YesButton"));
+        Click("BuySlotDialog/YesButton");
         Host.RunUntil(() => PlayerProfile.Current.NewSlots == 2);
         Console.WriteLine("slot bought: " + Profile() + "; power-ups tab: " + Items("PlayerProfileGrid"));
 
@@ -154,24 +155,6 @@ static class ShopPart
         PlayerProfile p = PlayerProfile.Current;
         return "coins " + p.Coins + ", power-ups [" + string.Join(",", p.Powerups) + "] equipped [" + string.Join(",", p.EquippedPowerups) + "], slots " + p.NewSlots
             + ", characters [" + string.Join(",", p.Units) + "] active " + p.ActiveUnit;
-    }
-
-    // An object by name, or a child by its path from an object named first.
-    static GameObject Find(string path)
-    {
-        string[] names = path.Split(new[] { '/' }, 2);
-        GameObject go = GameObject.Find(names[0]);
-        return go == null || names.Length == 1 ? go : go.transform.Find(names[1]).gameObject;
-    }
-
-    static void Click(string name)
-    {
-        Click(Find(name));
-    }
-
-    static void Click(GameObject go)
-    {
-        go.SendMessage("OnClick");
     }
 
     static void Wait(Action<Action> call)

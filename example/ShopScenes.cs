@@ -43,6 +43,19 @@ static class ShopScenes
         Host.Frame();
     }
 
+    // An object by name, or a child by its path from an object named first.
+    public static GameObject Find(string path)
+    {
+        string[] names = path.Split(new[] { '/' }, 2);
+        GameObject go = GameObject.Find(names[0]);
+        return go == null || names.Length == 1 ? go : go.transform.Find(names[1]).gameObject;
+    }
+
+    public static void Click(string path)
+    {
+        Find(path).SendMessage("OnClick");
+    }
+
     public static GameObject Shop()
     {
         GameObject ui = Root("UIRoot", typeof(UIRoot));

@@ -6,16 +6,16 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-// The commands the shop, the player-info screen, the leaderboard and the match send (UnitNetworkController), against the server stand-in.
+// The server stand-in's rules for what the screens' tests (PlayerInfoTests, ShopTests, LeaderboardTests) do not reach: commands as UnitNetworkController sends them.
 public class ShopServerTests : TestHost
 {
     // The fields of UnitNetworkController's reply structs, by their names (filled by the deserializer).
 #pragma warning disable CS0649
     class Reply
     {
-        public int coins, count, artefacts, newSlots, activeUnit, rank;
+        public int coins, count, artefacts, activeUnit, rank;
         public float score;
-        public int[] powerups, res, pus, eqs, pieces, units;
+        public int[] pieces, units;
         public List<string> TopTen;
     }
 #pragma warning restore CS0649
@@ -80,64 +80,24 @@ public class ShopServerTests : TestHost
     }
 
     [Fact]
-    public void NicknamesAreChangedUnlessEmptyOrTaken()
+    public void BoughtNicknameChangesCountAsChancesAndEmptyNamesAreRefused()
     {
         LogInAsNewPlayer();
-        Assert.Equal(string.Empty, Send("cnn", "Bob"));
         Assert.Equal(string.Empty, Send("bcnn", null));
         Assert.Equal(1, Profile().Chances);
-        Assert.Equal("Bob", Profile().Nickname);
-
-        LogInAsNewPlayer();
         Assert.Equal("Nickname empty.", Send("cnn", ""));
-        Assert.Equal("Nickname already taken.", Send("cnn", "Bob"));
-        Assert.Null(Profile().Nickname);
     }
 
     [Fact]
-    public void CharactersAreBoughtWithCoinsUnlockedAndActivated()
+    public void CharactersBeyondTheRulesAreHackAttemptsAndUnlockedByTheirPurchase()
     {
         LogInAsNewPlayer();
         Assert.Equal("hack attempt", Send("bunc", Message(null, "1")));
-        Assert.Equal(2300, Ask("adc", "1500").coins);
-
-        Reply bought = Ask("bunc", null, "1");
-        Assert.Equal(new[] { 0, 1 }, bought.units);
-        Assert.Equal(1, bought.activeUnit);
-        Assert.Equal(300, bought.coins);
-        Assert.Equal("hack attempt", Send("bunc", Message(null, "1")));
-
-        Assert.Equal(0, Ask("aun", null, "0").activeUnit);
         Assert.Equal(0, Ask("aun", null, "2").activeUnit);
         Reply unlocked = Ask("unu", null, "2");
-        Assert.Equal(new[] { 0, 1, 2 }, unlocked.units);
+        Assert.Equal(new[] { 0, 2 }, unlocked.units);
         Assert.Equal(2, unlocked.activeUnit);
         Assert.Equal("hack attempt", Send("unu", Message(null, "0")));
-    }
-
-    [Fact]
-    public void PowerupsAndSlotsAreBoughtEquippedAndConsumedWhileCoinsLast()
-    {
-        LogInAsNewPlayer();
-        Reply consumed = Ask("cpu", "1");
-        Assert.Equal(new[] { 2, 3, 4, 5 }, consumed.pus);
-        Assert.Equal(new[] { 2, 3, 4, 5 }, consumed.eqs);
-
-        Reply bought = Ask("bpu", "1");
-        Assert.Equal(600, bought.coins);
-        Assert.Equal(new[] { 2, 3, 4, 5, 1 }, bought.powerups);
-        Assert.Equal(new[] { 2, 3, 4, 5, 1 }, Ask("eqp", "1", "1").res);
-        Assert.Equal(new[] { 2, 3, 4, 5 }, Ask("eqp", "1", "0").res);
-
-        Reply slot = Ask("bus", "2");
-        Assert.Equal(350, slot.coins);
-        Assert.Equal(2, slot.newSlots);
-        Assert.Equal("not enough coins", Send("bus", Message("3", null)));
-        Ask("cpu", "4");
-        Assert.Equal(100, Ask("bpu", "4").coins);
-        Ask("cpu", "1");
-        Assert.Equal("not enough coins", Send("bpu", Message("1", null)));
-        Assert.Equal(100, Profile().Coins);
     }
 
     [Fact]
@@ -161,14 +121,9 @@ public class ShopServerTests : TestHost
     }
 
     [Fact]
-    public void EarnedCoinsAddUpUntilConsumed()
+    public void InAppPurchasesAreCheckedAgainstTheCatalogue()
     {
         LogInAsNewPlayer();
-        Assert.Null(Send("ecs", Message("50", null)));
-        Assert.Equal(850, Profile().Coins);
-        Assert.Equal(50, Profile().EarnedCoins);
-        Send("cec", null);
-        Assert.Equal(0, Profile().EarnedCoins);
         Assert.Equal(string.Empty, Send("biap", Message("coins_pack_1", null)));
         Assert.Equal("hack attempt", Send("biap", Message("free_coins", null)));
     }
