@@ -32,6 +32,7 @@ static class Program
         Host.SleepPerFrameMs = 1;
         LogIn(entryPoint);
         MainScreenPart.Run(entryPoint);
+        MatchPart.Run(entryPoint);
         if (server != null)
             server.Stop();
     }

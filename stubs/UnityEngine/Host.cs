@@ -46,6 +46,7 @@ namespace UnityEngine
             ForEachLive("Update");
             RunInvokes();
             ResumeCoroutines(Coroutine.Phase.Update);
+            RunStarts();
             ForEachLive("LateUpdate");
             ResumeCoroutines(Coroutine.Phase.EndOfFrame);
             RunDestroys();

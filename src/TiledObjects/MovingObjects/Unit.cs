@@ -150,7 +150,7 @@ namespace TiledObjects.MovingObjects
       return true;
     }
 
-    protected override void CreateController() => this.Controller = new UnitController(this);
+    protected override void CreateController() => this.Controller = GamePlay.Game.PlayMode == GamePlay.Game.Mode.BotFight && this.name == "EnemyPlayer" ? new Controllers.EnemyUnitController(this) : new UnitController(this);
 
     protected override void OnInitialized() => this.Animator.LeftHandTracker = this.Animator.LeftHand.gameObject.AddComponent<Common.TransformTracker>();
 
