@@ -14,7 +14,7 @@ using UnityEngine;
 using Universal.Animation;
 
 // The host's part for a level: the objects a level's scene holds, built with the game's LevelBuilder API, the prefabs a match loads, and the taps Unity would deliver.
-// Tiles (x, y, z): a lower floor (y 0, z 0) from x 2 to 13 with a vase at 5, the artefact at 8 and a lever at 13 that brings the platform at 16 over the gap;
+// Tiles (x, y, z): a lower floor (y 0, z 0) from x 2 to 13 with a vase at 5, the artefact at 8 and a lever at 13 that brings the platform at 16 over the gap to 17 and 18 (metal);
 // a stairs at 1 up to a landing at 0; a ladder at 4 (z 1) up to the upper floor (y 3, z 1) from 3 to 7 with a block at 6; a ledge (y 1, z 1) at 9; spawn points at 3 and 12.
 public static class LevelScene
 {
@@ -123,14 +123,14 @@ public static class LevelScene
         Tiled<TiledObject>(layers["Platforms"], "Platform", Tags.PlatformStone1m1m, 0, 1, 0);
         Tiled<TiledObject>(layers["Platforms"], "Ledge", Tags.PlatformStone1m1m, 9, 1, 1);
         TiledObject ferry = Tiled<TiledObject>(layers["Platforms"], "Ferry", Tags.PlatformWood1m1m, 16, 0, 0);
-        for (int x = 17; x <= 18; x++)
-            Tiled<TiledObject>(layers["Platforms"], "Platform", Tags.PlatformStone1m1m, x, 0, 0);
+        Tiled<TiledObject>(layers["Platforms"], "Platform", Tags.PlatformStone1m1m, 17, 0, 0);
+        Tiled<TiledObject>(layers["Platforms"], "Platform", Tags.PlatformMetal1m1m, 18, 0, 0);
 
         Tiled<TiledObject>(layers["Ladders"], "Ladder", Tags.LadderBottomWood, 4, 0, 1);
         Tiled<TiledObject>(layers["Ladders"], "Ladder", Tags.LadderWood, 4, 1, 1);
         Tiled<TiledObject>(layers["Ladders"], "Ladder", Tags.LadderTopWood, 4, 2, 1);
 
-        TiledObject stairs = Tiled<TiledObject>(layers["Stairs"], "Stairs", Tags.StairsStone1m, 1, 0, 0);
+        TiledObject stairs = Tiled<TiledObject>(layers["Stairs"], "Stairs1m", Tags.StairsStone1m, 1, 0, 0);
         BoxCollider steps = Child(stairs.gameObject, "Steps").AddComponent<BoxCollider>();
         steps.center = Vector3.down * 0.25f;
         steps.size = new Vector3(1f, 0.5f, 1f);
@@ -182,6 +182,7 @@ public static class LevelScene
         cameraObject.tag = Tags.MainCamera;
         cameraObject.transform.position = new Vector3(3.5f, 1.3f, -3.5f);
         Camera camera = cameraObject.AddComponent<Camera>();
+        camera.fieldOfView = 80f;
         CameraFollow follow = cameraObject.AddComponent<CameraFollow>();
         follow.Min = new Vector2(0f, 0f);
         follow.Max = new Vector2(18f, 5f);
@@ -253,7 +254,7 @@ public static class LevelScene
     static GameObject Child(GameObject parent, string name)
     {
         var child = new GameObject(name);
-        child.transform.SetParent(parent.transform);
+        child.transform.SetParent(parent.transform, false);
         return child;
     }
 
@@ -280,10 +281,10 @@ public static class LevelScene
         GameObject.Find(name).SendMessage("OnClick");
     }
 
-    // What a clip of the unit does when it ends: the event it sends and the state the Animator reaches.
-    public static void EndClip(Unit unit, string animationEvent, string state = UnitIdle)
+    // A clip of the unit reaching one of its events: the event sent, as the clip would, and the Animator in the clip's state.
+    public static void Clip(Unit unit, string animationEvent, string state = UnitIdle)
     {
-        unit.Animator.SendMessage(animationEvent);
         unit.Animator.Animator.Play(state);
+        unit.Animator.SendMessage(animationEvent);
     }
 }

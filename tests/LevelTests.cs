@@ -1,0 +1,78 @@
+using AI;
+using LevelBuilder;
+using TiledObjects;
+using TiledObjects.MovingObjects;
+using UnityEngine;
+using Xunit;
+
+public class LevelTests : LevelTestHost
+{
+    static TiledObject Find(string name, string tag)
+    {
+        foreach (TiledObject to in Object.FindObjectsOfType<TiledObject>())
+            if (to.name == name && to.tag == tag)
+                return to;
+        return null;
+    }
+
+    [Fact]
+    public void TilesSitOnTheirLayerAndLaddersAndStairsKnowTheirEnds()
+    {
+        LevelScene.Build();
+        Host.Frame();
+        Assert.Equal(new Vector3(9.5f, 1.5f, 1.5f), GameObject.Find("Ledge").transform.position);
+        Layer moved = Layer.Instantiate();
+        moved.transform.position = new Vector3(2f, 1f, 0f);
+        TiledObject wide = new GameObject("Wide").AddComponent<TiledObject>();
+        wide.Tile = new Vector3(1f, 0f, 1f);
+        wide.Size = new Vector3(2f, 1f, 0.5f);
+        moved.AddTiledObject(wide);
+        Assert.Equal(new Vector3(4f, 1.5f, 1.5f), wide.transform.position);
+
+        TiledObject bottom = Find("Ladder", Tags.LadderBottomWood), top = Find("Ladder", Tags.LadderTopWood);
+        Assert.Equal(new Vector3(4.5f, 2.5f, 0.75f), Layer.GetLadderTop(bottom).Position);
+        Assert.Equal(new Vector3(4.5f, 0.5f, 0.75f), Layer.GetLadderBottom(top).Position);
+        Assert.Equal(new Vector3(4.5f, 3.5f, 1.25f), Layer.GetTopPlatformNode(bottom).Position);
+        Assert.Equal(new Vector3(4.5f, 0.5f, 0.25f), Layer.GetBelowPlatformNode(top).Position);
+        TiledObject stairs = GameObject.Find("Stairs1m").GetComponent<TiledObject>();
+        Assert.Equal(new Vector3(0.5f, 1.5f, 0.75f), Layer.GetTopPlatformNodeForStair(stairs).Position);
+        Assert.Equal(new Vector3(2.5f, 0.5f, 0.75f), Layer.GetBelowPlatformNodeForStair(stairs).Position);
+
+        // Colliders for play replace the ones the AI grid was built with.
+        BoxCollider platform = GameObject.Find("Ledge").GetComponent<BoxCollider>();
+        Assert.Equal(Vector3.one, platform.size);
+        Assert.Equal(Vector3.zero, platform.center);
+        Assert.Null(stairs.transform.Find("Steps").GetComponent<BoxCollider>());
+        Assert.True(stairs.GetComponent<BoxCollider>().isTrigger);
+    }
+
+    [Fact]
+    public void PathsClimbLaddersAndStairsButGoNotThroughBlocksNorGaps()
+    {
+        PathFinder finder = StartOffline().PathFinder;
+        PathFinder.PathPoint[] up = finder.FindPathPoints(new Vector3(2.5f, 0.5f, 0.25f), new Vector3(5.5f, 3.5f, 1.25f));
+        Assert.Contains(up, p => p.Node.HasLadder());
+        Assert.Equal(new Vector3(5.5f, 3.5f, 1.25f), up[up.Length - 1].Point);
+        Assert.Contains(finder.FindPathPoints(new Vector3(3.5f, 0.5f, 0.25f), new Vector3(0.5f, 1.5f, 0.25f)), p => p.Node.HasStair());
+
+        Assert.Null(finder.FindPathPoints(new Vector3(3.5f, 3.5f, 1.25f), new Vector3(7.5f, 3.5f, 1.25f)));
+        Object.DestroyImmediate(GameObject.Find("Block"));
+        Assert.NotNull(finder.FindPathPoints(new Vector3(3.5f, 3.5f, 1.25f), new Vector3(7.5f, 3.5f, 1.25f)));
+        Assert.Null(finder.FindPathPoints(new Vector3(3.5f, 0.5f, 0.25f), new Vector3(17.5f, 0.5f, 0.25f)));
+    }
+
+    [Fact]
+    public void LeversLinkTheNodesTheyStandOnToTheirPlatform()
+    {
+        PathFinder finder = StartOffline().PathFinder;
+        Lever lever = GameObject.Find("Lever").GetComponent<Lever>();
+        Assert.Equal(2, finder.LeverLinks.Count);
+        foreach (Node node in finder.LeverLinks.Keys)
+        {
+            Assert.Same(lever, finder.LeverLinks[node]);
+            Assert.Equal(13.5f, node.Position.x);
+            Assert.Equal(16.5f, finder.LeverTargets[node].Position.x);
+            Assert.True(finder.HasLeverAtNode(node));
+        }
+    }
+}

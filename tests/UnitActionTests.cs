@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using GamePlay;
+using TiledObjects;
+using TiledObjects.MovingObjects;
+using UnityEngine;
+using Xunit;
+
+public class UnitActionTests : LevelTestHost
+{
+    static List<MovingObject.States> Record(Unit unit)
+    {
+        var states = new List<MovingObject.States>();
+        unit.Fsm.OnStateChanged += (from, to) => states.Add(to);
+        return states;
+    }
+
+    [Fact]
+    public void UnitClimbsOntoALedgeOneTileUp()
+    {
+        Unit unit = StartOffline();
+        unit.transform.position = new Vector3(9.5f, 0f, 0.75f);
+        List<MovingObject.States> states = Record(unit);
+        TapAndWalk(unit, LevelScene.Front(9, 1, 1));
+        Assert.Equal(new[] { MovingObject.States.ClimbUpPlaform, MovingObject.States.Idle }, states);
+        Assert.Equal(1f, unit.transform.position.y);
+        // The idle clip's start puts a unit the climb left off the grid onto its target.
+        LevelScene.Clip(unit, "OnAnimationStart");
+        Assert.Equal(new Vector3(9.5f, 1f, 1.25f), unit.transform.position);
+    }
+
+    [Fact]
+    public void PullingALeverBringsItsPlatformOverTheGapAndItCarriesTheUnitBack()
+    {
+        Unit unit = StartOffline();
+        unit.transform.position = new Vector3(13f, 0f, 0.25f);
+        Lever lever = GameObject.Find("Lever").GetComponent<Lever>();
+        Transform ferry = lever.TargetPlatform;
+        List<MovingObject.States> states = Record(unit);
+        LevelScene.Tap(LevelScene.Front(13, 0, 0));
+        Assert.Equal(MovingObject.States.PullLever, unit.Fsm.CurrentState.StateID);
+        Assert.True(lever.IsUsed);
+
+        Host.Seconds(2.1f);
+        Assert.Equal(14.5f, ferry.position.x, 3);
+        Assert.True(Host.RunUntil(() => unit.Fsm.CurrentState.StateID == MovingObject.States.Idle, 5f));
+        Assert.Equal(16.5f, ferry.position.x, 3);
+        Assert.Equal(16.5f, unit.transform.position.x, 3);
+        Assert.Null(unit.transform.parent);
+        Assert.Equal(new[] { MovingObject.States.PullLever, MovingObject.States.Idle }, states);
+    }
+}
