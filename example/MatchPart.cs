@@ -4,8 +4,8 @@ using GamePlay;
 using LeopotamGroup.Network;
 using MainScreen;
 using NGUIExtensions;
-using UI.BattleScene;
 using TiledObjects.MovingObjects;
+using UI.BattleScene;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -26,8 +26,7 @@ static class MatchPart
         LevelScene.Tap(LevelScene.Front(9, 0, 0));
         Console.WriteLine("tap on the platform at x 9: " + Balls());
         Host.RunUntil(() => !unit.GetController().Busy, 10f);
-        Console.WriteLine("unit at " + unit.transform.position + ", state " + unit.Fsm.CurrentState.StateID);
-        Console.WriteLine("errors: " + Host.Exceptions.Count);
+        Console.WriteLine("unit walked to " + unit.transform.position + ", state " + unit.Fsm.CurrentState.StateID + ", moves reset offline: " + unit.MadeMoves);
         AgainstTheBot(entryPoint);
         Host.Quit();
     }
@@ -79,7 +78,7 @@ static class MatchPart
         Console.WriteLine("3 s into the player's turn, clock " + clock.GetComponentInChildren<UILabel>().text + "; skip turn");
         LevelScene.Click("SkipTurnButton");
         Host.RunUntil(() => GameObject.Find("EndOfMatchDialog") != null, 30f);
-        Console.WriteLine("bot reached the artefact: winner " + match.EnemyPlayer.IsWinner + ", state " + match.EnemyPlayer.Fsm.CurrentState.StateID);
+        Console.WriteLine("bot reached the artefact: winner " + match.EnemyPlayer.IsWinner + ", at " + match.EnemyPlayer.transform.position);
         GameObject dialog = GameObject.Find("EndOfMatchDialog");
         Console.WriteLine("end-of-match dialog: " + dialog.transform.Find("Title").GetComponent<UILocalizeRtlSupport>()._key + ", opponent " + dialog.transform.Find("OpponentName").GetComponent<UILabel>().text + ", score " + dialog.transform.Find("MatchScoreValue").GetComponent<UILabel>().text);
         dialog.transform.Find("OkButton").SendMessage("OnClick");
