@@ -32,6 +32,15 @@ public static class LevelScene
         foreach (Data.Item item in Data.ItemsCollection.Artefacts)
             Host.Register(item.Name, ArtefactPrefab(item.Name));
 
+        foreach (string ball in new[] { "GreenBall", "RedBall" })
+        {
+            GameObject prefab = Host.NewPrefab(ball);
+            prefab.AddComponent<PathBall>();
+            Host.Register(ball, prefab);
+        }
+        foreach (string effect in new[] { "Coin", "SuperPill", "ExplosionWood", "ExplosionBricks" })
+            Host.Register(effect, Host.NewPrefab(effect));
+
         GameObject tnt = Host.NewPrefab("TNT");
         Trigger(tnt, 0.5f);
         GameObject model = Child(tnt, "Model");

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GamePlay;
+using LeopotamGroup.FX;
 using TiledObjects;
 using TiledObjects.MovingObjects;
 using UnityEngine;
@@ -47,5 +48,16 @@ public class UnitActionTests : LevelTestHost
         Assert.Equal(16.5f, unit.transform.position.x, 3);
         Assert.Null(unit.transform.parent);
         Assert.Equal(new[] { MovingObject.States.PullLever, MovingObject.States.Idle }, states);
+    }
+
+    [Fact]
+    public void ReachingTheArtefactOfflineIsAWinToo()
+    {
+        Unit unit = StartOffline();
+        unit.transform.position = new Vector3(6.5f, 0f, 0.75f);
+        LevelScene.Tap(LevelScene.Front(8, 0, 0));
+        Assert.True(Host.RunUntil(() => unit.Fsm.CurrentState.StateID == MovingObject.States.Win, 5f));
+        Assert.True(unit.IsWinner);
+        Assert.Equal("win", SoundManager.Instance.GetComponents<AudioSource>()[1].clip.name);
     }
 }

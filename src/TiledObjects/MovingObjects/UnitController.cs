@@ -180,7 +180,7 @@ namespace TiledObjects.MovingObjects
             if (!artefact.UsedUp)
             {
                 artefact.Use();
-                if (SingletonBehaviour<Match>.IsInstanceCreated() && Match.Instance.LocalPlayerTurn)
+                if (Match.Instance.LocalPlayerTurn)
                     Match.Instance.EndMatch(Match.MatchStatusEnum.WIN, artefact);
                 else
                     Match.Instance.EndMatch(Match.MatchStatusEnum.LOSE, null);
