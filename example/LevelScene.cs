@@ -53,7 +53,7 @@ public static class LevelScene
         volcano.AddComponent<ParticleSystem>();
         Host.Register("CoinVolcano", volcano);
 
-        GameObject dialog = Dialog("EndOfMatchDialog", "OkButton");
+        GameObject dialog = ShopScenes.RegisterDialog("EndOfMatchDialog", "OkButton");
         foreach (string label in new[] { "OpponentName", "ElapsedTime", "MatchScoreValue" })
             Child(dialog, label).AddComponent<UILabel>();
         GameObject title = Child(dialog, "Title");
@@ -98,20 +98,6 @@ public static class LevelScene
         Child(artefact, "effectRoot").SetActive(false);
         artefact.AddComponent<Artefact>();
         return artefact;
-    }
-
-    static GameObject Dialog(string path, params string[] buttons)
-    {
-        GameObject prefab = Host.NewPrefab(path);
-        Child(prefab, "DialogFade").AddComponent<UISprite>();
-        GameObject text = Child(prefab, "DialogText");
-        text.AddComponent<UILabel>();
-        text.AddComponent<UILocalizeRtlSupport>();
-        foreach (string button in buttons)
-            Child(prefab, button).AddComponent<UIButton>();
-        prefab.AddComponent<PlayAnimationOnTrigger>();
-        Host.Register(path, prefab);
-        return prefab;
     }
 
     public static Level Build()

@@ -15,8 +15,8 @@ static class MainScreenPart
     public static void Run(string entryPoint)
     {
         Console.WriteLine("== Main screen");
-        RegisterDialog("RateUsDialog", "YesButton", "NoButton", "LaterButton");
-        RegisterDialog("ConnectionProblemDialog", "YesButton", "NoButton");
+        ShopScenes.RegisterDialog("RateUsDialog", "YesButton", "NoButton", "LaterButton");
+        ShopScenes.RegisterDialog("ConnectionProblemDialog", "YesButton", "NoButton");
 
         WifiIcon wifi = NewWifiIcon(entryPoint);
         Console.WriteLine("Wi-Fi icon checking " + wifi.MasterAddress);
@@ -68,9 +68,9 @@ static class MainScreenPart
     static void TickTheClock()
     {
         var clock = new GameObject("Clock");
-        NewChild(clock, "Arrow1");
-        UISprite fill = NewChild(clock, "Fill").AddComponent<UISprite>();
-        UILabel text = NewChild(clock, "Text").AddComponent<UILabel>();
+        ShopScenes.Child(clock, "Arrow1");
+        UISprite fill = ShopScenes.Child(clock, "Fill").AddComponent<UISprite>();
+        UILabel text = ShopScenes.Child(clock, "Text").AddComponent<UILabel>();
         Clock component = clock.AddComponent<Clock>();
         Console.Write("clock, ticked each second (colour, fill): " + text.text);
         for (int i = 0; i < 11; i++)
@@ -88,30 +88,10 @@ static class MainScreenPart
         go.SetActive(false);
         go.AddComponent<UISprite>();
         WifiIcon wifi = go.AddComponent<WifiIcon>();
-        wifi.NoWifiIcon = NewChild(go, "NoWifi").AddComponent<UISprite>();
+        wifi.NoWifiIcon = ShopScenes.Child(go, "NoWifi").AddComponent<UISprite>();
         wifi.MasterAddress = masterAddress;
         go.SetActive(true);
         Host.Frame();
         return wifi;
-    }
-
-    static GameObject NewChild(GameObject parent, string name)
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform);
-        return child;
-    }
-
-    static void RegisterDialog(string path, params string[] buttons)
-    {
-        GameObject prefab = Host.NewPrefab(path);
-        NewChild(prefab, "DialogFade").AddComponent<UISprite>();
-        GameObject text = NewChild(prefab, "DialogText");
-        text.AddComponent<UILabel>();
-        text.AddComponent<UILocalizeRtlSupport>();
-        foreach (string button in buttons)
-            NewChild(prefab, button).AddComponent<UIButton>();
-        prefab.AddComponent<PlayAnimationOnTrigger>();
-        Host.Register(path, prefab);
     }
 }

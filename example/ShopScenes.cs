@@ -21,19 +21,16 @@ static class ShopScenes
         loading.AddComponent<LoadingIndicator>();
         Host.Register("LoadingIndicator", loading);
 
-        GameObject buySlot = Dialog("BuySlotDialog", "YesButton", "NoButton");
+        GameObject buySlot = RegisterDialog("BuySlotDialog", "YesButton", "NoButton");
         Child(buySlot, "Hint", typeof(UILabel));
-        GameObject unlock = Dialog("UnlockDialog", "CoinsUnlock", "UsdUnlock", "Close");
+        GameObject unlock = RegisterDialog("UnlockDialog", "CoinsUnlock", "UsdUnlock", "Close");
         unlock.transform.Find("CoinsUnlock").gameObject.AddComponent<BoxCollider>();
         Child(unlock.transform.Find("CoinsUnlock").gameObject, "Price", typeof(UILabel));
         Child(unlock.transform.Find("UsdUnlock").gameObject, "Price", typeof(UILabel));
-        GameObject[] dialogs =
-        {
-            buySlot, unlock, Dialog("QuestionDialog1", "YesButton", "NoButton"), Dialog("RestorePurchasesDialog", "YesButton", "NoButton"),
-            Dialog("ErrorDialog1", "Close"), Dialog("SuccessDialog1", "Close")
-        };
-        foreach (GameObject dialog in dialogs)
-            Host.Register(dialog.name, dialog);
+        RegisterDialog("QuestionDialog1", "YesButton", "NoButton");
+        RegisterDialog("RestorePurchasesDialog", "YesButton", "NoButton");
+        RegisterDialog("ErrorDialog1", "Close");
+        RegisterDialog("SuccessDialog1", "Close");
     }
 
     // Loads the scene by name, as the game's buttons do, for the objects built next.
@@ -230,7 +227,8 @@ static class ShopScenes
         return item;
     }
 
-    static GameObject Dialog(string path, params string[] buttons)
+    // A dialog's prefab with just the children the code looks up.
+    public static GameObject RegisterDialog(string path, params string[] buttons)
     {
         GameObject prefab = Host.NewPrefab(path);
         Child(prefab, "DialogFade", typeof(UISprite));
@@ -238,6 +236,7 @@ static class ShopScenes
         foreach (string button in buttons)
             Child(prefab, button, typeof(UIButton));
         prefab.AddComponent<PlayAnimationOnTrigger>();
+        Host.Register(path, prefab);
         return prefab;
     }
 

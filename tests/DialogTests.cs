@@ -9,32 +9,10 @@ using Xunit;
 
 public class DialogTests : TestHost
 {
-    internal static GameObject Child(GameObject parent, string name)
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform);
-        return child;
-    }
-
-    // A dialog's prefab with just the children the code looks up.
-    internal static GameObject RegisterDialog(string path, params string[] buttons)
-    {
-        GameObject prefab = Host.NewPrefab(path);
-        Child(prefab, "DialogFade").AddComponent<UISprite>();
-        GameObject text = Child(prefab, "DialogText");
-        text.AddComponent<UILabel>();
-        text.AddComponent<UILocalizeRtlSupport>();
-        foreach (string button in buttons)
-            Child(prefab, button).AddComponent<UIButton>();
-        prefab.AddComponent<PlayAnimationOnTrigger>();
-        Host.Register(path, prefab);
-        return prefab;
-    }
-
     [Fact]
     public void QuestionDialogIsShownFromItsPrefabCallsBackAndIsHiddenThenKilled()
     {
-        RegisterDialog("QuestionDialog2", "YesButton", "NoButton");
+        ShopScenes.RegisterDialog("QuestionDialog2", "YesButton", "NoButton");
         var dialog = new QuestionDialog("QuestionDialog2");
         Transform fade = dialog.RootGO.transform.Find("DialogFade");
         Assert.Same(ScreenPanel.Instance().Panel.transform, dialog.RootGO.transform.parent);
@@ -60,7 +38,7 @@ public class DialogTests : TestHost
     [Fact]
     public void SetVisibleActsAfterTheDelayAndOnlyOnAShownDialog()
     {
-        RegisterDialog("NotificationDialog1");
+        ShopScenes.RegisterDialog("NotificationDialog1");
         var dialog = new NotificationDialog();
         dialog.SetVisible(false, 1f);
         Host.Seconds(0.9f);
@@ -76,7 +54,7 @@ public class DialogTests : TestHost
     [Fact]
     public void RateUsAnswerIsRememberedAndHidesTheDialog()
     {
-        RegisterDialog("RateUsDialog", "YesButton", "NoButton", "LaterButton");
+        ShopScenes.RegisterDialog("RateUsDialog", "YesButton", "NoButton", "LaterButton");
         var dialog = new RateUsDialog();
         dialog.SureButton.SendMessage("OnClick");
         Assert.Equal(RateUsManager.RateUsState.Done, RateUsManager.Instance.State);
@@ -87,10 +65,10 @@ public class DialogTests : TestHost
     public void GrabTicketShowsTheCompetitionAndAnErrorWhenEnrollingFails()
     {
         CompetitionData.Current = new CompetitionData { StartDate = "1/5/2027", EndDate = "31/5/2027", Prize = "1000 coins" };
-        GameObject prefab = RegisterDialog("GrabTicketDialog", "YesButton", "NoButton");
-        Child(Child(prefab, "StartsGo"), "Label").AddComponent<UILabel>();
-        Child(Child(prefab, "EndsGo"), "Label").AddComponent<UILabel>();
-        RegisterDialog("ErrorDialog2", "Close");
+        GameObject prefab = ShopScenes.RegisterDialog("GrabTicketDialog", "YesButton", "NoButton");
+        ShopScenes.Child(ShopScenes.Child(prefab, "StartsGo"), "Label").AddComponent<UILabel>();
+        ShopScenes.Child(ShopScenes.Child(prefab, "EndsGo"), "Label").AddComponent<UILabel>();
+        ShopScenes.RegisterDialog("ErrorDialog2", "Close");
         GameObject indicator = Host.NewPrefab("LoadingIndicator");
         indicator.AddComponent<UISprite>();
         indicator.AddComponent<LoadingIndicator>();
@@ -114,7 +92,7 @@ public class DialogTests : TestHost
     public void SwipeDialogSwipesAcrossTheWidgetThreeTimesThenHides()
     {
         GameObject prefab = Host.NewPrefab("SwipeDialog");
-        GameObject finger = Child(prefab, "Finger");
+        GameObject finger = ShopScenes.Child(prefab, "Finger");
         finger.AddComponent<UISprite>();
         finger.AddComponent<TweenPosition>().enabled = false;
         Host.Register("Prefabs/UITheme/Dialogs/SwipeDialog", prefab);
@@ -139,9 +117,9 @@ public class DialogTests : TestHost
     public void ClockCountsDownTurnsRedAtFiveAndStartsOver()
     {
         var go = new GameObject("Clock");
-        Transform arrow = Child(go, "Arrow1").transform;
-        UISprite fill = Child(go, "Fill").AddComponent<UISprite>();
-        UILabel text = Child(go, "Text").AddComponent<UILabel>();
+        Transform arrow = ShopScenes.Child(go, "Arrow1").transform;
+        UISprite fill = ShopScenes.Child(go, "Fill").AddComponent<UISprite>();
+        UILabel text = ShopScenes.Child(go, "Text").AddComponent<UILabel>();
         Clock clock = go.AddComponent<Clock>();
         Assert.Equal("10", text.text);
 

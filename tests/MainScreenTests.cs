@@ -18,7 +18,7 @@ public class MainScreenTests : TestHost
         _server.Start();
         _entryPoint = "http://127.0.0.1:" + _server.Port + "/";
         NetworkManager.Instance.EntryPointAddress = _entryPoint;
-        DialogTests.RegisterDialog("ConnectionProblemDialog", "YesButton", "NoButton");
+        ShopScenes.RegisterDialog("ConnectionProblemDialog", "YesButton", "NoButton");
     }
 
     public override void Dispose()
@@ -33,7 +33,7 @@ public class MainScreenTests : TestHost
         go.SetActive(false);
         go.AddComponent<UISprite>();
         WifiIcon wifi = go.AddComponent<WifiIcon>();
-        wifi.NoWifiIcon = DialogTests.Child(go, "NoWifi").AddComponent<UISprite>();
+        wifi.NoWifiIcon = ShopScenes.Child(go, "NoWifi").AddComponent<UISprite>();
         wifi.MasterAddress = masterAddress;
         go.SetActive(true);
         return wifi;

@@ -6,46 +6,12 @@ using Player;
 using UnityEngine;
 using Xunit;
 
-public class NetworkTests : TestHost
+public class NetworkTests : ScreenTestHost
 {
-    readonly GameServer.Server _server = new GameServer.Server(0);
-    readonly string _entryPoint;
-
-    public NetworkTests()
-    {
-        _server.Start();
-        _entryPoint = "http://127.0.0.1:" + _server.Port + "/";
-        NetworkManager.Instance.EntryPointAddress = _entryPoint;
-    }
-
-    public override void Dispose()
-    {
-        base.Dispose();
-        _server.Stop();
-    }
-
-    static T Wait<T>(System.Action<System.Action<T>> call)
-    {
-        bool done = false;
-        T result = default(T);
-        call(r => { result = r; done = true; });
-        Assert.True(Host.RunUntil(() => done, 10f));
-        return result;
-    }
-
-    string LogIn()
-    {
-        string[] account = Wait<string[]>(done => NetworkManager.Instance.CreateAccount(_entryPoint + "account", null, (err, login, password) => done(new[] { err, login, password })));
-        Assert.Null(account[0]);
-        Credentials.Instance.Set(account[1], account[2]);
-        Assert.Null(Wait<string>(done => NetworkManager.Instance.ReConnect((err, data) => done(err))));
-        return account[1];
-    }
-
     [Fact]
     public void LogInCreatesAnAccountConnectsAndAnswersRequests()
     {
-        LogIn();
+        LogInAsNewPlayer();
         Assert.True(NetworkManager.Instance.IsConnected);
 
         Statistics statistics = Wait<Statistics>(done => NetworkManager.Instance.GetStatistics(Credentials.Instance.DisplayName, (name, s) => done(s)));
@@ -58,8 +24,8 @@ public class NetworkTests : TestHost
     [Fact]
     public void WrongCredentialsAreRefusedWithTheirReason()
     {
-        LogIn();
-        string url = Wait<string>(done => NetworkManager.Instance.RequestEntryPoint(_entryPoint, (err, data) => done(data)));
+        LogInAsNewPlayer();
+        string url = Wait<string>(done => NetworkManager.Instance.RequestEntryPoint(EntryPoint, (err, data) => done(data)));
         NetworkManager.Instance.Disconnect();
         Host.Frame();
 
@@ -75,12 +41,12 @@ public class NetworkTests : TestHost
     [Fact]
     public void PendingCallbacksFailWithTheReasonWhenTheConnectionIsLost()
     {
-        LogIn();
+        LogInAsNewPlayer();
         string disconnected = null;
         NetworkManager.Instance.OnNetworkDisconnectedEvent += reason => disconnected = reason;
         string error = null;
         NetworkManager.Instance.Send("unknown", null, (err, data) => error = err);
-        _server.Stop();
+        Server.Stop();
 
         Assert.True(Host.RunUntil(() => disconnected != null, 10f));
         Assert.Equal(NetworkManager.UnknownError, disconnected);
@@ -91,7 +57,7 @@ public class NetworkTests : TestHost
     [Fact]
     public void RepliesGoToTheirCallbackAndEventsToTheirCommand()
     {
-        string login = LogIn();
+        string login = LogInAsNewPlayer();
         var joined = new List<string>();
         NetworkManager.Instance.OnJoinedGroupEvent += (user, group) => joined.Add(user + "@" + group);
         NetworkMessage created = null;

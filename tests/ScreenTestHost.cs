@@ -5,16 +5,16 @@ using TiledObjects.MovingObjects;
 using UnityEngine;
 using Xunit;
 
-// The screens the server backs: an in-process server, a new player logged in with the profile requested, and the prefabs of the scenes (example/ShopScenes.cs).
+// What the server backs: an in-process server, a new player logged in with the profile requested, and the prefabs of the screens' scenes (example/ShopScenes.cs).
 public abstract class ScreenTestHost : TestHost
 {
-    readonly GameServer.Server _server = new GameServer.Server(0);
+    protected readonly GameServer.Server Server = new GameServer.Server(0);
     protected readonly string EntryPoint;
 
     protected ScreenTestHost()
     {
-        _server.Start();
-        EntryPoint = "http://127.0.0.1:" + _server.Port + "/";
+        Server.Start();
+        EntryPoint = "http://127.0.0.1:" + Server.Port + "/";
         NetworkManager.Instance.EntryPointAddress = EntryPoint;
         ShopScenes.RegisterPrefabs();
     }
@@ -22,14 +22,21 @@ public abstract class ScreenTestHost : TestHost
     public override void Dispose()
     {
         base.Dispose();
-        _server.Stop();
+        Server.Stop();
+    }
+
+    protected static T Wait<T>(Action<Action<T>> call)
+    {
+        bool done = false;
+        T result = default(T);
+        call(r => { result = r; done = true; });
+        Assert.True(Host.RunUntil(() => done, 10f));
+        return result;
     }
 
     protected static void Wait(Action<Action> call)
     {
-        bool done = false;
-        call(() => done = true);
-        Assert.True(Host.RunUntil(() => done, 10f));
+        Wait<bool>(done => call(() => done(true)));
     }
 
     protected string CreateAccount()

@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 // The server stand-in's rules for what the screens' tests (PlayerInfoTests, ShopTests, LeaderboardTests) do not reach: commands as UnitNetworkController sends them.
-public class ShopServerTests : TestHost
+public class ShopServerTests : ScreenTestHost
 {
     // The fields of UnitNetworkController's reply structs, by their names (filled by the deserializer).
 #pragma warning disable CS0649
@@ -19,43 +19,6 @@ public class ShopServerTests : TestHost
         public List<string> TopTen;
     }
 #pragma warning restore CS0649
-
-    readonly GameServer.Server _server = new GameServer.Server(0);
-    readonly string _entryPoint;
-
-    public ShopServerTests()
-    {
-        _server.Start();
-        _entryPoint = "http://127.0.0.1:" + _server.Port + "/";
-        NetworkManager.Instance.EntryPointAddress = _entryPoint;
-    }
-
-    public override void Dispose()
-    {
-        base.Dispose();
-        _server.Stop();
-    }
-
-    static T Wait<T>(System.Action<System.Action<T>> call)
-    {
-        bool done = false;
-        T result = default(T);
-        call(r => { result = r; done = true; });
-        Assert.True(Host.RunUntil(() => done, 10f));
-        return result;
-    }
-
-    void LogInAsNewPlayer()
-    {
-        if (NetworkManager.Instance.IsConnected)
-        {
-            NetworkManager.Instance.Disconnect();
-            Host.Frame();
-        }
-        string[] account = Wait<string[]>(done => NetworkManager.Instance.CreateAccount(_entryPoint + "account", null, (err, login, password) => done(new[] { err, login, password })));
-        Credentials.Instance.Set(account[1], account[2]);
-        Assert.Null(Wait<string>(done => NetworkManager.Instance.ReConnect((err, data) => done(err))));
-    }
 
     static string Send(string command, string payload)
     {
