@@ -130,4 +130,36 @@ public class MainScreenTests : TestHost
         Host.Seconds(1f);
         Assert.Equal(new Vector3(0f, -100f, 0f), go.transform.position);
     }
+
+    [Fact]
+    public void CursorTweenerBackgroundAndStreamerDoWhatTheirCodeSays()
+    {
+        Camera camera = new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        camera.transform.position = new Vector3(2f, 0f, -10f);
+        BattleScene.MouseCursor cursor = new GameObject("Cursor").AddComponent<BattleScene.MouseCursor>();
+        cursor.Camera1 = camera;
+        var background = new GameObject("Background");
+        background.transform.position = new Vector3(0f, -1f, 10f);
+        background.AddComponent<BattleScene.Background>();
+        UIWidget container = new GameObject("Container").AddComponent<UIWidget>();
+        CharacterColorTweener tweener = container.gameObject.AddComponent<CharacterColorTweener>();
+        tweener.UIContainer = container;
+        tweener.CharacterMesh = container.gameObject.AddComponent<SkinnedMeshRenderer>();
+        container.alpha = 0.5f;
+        Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 10f);
+        Host.Frame();
+
+        Assert.False(Cursor.visible);
+        Assert.Equal(new Vector3(2f, 0f, 0f), cursor.transform.position);
+        Assert.Equal(2f, background.transform.position.x);
+        Assert.Equal(-1f - 0.5f + background.transform.localScale.y * 0.5f, background.transform.position.y, 3);
+        Assert.Equal(2f * 20f * Mathf.Tan(30f * Mathf.Deg2Rad), background.transform.localScale.y, 3);
+        Assert.Equal(0.5f, tweener.CharacterMesh.sharedMaterial.color.r, 3);
+
+        bool started = false;
+        var streamer = new YoutubeExtractor.AduioStreamer(new YoutubeExtractor.VideoInfo());
+        streamer.StreamStarted += (sender, e) => started = true;
+        streamer.Execute();
+        Assert.True(started);
+    }
 }
