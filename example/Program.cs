@@ -34,6 +34,8 @@ static class Program
         MainScreenPart.Run(entryPoint);
         MatchPart.Run(entryPoint);
         ShopPart.Run(entryPoint);
+        OnlinePart.Run(entryPoint);
+        TutorialPart.Run();
         if (server != null)
             server.Stop();
     }
