@@ -1,0 +1,79 @@
+using System.IO;
+using GamePlay;
+using LeopotamGroup.Network;
+using UnityEngine;
+using Xunit;
+
+// Two devices meet on the server: the test's, which plays first, and the opponent in a Peer (example/OnlinePart.cs), which quits the game on its turn.
+public class OnlineMatchTests : ScreenTestHost
+{
+    Peer _peer;
+
+    public OnlineMatchTests()
+    {
+        LevelScene.RegisterPrefabs();
+        Host.SleepPerFrameMs = 1;
+    }
+
+    public override void Dispose()
+    {
+        Server.Stop();
+        if (_peer != null)
+            _peer.Dispose();
+        Host.SleepPerFrameMs = 0;
+        base.Dispose();
+    }
+
+    Match Meet()
+    {
+        OnlinePart.LogIn(EntryPoint);
+        OnlinePart.JoinMatcher();
+        _peer = new Peer("OnlinePart", "Opponent", EntryPoint, Path.Combine(Host.DataPath, "peer"));
+        Match match = Match.Instance;
+        Assert.True(Host.RunUntil(() => match.Ready, 20f));
+        // The player looks at the level before the first tap, time for the opponent's device to set its units up.
+        Host.Seconds(2f);
+        return match;
+    }
+
+    [Fact]
+    public void TheMoveIsMirroredOnTheOpponentsDeviceAndItsLeavingEndsTheMatch()
+    {
+        Match match = Meet();
+        Assert.Equal(Game.Mode.Online, Game.PlayMode);
+        Assert.True(match.IsInitiator);
+        Assert.Equal("player2", match.OpponentName);
+        NetworkObject mine = match.LocalPlayer.NetworkController.NetworkObject;
+        NetworkObject theirs = match.EnemyPlayer.NetworkController.NetworkObject;
+        Assert.True(mine.IsOwner);
+        Assert.False(theirs.IsOwner);
+        Assert.NotEqual(mine.ID, theirs.ID);
+        Assert.Equal(match.MatchGroupAdress, theirs.Group);
+        Assert.Equal(new Vector3(12.5f, 0f, 0.5f), match.EnemyPlayer.transform.position);
+
+        LevelScene.Tap(LevelScene.Front(6, 0, 0));
+        Assert.True(Host.RunUntil(() => match.LocalPlayer.MadeMoves == 3 && !match.LocalPlayer.GetController().Busy, 10f));
+        Vector3 walked = match.LocalPlayer.transform.position;
+        Assert.True(Host.RunUntil(() => !match.LocalPlayerTurn, 30f));
+        Assert.True(Host.RunUntil(() => GameObject.Find("EndOfMatchDialog") != null, 30f));
+        Assert.False(match.IsNextMatchAvailable);
+        Assert.Equal(walked.ToString(), _peer.Join());
+    }
+
+    [Fact]
+    public void OnTheOpponentsTurnATapIsIgnoredAndItsTicksRunTheClock()
+    {
+        Match match = Meet();
+        LevelScene.Click("SkipTurnButton");
+        Assert.False(match.LocalPlayerTurn);
+        UILabel clock = GameObject.Find("Clock").GetComponentInChildren<UILabel>();
+        string full = clock.text;
+
+        LevelScene.Tap(LevelScene.Front(6, 0, 0));
+        Assert.Null(match.LocalPlayer.PathFinder.Path);
+        Assert.False(match.LocalPlayer.GetController().Busy);
+        Assert.True(Host.RunUntil(() => clock.text != full, 10f));
+        Assert.Equal(new Vector3(3.5f, 0f, 0.5f), match.LocalPlayer.transform.position);
+        Assert.Equal("(3.5, 0.0, 0.5)", _peer.Join());
+    }
+}
