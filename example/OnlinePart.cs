@@ -24,10 +24,8 @@ public static class OnlinePart
         LogIn(entryPoint);
         JoinMatcher();
         Peer peer = new Peer(typeof(OnlinePart).FullName, "Opponent", entryPoint, Path.Combine(Host.DataPath, "peer"));
-        Match match = Match.Instance;
-        Host.RunUntil(() => match.Ready, 20f);
+        Match match = WaitForUnits();
         Say("units: " + Units(match) + ", my turn " + match.LocalPlayerTurn);
-        Host.Seconds(2f);
         Unit unit = match.LocalPlayer;
         LevelScene.Tap(LevelScene.Front(6, 0, 0));
         Say("tap on the platform at x 6: " + PathViewer.Instance.Balls.Count + " path balls");
@@ -55,8 +53,7 @@ public static class OnlinePart
         LevelScene.RegisterPrefabs();
         LogIn(entryPoint);
         JoinMatcher();
-        Match match = Match.Instance;
-        Host.RunUntil(() => match.Ready, 20f);
+        Match match = WaitForUnits();
         Say("units: " + Units(match) + ", my turn " + match.LocalPlayerTurn);
         Host.RunUntil(() => match.LocalPlayerTurn, 40f);
         string at = match.EnemyPlayer.transform.position.ToString();
@@ -102,6 +99,18 @@ public static class OnlinePart
         bool answered = false;
         network.Ping(null, (err, data) => answered = true);
         Host.RunUntil(() => answered);
+    }
+
+    // Frames at Unity's pace (1/30 s each) until both units are there, and a second more: the level gives the opponent 15 s of its clock to come, and a player looks at the level before a first tap.
+    public static Match WaitForUnits()
+    {
+        Match match = Match.Instance;
+        int sleep = Host.SleepPerFrameMs;
+        Host.SleepPerFrameMs = 33;
+        Host.RunUntil(() => match.Ready, 20f);
+        Host.Seconds(1f);
+        Host.SleepPerFrameMs = sleep;
+        return match;
     }
 
     static string Units(Match match)

@@ -27,8 +27,7 @@ public static class TutorialPart
         tutorial.Hand.SendMessage("OnClick");
         Console.WriteLine("tap on the hand: hand shown " + tutorial.HandParent.gameObject.activeSelf + ", " + PathViewer.Instance.Balls.Count + " path balls");
         Host.RunUntil(() => phase.IsDone(), 10f);
-        Host.Frame();
-        Console.WriteLine("phase done " + phase.IsDone() + ": unit at " + unit.transform.position + ", phases left " + tutorial.Phases.Count);
+        Console.WriteLine("phase done " + phase.IsDone() + ": unit at " + unit.transform.position + "; errors: " + Host.Exceptions.Count);
         Host.Quit();
     }
 

@@ -29,10 +29,8 @@ public class OnlineMatchTests : ScreenTestHost
         OnlinePart.LogIn(EntryPoint);
         OnlinePart.JoinMatcher();
         _peer = new Peer("OnlinePart", "Opponent", EntryPoint, Path.Combine(Host.DataPath, "peer"));
-        Match match = Match.Instance;
-        Assert.True(Host.RunUntil(() => match.Ready, 20f));
-        // The player looks at the level before the first tap, time for the opponent's device to set its units up.
-        Host.Seconds(2f);
+        Match match = OnlinePart.WaitForUnits();
+        Assert.True(match.Ready);
         return match;
     }
 
@@ -58,6 +56,7 @@ public class OnlineMatchTests : ScreenTestHost
         Assert.True(Host.RunUntil(() => GameObject.Find("EndOfMatchDialog") != null, 30f));
         Assert.False(match.IsNextMatchAvailable);
         Assert.Equal(walked.ToString(), _peer.Join());
+        Assert.Empty(Host.Exceptions);
     }
 
     [Fact]
