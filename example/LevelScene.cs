@@ -76,7 +76,7 @@ public static class LevelScene
         model.AddComponent<SkinnedMeshRenderer>().transform.localPosition = Vector3.up * 0.9f;
         GameObject hud = Child(unit, "HudPosition");
         hud.transform.localPosition = Vector3.up * 2f;
-        unit.AddComponent<NetworkObject>().RpcMethods = new[] { "FindPathRPC", "FollowRemotePath", "PlantTNT", "PickupTorch", "EatSuperpil", "PullLever", "SearchVase", "CreateTreasure", "CreateSlime", "Flame", "JumpDown", "CreateTrampoline", "ThrowWhip" };
+        unit.AddComponent<NetworkObject>().RpcMethods = new[] { "FindPathRPC", "FollowRemotePath", "CheckForSlime", "PlantTNT", "PickupTorch", "EatSuperpil", "PullLever", "SearchVase", "CreateTreasure", "CreateSlime", "Flame", "JumpDown", "CreateTrampoline", "ThrowWhip" };
         unit.AddComponent<AI.PathFinder>();
         unit.AddComponent<UnitNetworkController>();
         UnitAnimator animator = unit.AddComponent<UnitAnimator>();

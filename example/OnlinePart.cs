@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 // The host's part for an online match: two devices meet on the server. The second one runs in a Peer of this process.
 public static class OnlinePart
 {
-    public const string Level = "Level4";
+    const string Level = "Level4";
     static string _prefix = "";
 
     public static void Run(string entryPoint)

@@ -1,6 +1,9 @@
 using System.IO;
 using GamePlay;
 using LeopotamGroup.Network;
+using LeopotamGroup.Serialization;
+using LevelBuilder;
+using TiledObjects.MovingObjects;
 using UnityEngine;
 using Xunit;
 
@@ -74,5 +77,21 @@ public class OnlineMatchTests : ScreenTestHost
         Assert.True(Host.RunUntil(() => clock.text != full, 10f));
         Assert.Equal(new Vector3(3.5f, 0f, 0.5f), match.LocalPlayer.transform.position);
         Assert.Equal("(3.5, 0.0, 0.5)", _peer.Join());
+    }
+
+    [Fact]
+    public void TheOpponentsTreasureMessageReachingItsUnitBeforeTheUnitStartsStillHidesTheTreasure()
+    {
+        Match.Instance.Init(Match.ENEMY_SIDE, "match1", "player1", new MatchInfo { localColor = 1, remoteColor = 0 });
+        LevelScene.Build();
+        Host.Frames(3);
+        Transform vase = GameObject.Find("BigVase").transform;
+        Assert.Null(vase.Find("Model/Coin"));
+
+        // As one frame's messages: the opponent's unit created (its Start is still to come), then its treasure in the vase.
+        Unit unit = Unit.InstantiateMatchUnit(Map.Instance.GetSpawnPointForEnemyPlayer(Match.ENEMY_SIDE).transform, "EnemyPlayer", 1, 0, "match1", false);
+        unit.NetworkController.SendMessage("CreateTreasure", JsonSerialization.Serialize(new SerializableVector(vase.position)));
+        Assert.NotNull(vase.Find("Model/Coin"));
+        Assert.Empty(Host.Exceptions);
     }
 }

@@ -612,7 +612,7 @@ namespace TiledObjects.MovingObjects
 			fromPos.ToVector3(ref pos);
 			var obj = Game.Instance.CurrentLevel.Props.GetAtWorldPos(pos);
 			if(obj != null) 
-				_unit.GetController().MatchController.CreateTreasure(obj);
+				FindObjectOfType<BattleScene.MatchController>().CreateTreasure(obj);
 			else
 				Debug.Log("Failed to find prop on remote obj...");
 		}
