@@ -21,16 +21,21 @@ public class TutorialTests : LevelTestHost
     {
         WhereToTap phase = new WhereToTap();
         foreach (int x in platformsX)
-            phase.TapPlaces.Push(Game.Instance.CurrentLevel.Platforms.GetAtWorldPos(new Vector3(x + 0.5f, 0.5f, 0.5f)).transform);
+            phase.TapPlaces.Push(Platform(x));
         _tutorial.Phases.Enqueue(phase);
         Host.Seconds(2f);
         return phase;
     }
 
+    static Transform Platform(int x)
+    {
+        return Game.Instance.CurrentLevel.Platforms.GetAtWorldPos(new Vector3(x + 0.5f, 0.5f, 0.5f)).transform;
+    }
+
     void AssertHandOver(int platformX)
     {
         Assert.True(_tutorial.HandParent.gameObject.activeSelf);
-        Vector3 over = TutorialPart.Over(Game.Instance.CurrentLevel.Platforms.GetAtWorldPos(new Vector3(platformX + 0.5f, 0.5f, 0.5f)).transform);
+        Vector3 over = TutorialPart.Over(Platform(platformX));
         Assert.True(Vector3.Distance(over, _tutorial.HandParent.position) < 0.01f, over + " " + _tutorial.HandParent.position);
     }
 
@@ -41,6 +46,8 @@ public class TutorialTests : LevelTestHost
         AssertHandOver(6);
         _tutorial.Hand.SendMessage("OnClick");
         Assert.False(_tutorial.HandParent.gameObject.activeSelf);
+        Host.Frame();
+        Assert.False(phase.IsDone());
         Assert.True(Host.RunUntil(() => phase.IsDone(), 10f));
         Assert.Equal(6.5f, _unit.transform.position.x);
     }
