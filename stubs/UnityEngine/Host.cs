@@ -22,7 +22,7 @@ namespace UnityEngine
         internal static string PendingScene;
         internal static AsyncOperation PendingSceneOperation;
 
-        public static float FrameStep = 1f / 30f;
+        const float FrameStep = 1f / 30f;
         public static int SleepPerFrameMs;
         public static readonly List<Exception> Exceptions = new List<Exception>();
         public static string DataPath;
