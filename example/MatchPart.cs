@@ -39,13 +39,7 @@ static class MatchPart
     static void AgainstTheBot(string entryPoint)
     {
         Console.WriteLine("== Match against the bot");
-        NetworkManager network = NetworkManager.Instance;
-        network.EntryPointAddress = entryPoint;
-        MainMenuController.Instance.LoginOnNextFrame();
-        Host.RunUntil(() => network.IsConnected, 10f);
-        bool answered = false;
-        UnitNetworkController.RequestProfile((err, data) => answered = true);
-        Host.RunUntil(() => answered);
+        OnlinePart.LogIn(entryPoint);
         Console.WriteLine("profile: coins " + PlayerProfile.Current.Coins + ", power-ups equipped " + PlayerProfile.Current.EquippedPowerups.Count);
 
         SceneManager.LoadScene("Matching");
@@ -84,8 +78,8 @@ static class MatchPart
         dialog.transform.Find("OkButton").SendMessage("OnClick");
         Host.Frame();
         Console.WriteLine("\"Ok\" pressed: scene " + SceneManager.GetActiveScene().name);
-        answered = false;
-        network.GetStatistics(Player.Credentials.Instance.DisplayName, (name, statistics) =>
+        bool answered = false;
+        NetworkManager.Instance.GetStatistics(Player.Credentials.Instance.DisplayName, (name, statistics) =>
         {
             Console.WriteLine("result submitted, statistics of " + name + ": wins " + statistics.NoWins + ", loses " + statistics.NoLoses);
             answered = true;
