@@ -53,7 +53,7 @@ static class MainScreenPart
         NetworkManager network = NetworkManager.Instance;
         network.EntryPointAddress = Unreachable;
         Console.WriteLine("log in with the server unreachable, saved account: " + (Credentials.Instance.IsSavedBefore() ? Credentials.Instance.UserName : "none"));
-        MainMenuController.Instance.LoginOnNextFrame();
+        ShopScenes.MainMenu();
         Host.RunUntil(() => GameObject.Find("ConnectionProblemDialog") != null, 10f);
         GameObject dialog = GameObject.Find("ConnectionProblemDialog");
         Console.WriteLine("connection-problem dialog shown: " + dialog.activeSelf);

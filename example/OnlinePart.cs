@@ -64,16 +64,10 @@ public static class OnlinePart
         return at;
     }
 
-    // A device logged in as the main menu does (an account made on its first start), its profile fetched.
+    // A device started on its main menu, which logs in (an account made on its first start) and fetches the profile.
     public static void LogIn(string entryPoint)
     {
-        NetworkManager network = NetworkManager.Instance;
-        network.EntryPointAddress = entryPoint;
-        MainMenuController.Instance.LoginOnNextFrame();
-        Host.RunUntil(() => network.IsConnected, 10f);
-        bool answered = false;
-        UnitNetworkController.RequestProfile((err, data) => answered = true);
-        Host.RunUntil(() => answered);
+        ShopScenes.StartOnMainMenu(entryPoint);
         Say("logged in as " + Player.Credentials.Instance.DisplayName);
     }
 

@@ -17,7 +17,6 @@ static class Program
         if (Directory.Exists(Host.DataPath))
             Directory.Delete(Host.DataPath, true);
 
-        StartUpToMainMenu();
         AccountOnTheDevice();
         RateUsReminder();
 
@@ -30,6 +29,7 @@ static class Program
             entryPoint = "http://127.0.0.1:" + server.Port + "/";
         }
         Host.SleepPerFrameMs = 1;
+        StartUpToMainMenu(entryPoint);
         LogIn(entryPoint);
         MainScreenPart.Run(entryPoint);
         MatchPart.Run(entryPoint);
@@ -42,7 +42,7 @@ static class Program
 
     static void LogIn(string entryPoint)
     {
-        Console.WriteLine("== Log in to " + entryPoint);
+        Console.WriteLine("== Statistics, a wrong password");
         NetworkManager network = NetworkManager.Instance;
         network.EntryPointAddress = entryPoint;
         network.OnNetworkDisconnectedEvent += reason => Console.WriteLine("disconnected: " + reason);
@@ -51,15 +51,6 @@ static class Program
         network.RequestEntryPoint(entryPoint, (err, url) => socketAddress = url);
         Host.RunUntil(() => socketAddress != null);
         Console.WriteLine("entry point: " + socketAddress);
-
-        bool created = false;
-        network.CreateAccount(entryPoint + "account", null, (err, login, password) =>
-        {
-            Console.WriteLine("account created: " + login + (err == null ? "" : " " + err));
-            Player.Credentials.Instance.Set(login, password);
-            created = true;
-        });
-        Host.RunUntil(() => created);
 
         bool answered = false;
         network.ReConnect((err, data) => { Console.WriteLine("connected: " + network.IsConnected + (err == null ? "" : " " + err)); answered = true; });
@@ -73,14 +64,6 @@ static class Program
         });
         Host.RunUntil(() => answered);
 
-        answered = false;
-        network.CheckCompetition(competition => { Console.Write("competition:\n" + competition); answered = true; });
-        Host.RunUntil(() => answered);
-
-        answered = false;
-        network.EnrollInCompetition(number => answered = true);
-        Host.RunUntil(() => answered);
-
         network.Disconnect();
         Host.Frame();
 
@@ -90,15 +73,31 @@ static class Program
         Host.Quit();
     }
 
-    static void StartUpToMainMenu()
+    // The start-up screen opens the MainMenu scene, which logs in, fetches the profile and offers the competition.
+    static void StartUpToMainMenu(string entryPoint)
     {
-        Console.WriteLine("== Start-up");
+        Console.WriteLine("== Start-up, the main menu");
         SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("scene loaded: " + scene.name + " at " + Time.time.ToString("0.0") + " s");
         new GameObject("StartUpScreen").AddComponent<StartUpScreen>();
         Console.WriteLine("settings read: music " + Settings.IsMusicEnabled + ", sfx " + Settings.IsSfxEnabled);
         Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu");
         Console.WriteLine("\"" + StartUpScreen.StartUpKey + "\" key: " + PlayerPrefs.GetInt(StartUpScreen.StartUpKey));
         Console.WriteLine("settings now: music " + Settings.IsMusicEnabled + ", sfx " + Settings.IsSfxEnabled);
+
+        ShopScenes.RegisterPrefabs();
+        ShopScenes.StartOnMainMenu(entryPoint);
+        PlayerProfile profile = PlayerProfile.Current;
+        Console.WriteLine("main menu logged in as " + Credentials.Instance.UserName + ", connected " + NetworkManager.Instance.IsConnected);
+        Console.WriteLine("profile: " + profile.Nickname + ", coins " + profile.Coins + ", characters [" + string.Join(",", profile.Units) + "], competition " + profile.CompetitionNumber);
+        Console.Write("competition:\n" + Data.CompetitionData.Current);
+        Console.WriteLine("grab-ticket dialog shown: " + (GameObject.Find("GrabTicketDialog") != null));
+        ShopScenes.Click("GrabTicketDialog/YesButton");
+        Host.RunUntil(() => GameObject.Find("SuccessDialog2") != null || GameObject.Find("ErrorDialog2") != null, 10f);
+        Console.WriteLine("\"Grab a ticket\" pressed: success dialog shown " + (GameObject.Find("SuccessDialog2") != null));
+        Host.Quit();
+
+        ShopScenes.StartOnMainMenu(entryPoint);
+        Console.WriteLine("next start: competition " + PlayerProfile.Current.CompetitionNumber + ", grab-ticket dialog shown " + (GameObject.Find("GrabTicketDialog") != null));
         Host.Quit();
     }
 

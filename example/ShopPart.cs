@@ -21,10 +21,7 @@ static class ShopPart
     {
         Console.WriteLine("== Player profile, characters, shop, leaderboard");
         ShopScenes.RegisterPrefabs();
-        NetworkManager network = NetworkManager.Instance;
-        network.EntryPointAddress = entryPoint;
-        Wait(done => network.ReConnect((err, data) => done()));
-        Wait(done => UnitNetworkController.RequestProfile((err, data) => done()));
+        StartOnMainMenu(entryPoint);
         Console.WriteLine("profile of " + Credentials.Instance.DisplayName + ": " + Profile());
 
         // What a match leaves behind, through the game's own calls: the five power-ups used, coins found in vases.
@@ -32,8 +29,10 @@ static class ShopPart
             Wait(done => UnitNetworkController.ConsumePowerup(powerup.ID_INT, (err, owned, equipped) => done()));
         UnitNetworkController.EarnCoins(1700);
         Host.RunUntil(() => PlayerProfile.Current.EarnedCoins > 0);
-        Wait(done => UnitNetworkController.RequestProfile((err, data) => done()));
-        Console.WriteLine("after a match: " + Profile() + ", earned " + PlayerProfile.Current.EarnedCoins);
+        Host.Quit();
+        ShopScenes.RegisterPrefabs();
+        StartOnMainMenu(entryPoint);
+        Console.WriteLine("after a match, the next start: " + Profile() + ", earned " + PlayerProfile.Current.EarnedCoins);
 
         PlayerInfoScreen();
         ShopScreen();

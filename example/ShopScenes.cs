@@ -1,5 +1,7 @@
 using System;
 using Leaderboard;
+using LeopotamGroup.Network;
+using MainScreen;
 using NGUIExtensions;
 using PlayerInfo;
 using UI.Shop;
@@ -51,6 +53,28 @@ static class ShopScenes
     public static void Click(string path)
     {
         Find(path).SendMessage("OnClick");
+    }
+
+    // The MainMenu scene: its controller on the scene's object, and the dialogs it shows.
+    public static MainMenuController MainMenu()
+    {
+        RegisterDialog("ConnectionProblemDialog", "YesButton", "NoButton");
+        RegisterDialog("RateUsDialog", "YesButton", "NoButton", "LaterButton");
+        GameObject ticket = RegisterDialog("GrabTicketDialog", "YesButton", "NoButton");
+        Child(Child(ticket, "StartsGo"), "Label", typeof(UILabel));
+        Child(Child(ticket, "EndsGo"), "Label", typeof(UILabel));
+        RegisterDialog("ErrorDialog2", "Close");
+        RegisterDialog("SuccessDialog2", "Close");
+        return new GameObject("MainMenu").AddComponent<MainMenuController>();
+    }
+
+    // A start on the MainMenu scene, until its log-in has fetched the profile and checked the competition.
+    public static bool StartOnMainMenu(string entryPoint)
+    {
+        NetworkManager.Instance.EntryPointAddress = entryPoint;
+        PlayerProfile.Current = null;
+        MainMenu();
+        return Host.RunUntil(() => PlayerProfile.Current != null && !NetworkManager.Instance.HasMessages, 10f);
     }
 
     public static GameObject Shop()

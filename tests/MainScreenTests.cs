@@ -1,4 +1,5 @@
 using BattleScene;
+using Data;
 using LeopotamGroup.Network;
 using MainScreen;
 using Player;
@@ -63,6 +64,40 @@ public class MainScreenTests : TestHost
         Assert.Equal(WifiIcon.Status.NoWifi, wifi.WifiStatus);
         Assert.True(wifi.NoWifiIcon.gameObject.activeSelf);
         Assert.Equal(0.7f, sprite.alpha);
+    }
+
+    [Fact]
+    public void MainMenuLogsInFetchesTheProfileAndOffersTheCompetitionUntilEnrolled()
+    {
+        ShopScenes.RegisterPrefabs();
+        Assert.True(ShopScenes.StartOnMainMenu(_entryPoint));
+        Assert.True(NetworkManager.Instance.IsConnected);
+        Assert.True(Credentials.Instance.IsSavedBefore());
+        Assert.Equal(800, PlayerProfile.Current.Coins);
+        Assert.True(GameObject.Find("GrabTicketDialog").activeSelf);
+
+        ShopScenes.Click("GrabTicketDialog/YesButton");
+        Assert.True(Host.RunUntil(() => GameObject.Find("SuccessDialog2") != null, 10f));
+        Host.Quit();
+        Assert.True(ShopScenes.StartOnMainMenu(_entryPoint));
+        Assert.Equal(CompetitionData.Current.Number, PlayerProfile.Current.CompetitionNumber);
+        Assert.Null(GameObject.Find("GrabTicketDialog"));
+    }
+
+    [Fact]
+    public void MainMenuShowsTheRateUsDialogAfterTheSetDaysOnly()
+    {
+        ShopScenes.MainMenu();
+        Host.Frame();
+        Assert.Null(GameObject.Find("RateUsDialog"));
+        Host.Quit();
+        PlayerPrefs.SetInt("pdKey", 3);
+        PlayerPrefs.SetInt("dKey", int.Parse(System.DateTime.UtcNow.AddDays(-1).ToString("yyyyMMdd")));
+        Host.Quit();
+
+        ShopScenes.MainMenu();
+        Host.Frame();
+        Assert.True(GameObject.Find("RateUsDialog").activeSelf);
     }
 
     [Fact]

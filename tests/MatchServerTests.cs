@@ -17,21 +17,7 @@ public class MatchServerTests : LevelTestHost
     public MatchServerTests()
     {
         _server.Start();
-        string entryPoint = "http://127.0.0.1:" + _server.Port + "/";
-        NetworkManager network = NetworkManager.Instance;
-        bool created = false, answered = false;
-        network.CreateAccount(entryPoint + "account", null, (err, login, password) =>
-        {
-            Credentials.Instance.Set(login, password);
-            created = true;
-        });
-        Assert.True(Host.RunUntil(() => created, 10f));
-        network.EntryPointAddress = entryPoint;
-        network.ReConnect((err, data) => answered = true);
-        Assert.True(Host.RunUntil(() => answered && network.IsConnected, 10f));
-        answered = false;
-        UnitNetworkController.RequestProfile((err, data) => answered = true);
-        Assert.True(Host.RunUntil(() => answered, 10f));
+        Assert.True(ShopScenes.StartOnMainMenu("http://127.0.0.1:" + _server.Port + "/"));
     }
 
     public override void Dispose()

@@ -51,6 +51,7 @@ public abstract class ScreenTestHost : TestHost
         return login;
     }
 
+    // A new player: the device's account cleared, then the MainMenu scene opened, which logs in.
     protected string LogInAsNewPlayer()
     {
         if (NetworkManager.Instance.IsConnected)
@@ -58,10 +59,10 @@ public abstract class ScreenTestHost : TestHost
             NetworkManager.Instance.Disconnect();
             Host.Frame();
         }
-        string login = CreateAccount();
-        Wait(done => NetworkManager.Instance.ReConnect((err, data) => done()));
-        RequestProfile();
-        return login;
+        Credentials.Instance.Clear(false);
+        ShopScenes.Load("MainMenu");
+        Assert.True(ShopScenes.StartOnMainMenu(EntryPoint));
+        return Credentials.Instance.UserName;
     }
 
     protected static PlayerProfile RequestProfile()

@@ -1,6 +1,9 @@
 using System.Collections;
+using Data;
 using LeopotamGroup.Network;
 using Player;
+using TiledObjects.MovingObjects;
+using UI.Dialogs;
 using UnityEngine;
 using Universal.Patterns;
 
@@ -9,6 +12,14 @@ namespace MainScreen
 	public class MainMenuController : SingletonBehaviour<MainMenuController>
 	{
 		ConnectionProblemDialog _connectionProblemDialog;
+		bool _isLoggingIn;
+
+		void Start()
+		{
+			LoginOnNextFrame();
+			if (RateUsManager.Instance.Check())
+				new RateUsDialog();
+		}
 
 		public void LoginOnNextFrame()
 		{
@@ -25,8 +36,9 @@ namespace MainScreen
 		void Login()
 		{
 			NetworkManager network = NetworkManager.Instance;
-			if (network.IsConnected)
+			if (network.IsConnected || _isLoggingIn)
 				return;
+			_isLoggingIn = true;
 
 			network.RequestEntryPoint(network.EntryPointAddress, (err, entryUrl) =>
 			{
@@ -62,12 +74,24 @@ namespace MainScreen
 			NetworkManager.Instance.Connect(entryUrl, credentials.UserName, credentials.Password, (err, data) =>
 			{
 				if (err != null)
+				{
 					OnLoginFailed(err);
+					return;
+				}
+				_isLoggingIn = false;
+				UnitNetworkController.RequestProfile((perr, profile) => NetworkManager.Instance.CheckCompetition(OnCompetitionChecked));
 			});
+		}
+
+		void OnCompetitionChecked(CompetitionData competition)
+		{
+			if (competition != null && competition.Active && PlayerProfile.Current != null && PlayerProfile.Current.CompetitionNumber != competition.Number)
+				new GrabTicketDialog();
 		}
 
 		void OnLoginFailed(string error)
 		{
+			_isLoggingIn = false;
 			Debug.Log("Login failed: " + error);
 			if (_connectionProblemDialog == null || _connectionProblemDialog.RootGO == null)
 				_connectionProblemDialog = new ConnectionProblemDialog();
