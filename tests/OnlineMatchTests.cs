@@ -63,6 +63,16 @@ public class OnlineMatchTests : ScreenTestHost
     }
 
     [Fact]
+    public void ATurnOfOneStepEndedByTheClockPassesToTheOpponent()
+    {
+        Match match = Meet();
+        LevelScene.Tap(LevelScene.Front(2, 0, 0));
+        Assert.True(Host.RunUntil(() => !match.LocalPlayerTurn, 40f));
+        Assert.Equal(2.5f, match.LocalPlayer.transform.position.x);
+        Assert.Equal(match.LocalPlayer.transform.position.ToString(), _peer.Join());
+    }
+
+    [Fact]
     public void OnTheOpponentsTurnATapIsIgnoredAndItsTicksRunTheClock()
     {
         Match match = Meet();

@@ -91,7 +91,7 @@ namespace TiledObjects.MovingObjects
             if (entity.GetController() != null)
             {
 
-                if (entity.MadeMoves >= entity.TurnMoves)
+                if (entity.MadeMoves >= entity.TurnMoves || !entity.PathFinder.IsEmpty)
                 {
                     entity.GetController().OnMovesMade();
                 }
