@@ -1,9 +1,11 @@
 using System.IO;
+using Data;
 using GamePlay;
 using LeopotamGroup.Network;
 using LeopotamGroup.Serialization;
 using LevelBuilder;
 using TiledObjects.MovingObjects;
+using Player;
 using UnityEngine;
 using Xunit;
 
@@ -27,11 +29,11 @@ public class OnlineMatchTests : ScreenTestHost
         base.Dispose();
     }
 
-    Match Meet()
+    Match Meet(string peerType = "OnlinePart", string peerMethod = "Opponent")
     {
         OnlinePart.LogIn(EntryPoint);
         OnlinePart.JoinMatcher();
-        _peer = new Peer("OnlinePart", "Opponent", EntryPoint, Path.Combine(Host.DataPath, "peer"));
+        _peer = new Peer(peerType, peerMethod, EntryPoint, Path.Combine(Host.DataPath, "peer"));
         Match match = OnlinePart.WaitForUnits();
         Assert.True(match.Ready);
         return match;
@@ -70,6 +72,42 @@ public class OnlineMatchTests : ScreenTestHost
         Assert.True(Host.RunUntil(() => !match.LocalPlayerTurn, 40f));
         Assert.Equal(2.5f, match.LocalPlayer.transform.position.x);
         Assert.Equal(match.LocalPlayer.transform.position.ToString(), _peer.Join());
+    }
+
+    // The second device of a lost match: it skips its turn and, once the winner has left, tells its losses on the server.
+    public static string Loser(string entryPoint, string dataPath)
+    {
+        Host.DataPath = dataPath;
+        Host.SleepPerFrameMs = 1;
+        LevelScene.RegisterPrefabs();
+        OnlinePart.LogIn(entryPoint);
+        OnlinePart.JoinMatcher();
+        Match match = OnlinePart.WaitForUnits();
+        Host.RunUntil(() => match.LocalPlayerTurn, 40f);
+        LevelScene.Click("SkipTurnButton");
+        bool left = false;
+        NetworkManager.Instance.OnLeaveGroupEvent += (user, group) => left = true;
+        Host.RunUntil(() => left, 600f);
+        Host.Seconds(4f);
+        Statistics statistics = null;
+        NetworkManager.Instance.GetStatistics(Credentials.Instance.DisplayName, (name, s) => statistics = s);
+        Host.RunUntil(() => statistics != null);
+        Host.Quit();
+        return statistics.NoLoses.ToString();
+    }
+
+    [Fact]
+    public void TheLoserEndsTheMatchOnceWhenTheWinnerLeavesAfterReachingTheArtefact()
+    {
+        Match match = Meet("OnlineMatchTests", "Loser");
+        LevelScene.Tap(LevelScene.Front(6, 0, 0));
+        Assert.True(Host.RunUntil(() => !match.LocalPlayerTurn, 30f));
+        Assert.True(Host.RunUntil(() => match.LocalPlayerTurn, 30f));
+        // At Unity's pace, so that the loser's end of the match is over before the winner leaves.
+        Host.SleepPerFrameMs = 33;
+        LevelScene.Tap(LevelScene.Front(8, 0, 0));
+        Assert.True(Host.RunUntil(() => GameObject.Find("EndOfMatchDialog") != null, 30f));
+        Assert.Equal("1", _peer.Join());
     }
 
     [Fact]

@@ -465,7 +465,8 @@ namespace GamePlay
 
     void OnLeftGroup(string userLogin, string groupAddress)
     {
-      EndMatch(MatchStatusEnum.LOSE, null, 3);
+      if (_isMatchAvailable)
+        EndMatch(MatchStatusEnum.LOSE, null, 3);
     }
 
     public void EndMatch(MatchStatusEnum matchResult, Artefact artefact, float afterSeconds = 3)
