@@ -60,7 +60,7 @@ public class PlayerInfoTests : ScreenTestHost
     }
 
     [Fact]
-    public void CharacterIsBoughtWithCoinsAndBecomesActive()
+    public void CharacterIsBoughtWithCoinsAndBecomesActiveAndTheCarouselAnswersAgain()
     {
         LogInAsNewPlayer();
         Wait(done => UnitNetworkController.AddCoins(1500, (err, data) => done()));
@@ -80,6 +80,9 @@ public class PlayerInfoTests : ScreenTestHost
             Assert.Equal(new[] { 0, 1 }, profile.Units);
             Assert.Equal(1, profile.ActiveUnit);
         }
+        Find("SwipeArea").SendMessage("OnDrag", new Vector2(-100f, 0f));
+        Host.Seconds(0.5f);
+        Assert.Equal("Dwayne", screen.CharacterFrame.CharacterData.Name);
     }
 
     [Fact]

@@ -607,6 +607,7 @@ namespace PlayerInfo
 				}
 				if (_unlockDialog != null)
 					_unlockDialog.Visible = false;
+				Globals.Instance.UILocked = false;
 				Universal.NGUI.LoadingIndicator.Instance().SetHiddenDelayed(1);
 			});
 
