@@ -102,6 +102,18 @@ public class PlayerInfoTests : ScreenTestHost
     }
 
     [Fact]
+    public void TheUnlockDialogOpensAgainAfterItWasClosed()
+    {
+        LogInAsNewPlayer();
+        SwipeToLayla(OpenScreen());
+        Click("UnlockDialog/Close");
+        Host.Seconds(1f);
+        Click("CharacterFrame/Lock");
+        Assert.True(Find("UnlockDialog").activeSelf);
+        Assert.Equal("2000", Find("UnlockDialog/CoinsUnlock/Price").GetComponent<UILabel>().text);
+    }
+
+    [Fact]
     public void RestoreOfPurchasesEndsFalseWithAnErrorAndTheConnectionBack()
     {
         LogInAsNewPlayer();

@@ -577,13 +577,13 @@ namespace PlayerInfo
 			{
 				if (_unlockDialog == null)
 					_unlockDialog = new UnlockDialog("UnlockDialog");
+				_unlockDialog.Visible = true;
 				_unlockDialog.CloseButton.onClick.Add(new EventDelegate(OnDialogCloseTapped));
 				_unlockDialog.CoinsUnlockButton.onClick.Add(new EventDelegate(OnCoinsUnlockTapped));
 				_unlockDialog.CoinsUnlockButton.GetComponentInChildren<UILabel>().text = CharacterFrame.CharacterData.CoinsPrice.ToString();
 				_unlockDialog.UsdUnlockButton.GetComponentInChildren<UILabel>().text = ItemsCollectionUtils.GetIapItem(CharacterFrame.CharacterData.IapItemID).RealCurrencyPrice.ToString();
 				_unlockDialog.UsdUnlockButton.onClick.Add(new EventDelegate(OnUsdUnlockTapped));
 				_unlockDialog.Text.text = Localization.Get("unlock-dialog.text").FixRtl();
-				_unlockDialog.Visible = true;
 				if (PlayerProfile.Current.Coins < CharacterFrame.CharacterData.CoinsPrice)
 				{
 					_unlockDialog.CoinsUnlockButton.GetComponent<BoxCollider>().enabled = false;
