@@ -3,6 +3,7 @@ using LeopotamGroup.Network;
 using PlayerInfo;
 using Player;
 using Shop;
+using Soomla.Store;
 using TiledObjects.MovingObjects;
 using UnityEngine;
 using Xunit;
@@ -83,6 +84,18 @@ public class PlayerInfoTests : ScreenTestHost
         Find("SwipeArea").SendMessage("OnDrag", new Vector2(-100f, 0f));
         Host.Seconds(0.5f);
         Assert.Equal("Dwayne", screen.CharacterFrame.CharacterData.Name);
+    }
+
+    [Fact]
+    public void CharacterPaidInTheStoreIsAddedOnce()
+    {
+        LogInAsNewPlayer();
+        PlayerInfoManager screen = OpenScreen();
+        SwipeToLayla(screen);
+        StoreInventory.PayNextPurchase("unlock_layla");
+        Click("UnlockDialog/UsdUnlock");
+        Assert.True(Host.RunUntil(() => !screen.CharacterFrame.IsLocked, 10f));
+        Assert.Equal(new[] { 0, 1 }, PlayerProfile.Current.Units);
     }
 
     [Fact]

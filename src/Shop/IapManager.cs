@@ -217,7 +217,6 @@ namespace Shop
                     {
                         if (string.IsNullOrEmpty(err))
  						{
-							PlayerProfile.Current.Units.Add(unitID);
                             StoreInventory.TakeItem(unitIapItemID, 1);
                          	LoadingIndicator.Instance().Visible = false;
                             OnDone(true);
