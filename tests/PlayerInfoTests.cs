@@ -3,6 +3,7 @@ using LeopotamGroup.Network;
 using PlayerInfo;
 using Player;
 using Shop;
+using Soomla.Store;
 using TiledObjects.MovingObjects;
 using UnityEngine;
 using Xunit;
@@ -60,7 +61,7 @@ public class PlayerInfoTests : ScreenTestHost
     }
 
     [Fact]
-    public void CharacterIsBoughtWithCoinsAndBecomesActive()
+    public void CharacterIsBoughtWithCoinsAndBecomesActiveAndTheCarouselAnswersAgain()
     {
         LogInAsNewPlayer();
         Wait(done => UnitNetworkController.AddCoins(1500, (err, data) => done()));
@@ -80,6 +81,21 @@ public class PlayerInfoTests : ScreenTestHost
             Assert.Equal(new[] { 0, 1 }, profile.Units);
             Assert.Equal(1, profile.ActiveUnit);
         }
+        Find("SwipeArea").SendMessage("OnDrag", new Vector2(-100f, 0f));
+        Host.Seconds(0.5f);
+        Assert.Equal("Dwayne", screen.CharacterFrame.CharacterData.Name);
+    }
+
+    [Fact]
+    public void CharacterPaidInTheStoreIsAddedOnce()
+    {
+        LogInAsNewPlayer();
+        PlayerInfoManager screen = OpenScreen();
+        SwipeToLayla(screen);
+        StoreInventory.PayNextPurchase("unlock_layla");
+        Click("UnlockDialog/UsdUnlock");
+        Assert.True(Host.RunUntil(() => !screen.CharacterFrame.IsLocked, 10f));
+        Assert.Equal(new[] { 0, 1 }, PlayerProfile.Current.Units);
     }
 
     [Fact]
@@ -96,6 +112,18 @@ public class PlayerInfoTests : ScreenTestHost
         Assert.True(Find("UnlockDialog").activeSelf);
         Assert.Equal(800, RequestProfile().Coins);
         Assert.Equal(new[] { 0 }, PlayerProfile.Current.Units);
+    }
+
+    [Fact]
+    public void TheUnlockDialogOpensAgainAfterItWasClosed()
+    {
+        LogInAsNewPlayer();
+        SwipeToLayla(OpenScreen());
+        Click("UnlockDialog/Close");
+        Host.Seconds(1f);
+        Click("CharacterFrame/Lock");
+        Assert.True(Find("UnlockDialog").activeSelf);
+        Assert.Equal("2000", Find("UnlockDialog/CoinsUnlock/Price").GetComponent<UILabel>().text);
     }
 
     [Fact]
