@@ -1,4 +1,5 @@
 using GamePlay;
+using TiledObjects.MovingObjects.Controllers;
 using UnityEngine;
 using LeopotamGroup.Network;
 using Universal.Common;

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using GamePlay;
 using TiledObjects.MovingObjects;
+using TiledObjects.MovingObjects.Controllers;
 using UnityEngine;
 using Common;
 using LeopotamGroup.Network;

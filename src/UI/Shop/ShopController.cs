@@ -1,6 +1,7 @@
 using Common;
 using UnityEngine;
 using TiledObjects.MovingObjects;
+using TiledObjects.MovingObjects.Controllers;
 using LeopotamGroup.Network;
 using Universal.Analytics;
 using Universal.FX;

@@ -1,3 +1,4 @@
+using TiledObjects.MovingObjects.Controllers;
 using Universal.Analytics;
 using Universal.Patterns;
 using Universal.Sfx;

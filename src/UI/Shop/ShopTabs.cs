@@ -1,3 +1,4 @@
+using TiledObjects.MovingObjects.Controllers;
 using Universal.Sfx;
 using UnityEngine;
 using Universal.Common;
