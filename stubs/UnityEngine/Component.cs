@@ -101,8 +101,6 @@ namespace UnityEngine
         }
 
         internal void SetEnabledRaw(bool value) { _enabled = value; }
-
-        public bool isActiveAndEnabled { get { return _enabled && gameObject.IsLive; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -167,7 +165,5 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) { Host.CancelInvoke(this, methodName); }
 
         public bool IsInvoking(string methodName) { return Host.IsInvoking(this, methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

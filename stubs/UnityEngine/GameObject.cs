@@ -145,10 +145,5 @@ namespace UnityEngine
         {
             return Host.LiveObjects().FirstOrDefault(go => go.tag == tag);
         }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return Host.LiveObjects().Where(go => go.tag == tag).ToArray();
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Input: the host sets the keys and the mouse before a frame.
+// Stand-in for Unity's UnityEngine.Input: the host sets the mouse before a frame; no key is pressed here.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -21,12 +21,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
 
         public static bool GetKeyUp(KeyCode key) { return _up.Contains(key); }
-
-        public static void PressKey(KeyCode key)
-        {
-            _down.Add(key);
-            _up.Add(key);
-        }
 
         internal static void EndFrame()
         {

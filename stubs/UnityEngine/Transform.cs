@@ -122,8 +122,6 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
 
-        public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
-
         public Vector3 TransformVector(Vector3 vector)
         {
             Vector3 v = _localRotation * Vector3.Scale(_localScale, vector);
@@ -152,14 +150,6 @@ namespace UnityEngine
                 current = next;
             }
             return current;
-        }
-
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t._parent)
-                if (t == other)
-                    return true;
-            return false;
         }
     }
 }

@@ -96,13 +96,6 @@ namespace UnityEngine
         public Vector3 min { get { return center - extents; } }
         public Vector3 max { get { return center + extents; } }
 
-        public void Encapsulate(Bounds other)
-        {
-            Vector3 lo = Vector3.Min(min, other.min), hi = Vector3.Max(max, other.max);
-            center = (lo + hi) * 0.5f;
-            size = hi - lo;
-        }
-
         public bool Intersects(Bounds other)
         {
             Vector3 a0 = min, a1 = max, b0 = other.min, b1 = other.max;
