@@ -1,6 +1,8 @@
+using System.IO;
 using System.Linq;
 using Data;
 using LeopotamGroup.Network;
+using Misc;
 using Shop;
 using Soomla.Store;
 using TiledObjects.MovingObjects;
@@ -86,6 +88,23 @@ public class ShopTests : ScreenTestHost
         Assert.True(Host.RunUntil(() => ShopTabs.Current.IsIapScreenVisible(), 10f));
         Assert.Equal(2, RequestProfile().NewSlots);
         Assert.Equal(400, PlayerProfile.Current.Coins);
+    }
+
+    [Fact]
+    public void PreviewedPowerupsVideoPlaysFullScreen()
+    {
+        LogInWithoutPowerups();
+        OpenPowerupsTab();
+        Click("NewSlot");
+        Host.Frame();
+        var log = new StringWriter();
+        Debug.Output = log;
+        Click("PlayVideoButton");
+        Debug.Output = System.Console.Out;
+        Assert.True(YoutubeManager.Instance.IsVideoPlaying);
+        Assert.Contains("Full-screen movie: https://www.youtube.com/watch?v=&resolution=360", log.ToString());
+        Host.Frame();
+        Assert.False(YoutubeManager.Instance.IsVideoPlaying);
     }
 
     [Fact]

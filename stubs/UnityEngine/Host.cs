@@ -112,10 +112,13 @@ namespace UnityEngine
             Reset();
         }
 
+        // Objects made by others' OnDestroy go too, else a singleton made then would outlive the run.
         static void DestroyAll()
         {
-            foreach (GameObject go in _objects.Where(o => o.transform.parent == null && !o.IsDestroyed).ToList())
-                DestroyNow(go);
+            List<GameObject> roots;
+            while ((roots = _objects.Where(o => o.transform.parent == null && !o.IsDestroyed).ToList()).Count > 0)
+                foreach (GameObject go in roots)
+                    DestroyNow(go);
         }
 
         public static void Reset()

@@ -1,4 +1,4 @@
-// Stand-in for the YoutubeExtractor plug-in's DownloadUrlResolver: there is no YouTube here, so it finds no streams.
+// Stand-in for the YoutubeExtractor plug-in's DownloadUrlResolver: there is no YouTube here, so a video's streams are its usual resolutions, each at an address made from the video's.
 using System.Collections.Generic;
 
 namespace YoutubeExtractor
@@ -7,7 +7,8 @@ namespace YoutubeExtractor
     {
         public static IEnumerable<VideoInfo> GetDownloadUrls(string videoUrl)
         {
-            return new VideoInfo[0];
+            foreach (int resolution in new[] { 144, 240, 360, 480, 720, 1080 })
+                yield return new VideoInfo { Resolution = resolution, DownloadUrl = videoUrl + "&resolution=" + resolution };
         }
     }
 }
