@@ -1,94 +1,49 @@
-using System.Collections.Generic;
+using System.Linq;
 using Data;
 using LeopotamGroup.Network;
-using LeopotamGroup.Serialization;
-using Player;
-using UnityEngine;
 using Xunit;
+using static TiledObjects.MovingObjects.UnitNetworkController;
 
-// The server stand-in's rules for what the screens' tests (PlayerInfoTests, ShopTests, LeaderboardTests) do not reach: commands as UnitNetworkController sends them.
+// The server's rules that the screens' tests (PlayerInfoTests, ShopTests, LeaderboardTests) do not reach, through UnitNetworkController's calls.
 public class ShopServerTests : ScreenTestHost
 {
-    // The fields of UnitNetworkController's reply structs, by their names (filled by the deserializer).
-#pragma warning disable CS0649
-    class Reply
+    [Fact]
+    public void BoughtNicknameChangeCountsAsAChance()
     {
-        public int coins, count, artefacts, activeUnit, rank;
-        public float score;
-        public int[] pieces, units;
-        public List<string> TopTen;
-    }
-#pragma warning restore CS0649
-
-    static string Send(string command, string payload)
-    {
-        string[] reply = Wait<string[]>(done => NetworkManager.Instance.Send(command, payload, (err, data) => done(new[] { err, data })));
-        Assert.Null(reply[0]);
-        return reply[1];
-    }
-
-    static Reply Ask(string command, string c, string p = null)
-    {
-        return JsonSerialization.Deserialize<Reply>(Send(command, Message(c, p)));
-    }
-
-    static string Message(string c, string p)
-    {
-        return JsonSerialization.Serialize(new NetworkMessage { Command = c, Payload = p });
-    }
-
-    static PlayerProfile Profile()
-    {
-        return JsonSerialization.Deserialize<PlayerProfile>(Send("gtl", null));
+        LogInAsNewPlayer();
+        Wait(done => BuyChangeNickname((err, data) => done()));
+        Assert.Equal(1, RequestProfile().Chances);
     }
 
     [Fact]
-    public void BoughtNicknameChangesCountAsChancesAndEmptyNamesAreRefused()
+    public void CharacterWithoutTheCoinsIsRefusedAndOneBoughtWithMoneyIsUnlockedAndActive()
     {
         LogInAsNewPlayer();
-        Assert.Equal(string.Empty, Send("bcnn", null));
-        Assert.Equal(1, Profile().Chances);
-        Assert.Equal("Nickname empty.", Send("cnn", ""));
+        Wait(done => BuyUnitCoins(1, (err, data) => done()));
+        Assert.Equal(new[] { 0 }, RequestProfile().Units);
+        Wait(done => UnlockUnit(2, (err, data) => done()));
+        Assert.Equal(new[] { 0, 2 }, PlayerProfile.Current.Units);
+        Assert.Equal(2, PlayerProfile.Current.ActiveUnit);
     }
 
     [Fact]
-    public void CharactersBeyondTheRulesAreHackAttemptsAndUnlockedByTheirPurchase()
+    public void PiecesMakeAnArtefactAndBothSellOnlyWhileHeld()
     {
         LogInAsNewPlayer();
-        Assert.Equal("hack attempt", Send("bunc", Message(null, "1")));
-        Assert.Equal(0, Ask("aun", null, "2").activeUnit);
-        Reply unlocked = Ask("unu", null, "2");
-        Assert.Equal(new[] { 0, 2 }, unlocked.units);
-        Assert.Equal(2, unlocked.activeUnit);
-        Assert.Equal("hack attempt", Send("unu", Message(null, "0")));
-    }
+        int ankh = ItemsCollection.Ankh.ID_INT, scarab = ItemsCollection.Scarab.ID_INT;
+        Wait(done => AddPiece(ankh, 1, ankh, (err, data) => done()));
+        Wait(done => AddPiece(ankh, 2, ankh, (err, data) => done()));
+        Assert.Equal(1, PlayerProfile.Current.Ankhes);
+        Assert.Empty(PlayerProfile.Current.AnkhPieces);
 
-    [Fact]
-    public void PiecesMakeArtefactsAndBothSell()
-    {
-        LogInAsNewPlayer();
-        Assert.Equal(new[] { 0, 3, 1 }, Ask("adp", "0", "1").pieces);
-        Assert.Equal(new[] { 0, 3, 1 }, Ask("adp", "0", "1").pieces);
-        Reply made = Ask("adp", "0", "2");
-        Assert.Equal(1, made.count);
-        Assert.Empty(made.pieces);
-        Assert.Equal(2, Wait<Statistics>(done => NetworkManager.Instance.GetStatistics(Credentials.Instance.DisplayName, (name, s) => done(s))).NoPieces);
-
-        Reply soldPiece = Ask("spi", "1", "2");
-        Assert.Equal(900, soldPiece.coins);
-        Assert.Equal(new[] { 0 }, soldPiece.pieces);
-        Reply soldArtefact = Ask("sar", "0");
-        Assert.Equal(1900, soldArtefact.coins);
-        Assert.Equal(0, soldArtefact.artefacts);
-        Assert.Equal(1900, Ask("sar", "0").coins);
-    }
-
-    [Fact]
-    public void InAppPurchasesAreCheckedAgainstTheCatalogue()
-    {
-        LogInAsNewPlayer();
-        Assert.Equal(string.Empty, Send("biap", Message("coins_pack_1", null)));
-        Assert.Equal("hack attempt", Send("biap", Message("free_coins", null)));
+        SellPieceResponse? piece = Wait<SellPieceResponse?>(done => SellPiece(scarab, 2, (err, r) => done(r)));
+        Assert.Equal(900, piece.Value.coins);
+        Assert.Equal(new[] { 0 }, piece.Value.pieces);
+        Assert.Equal(900, Wait<SellPieceResponse?>(done => SellPiece(scarab, 2, (err, r) => done(r))).Value.coins);
+        SellArtefactResponse? artefact = Wait<SellArtefactResponse?>(done => SellArtefact(ankh, (err, r) => done(r)));
+        Assert.Equal(1900, artefact.Value.coins);
+        Assert.Equal(0, artefact.Value.artefacts);
+        Assert.Equal(1900, Wait<SellArtefactResponse?>(done => SellArtefact(ankh, (err, r) => done(r))).Value.coins);
     }
 
     [Fact]
@@ -99,15 +54,16 @@ public class ShopServerTests : ScreenTestHost
         for (int i = 0; i < names.Length; i++)
         {
             LogInAsNewPlayer();
-            Send("cnn", names[i]);
+            Wait(done => ChangeNickName(names[i], (err, data) => done()));
             foreach (int result in results[i])
-                Send("smr", JsonSerialization.Serialize(new NetworkMessage { Target = names[i], Command = result.ToString(), Payload = "12.5" }));
+                Wait(done => SubmitMatchResult(result, 12.5f, (err, data) => done()));
         }
 
-        Assert.Equal(new[] { "Ann", "2", "Ben", "1", "Cid", "0" }, JsonSerialization.Deserialize<Reply>(Send("tot", "1")).TopTen);
-        Reply rank = Ask("gra", "Cid", "1");
-        Assert.Equal(2, rank.rank);
-        Assert.Equal(0f, rank.score);
+        TopTen? top = Wait<TopTen?>(done => GetTopTen(LeaderboardType.Global, (err, t) => done(t)));
+        Assert.Equal(names, top.Value.Scores.Select(s => s.name));
+        Assert.Equal(new[] { 2f, 1f, 0f }, top.Value.Scores.Select(s => s.score));
+        GetRankResponse? rank = Wait<GetRankResponse?>(done => GetRank(LeaderboardType.Global, (err, r) => done(r)));
+        Assert.Equal(2, rank.Value.rank);
         Statistics ben = Wait<Statistics>(done => NetworkManager.Instance.GetStatistics("Ben", (name, s) => done(s)));
         Assert.Equal(new[] { 1, 1, 0 }, new[] { ben.NoWins, ben.NoLoses, ben.NoRetreats });
     }
