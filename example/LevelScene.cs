@@ -15,11 +15,12 @@ using Universal.Animation;
 
 // The host's part for a level: the objects a level's scene holds, built with the game's LevelBuilder API, the prefabs a match loads, and the taps Unity would deliver.
 // Tiles (x, y, z): a lower floor (y 0, z 0) from x 2 to 13 with a vase at 5, the artefact at 8 and a lever at 13 that brings the platform at 16 over the gap to 17 and 18 (metal);
-// a stairs at 1 up to a landing at 0; a ladder at 4 (z 1) up to the upper floor (y 3, z 1) from 3 to 7 with a block at 6; a ledge (y 1, z 1) at 9; spawn points at 3 and 12.
+// a stairs at 1 up to a landing at 0 and a mirrored one at 19 up from 18 to a landing at 20; a ladder at 4 (z 1) up to the upper floor (y 3, z 1) from 3 to 7 with a block at 6;
+// a ledge (y 1, z 1) at 9; spawn points at 3 and 12; an empty "Fences" layer.
 public static class LevelScene
 {
     public const string UnitIdle = "Base.Idle.cowboy@idle";
-    public static readonly string[] Layers = { "Platforms", "Ladders", "Stairs", "Props", "Blocks", "Towers" };
+    public static readonly string[] Layers = { "Platforms", "Ladders", "Stairs", "Props", "Blocks", "Towers", "Fences" };
 
     public static void RegisterPrefabs()
     {
@@ -40,11 +41,18 @@ public static class LevelScene
         }
         foreach (string effect in new[] { "Coin", "SuperPill", "ExplosionWood", "ExplosionBricks" })
             Host.Register(effect, Host.NewPrefab(effect));
+        foreach (string icon in new[] { "TNT", "Trampoline", "Slime", "Superpil", "Matches", "Whip", "Jump", "Climb" })
+        {
+            GameObject prefab = Host.NewPrefab(icon + "PowerUp");
+            prefab.AddComponent<UIButton>();
+            prefab.AddComponent<UIDragScrollView>();
+            Host.Register("PowerUpsIcons/" + prefab.name, prefab);
+        }
 
         GameObject tnt = Host.NewPrefab("TNT");
         Trigger(tnt, 0.5f);
         GameObject model = Child(tnt, "Model");
-        model.AddComponent<MeshRenderer>();
+        Child(model, "Mesh").AddComponent<MeshRenderer>();
         model.AddComponent<SpinBehaviour>().enabled = false;
         tnt.AddComponent<TNT>();
         Host.Register("TNT", tnt);
@@ -125,10 +133,9 @@ public static class LevelScene
         Tiled<TiledObject>(layers["Ladders"], "Ladder", Tags.LadderWood, 4, 1, 1);
         Tiled<TiledObject>(layers["Ladders"], "Ladder", Tags.LadderTopWood, 4, 2, 1);
 
-        TiledObject stairs = Tiled<TiledObject>(layers["Stairs"], "Stairs1m", Tags.StairsStone1m, 1, 0, 0);
-        BoxCollider steps = Child(stairs.gameObject, "Steps").AddComponent<BoxCollider>();
-        steps.center = Vector3.down * 0.25f;
-        steps.size = new Vector3(1f, 0.5f, 1f);
+        Stairs(layers["Stairs"], 1);
+        Stairs(layers["Stairs"], 19).transform.localScale = new Vector3(-1f, 1f, 1f);
+        Tiled<TiledObject>(layers["Platforms"], "Platform", Tags.PlatformStone1m1m, 20, 1, 0);
 
         Tiled<TiledObject>(layers["Blocks"], "Block", Tags.BlockStone, 6, 3, 1);
 
@@ -206,9 +213,20 @@ public static class LevelScene
         Child(root, "PowerUpsButton").AddComponent<UIButton>();
         GameObject bar = Child(root, "PowerUpsBar");
         Child(bar, "Wrapper").AddComponent<UIWrapContent>();
-        Child(bar, "PowerUpsBarGhost").AddComponent<UIWidget>();
+        GameObject ghost = Child(bar, "PowerUpsBarGhost");
+        ghost.AddComponent<UIWidget>();
+        ghost.AddComponent<UIDragScrollView>();
         bar.AddComponent<UIWidget>();
         bar.AddComponent<PowerUpsBar>();
+    }
+
+    static TiledObject Stairs(Layer layer, int x)
+    {
+        TiledObject stairs = Tiled<TiledObject>(layer, "Stairs1m", Tags.StairsStone1m, x, 0, 0);
+        BoxCollider steps = Child(stairs.gameObject, "Steps").AddComponent<BoxCollider>();
+        steps.center = Vector3.down * 0.25f;
+        steps.size = new Vector3(1f, 0.5f, 1f);
+        return stairs;
     }
 
     static GameObject SpawnPoint(Layer layer, int x)

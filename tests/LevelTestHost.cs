@@ -1,3 +1,4 @@
+using BattleScene;
 using GamePlay;
 using LeopotamGroup.Network;
 using TiledObjects.MovingObjects;
@@ -12,10 +13,11 @@ public abstract class LevelTestHost : TestHost
         LevelScene.RegisterPrefabs();
     }
 
-    // No match was made: MatchController starts an offline one.
-    protected static Unit StartOffline()
+    // No match was made: MatchController starts an offline one, with the unit the scene asks for (2 is Brutal).
+    protected static Unit StartOffline(int unit = 0)
     {
         LevelScene.Build();
+        Object.FindObjectOfType<MatchController>().DesiredUnitIndex = unit;
         Host.Frames(3);
         return Game.Instance.ActiveUnit;
     }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using Data;
 using TiledObjects;
 using TiledObjects.MovingObjects;
 using UI.BattleScene;
@@ -22,6 +24,7 @@ public class PowerUpTests : LevelTestHost
         Vector3[] spots = PlaceHolders().Cast<Transform>().Select(t => t.position).ToArray();
         Assert.Contains(new Vector3(6.5f, 4.5f, 1.5f), spots);
         Assert.Contains(new Vector3(17.5f, 0.5f, 0.5f), spots);
+        Assert.Contains(new Vector3(19.5f, 1f, 0.5f), spots);
         Assert.DoesNotContain(new Vector3(18.5f, 0.5f, 0.5f), spots);
         Assert.DoesNotContain(new Vector3(3.5f, 0.5f, 0.5f), spots);
 
@@ -42,6 +45,8 @@ public class PowerUpTests : LevelTestHost
     [Fact]
     public void SuperPillDoublesTheMovesOfTheTurn()
     {
+        // The pill is the last power-up: the unit's whip is left alone in the bar, which stops scrolling (its ghost is the last to stop).
+        PlayerProfile.CreateOfflineMatchInstance().EquippedPowerups = new List<int> { ItemsCollection.Superpil.ID_INT };
         Unit unit = StartOffline();
         // Six moves to the right would reach the artefact and end the match.
         Object.Destroy(GamePlay.Game.Instance.CurrentLevel.Artefact.gameObject);
@@ -50,6 +55,7 @@ public class PowerUpTests : LevelTestHost
         Host.Frame();
         Assert.Equal(6, unit.TurnMoves);
         Assert.Null(GameObject.Find("SuperpilPowerUp"));
+        Assert.False(GameObject.Find("PowerUpsBarGhost").GetComponent<UIDragScrollView>().enabled);
         LevelScene.Tap(LevelScene.Front(12, 0, 0));
         Assert.Equal(6, PathViewer.Instance.Balls.Count(b => b.name == "GreenBall"));
         Vector3 sixth = unit.PathFinder.Path[5].Point + Vector3.down * 0.5f;

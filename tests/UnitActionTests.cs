@@ -16,9 +16,9 @@ public class UnitActionTests : LevelTestHost
     }
 
     [Fact]
-    public void UnitClimbsOntoALedgeOneTileUp()
+    public void UnitClimbsOntoALedgeOneTileUpAndBrutalWithHisClimbOntoAFloorThreeUp()
     {
-        Unit unit = StartOffline();
+        Unit unit = StartOffline(2);
         unit.transform.position = new Vector3(9.5f, 0f, 0.75f);
         List<MovingObject.States> states = Record(unit);
         TapAndWalk(unit, LevelScene.Front(9, 1, 1));
@@ -27,6 +27,12 @@ public class UnitActionTests : LevelTestHost
         // The idle clip's start puts a unit the climb left off the grid onto its target.
         LevelScene.Clip(unit, "OnAnimationStart");
         Assert.Equal(new Vector3(9.5f, 1f, 1.25f), unit.transform.position);
+
+        unit.transform.position = new Vector3(6.5f, 0f, 0.75f);
+        TapAndWalk(unit, LevelScene.Front(7, 0, 0));
+        LevelScene.Click("PowerUpsButton");
+        LevelScene.Click("ClimbPowerUp");
+        Assert.Equal(MovingObject.States.Climb, unit.Fsm.CurrentState.StateID);
     }
 
     [Fact]
