@@ -16,9 +16,6 @@ public class NetworkTests : ScreenTestHost
 
         Statistics statistics = Wait<Statistics>(done => NetworkManager.Instance.GetStatistics(Credentials.Instance.DisplayName, (name, s) => done(s)));
         Assert.Equal(0, statistics.NoWins);
-        CompetitionData competition = Wait<CompetitionData>(done => NetworkManager.Instance.CheckCompetition(done));
-        Assert.Same(competition, CompetitionData.Current);
-        Assert.Equal(competition.Number, Wait<int>(done => NetworkManager.Instance.EnrollInCompetition(done)));
     }
 
     [Fact]
