@@ -2,6 +2,8 @@ using BattleScene;
 using Data;
 using LeopotamGroup.Network;
 using MainScreen;
+using System.Net;
+using System.Net.Sockets;
 using Player;
 using UI.MainScreen;
 using UnityEngine;
@@ -43,27 +45,38 @@ public class MainScreenTests : TestHost
     [Fact]
     public void WifiIconBlinksWhileCheckingThenShowsWhetherTheServerAnswers()
     {
-        WifiIcon wifi = NewWifiIcon(_entryPoint);
-        UISprite sprite = wifi.GetComponent<UISprite>();
-        Host.Frame();
-        Assert.Equal(WifiIcon.Status.Connecting, wifi.WifiStatus);
-        float alpha = sprite.alpha;
-        Host.Frame();
-        Assert.NotEqual(alpha, sprite.alpha);
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        try
+        {
+            WifiIcon wifi = NewWifiIcon("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
+            UISprite sprite = wifi.GetComponent<UISprite>();
+            Host.Frame();
+            Assert.Equal(WifiIcon.Status.Connecting, wifi.WifiStatus);
+            float alpha = sprite.alpha;
+            Host.Frame();
+            Assert.NotEqual(alpha, sprite.alpha);
 
-        Assert.True(Host.RunUntil(() => wifi.WifiStatus != WifiIcon.Status.Connecting, 10f));
-        Assert.Equal(WifiIcon.Status.WifiFound, wifi.WifiStatus);
-        Assert.False(wifi.NoWifiIcon.gameObject.activeSelf);
-        Assert.False(wifi.GetComponent<TweenAlpha>().enabled);
-        Assert.Equal(0.7f, sprite.alpha);
+            wifi.MasterAddress = _entryPoint;
+            wifi.CheckConnection();
+            Assert.True(Host.RunUntil(() => wifi.WifiStatus != WifiIcon.Status.Connecting, 10f));
+            Assert.Equal(WifiIcon.Status.WifiFound, wifi.WifiStatus);
+            Assert.False(wifi.NoWifiIcon.gameObject.activeSelf);
+            Assert.False(wifi.GetComponent<TweenAlpha>().enabled);
+            Assert.Equal(0.7f, sprite.alpha);
 
-        wifi.MasterAddress = Unreachable;
-        wifi.CheckConnection();
-        Assert.True(wifi.GetComponent<TweenAlpha>().enabled);
-        Assert.True(Host.RunUntil(() => wifi.WifiStatus != WifiIcon.Status.Connecting, 10f));
-        Assert.Equal(WifiIcon.Status.NoWifi, wifi.WifiStatus);
-        Assert.True(wifi.NoWifiIcon.gameObject.activeSelf);
-        Assert.Equal(0.7f, sprite.alpha);
+            wifi.MasterAddress = Unreachable;
+            wifi.CheckConnection();
+            Assert.True(wifi.GetComponent<TweenAlpha>().enabled);
+            Assert.True(Host.RunUntil(() => wifi.WifiStatus != WifiIcon.Status.Connecting, 10f));
+            Assert.Equal(WifiIcon.Status.NoWifi, wifi.WifiStatus);
+            Assert.True(wifi.NoWifiIcon.gameObject.activeSelf);
+            Assert.Equal(0.7f, sprite.alpha);
+        }
+        finally
+        {
+            silent.Stop();
+        }
     }
 
     [Fact]
