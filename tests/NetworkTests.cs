@@ -36,6 +36,24 @@ public class NetworkTests : ScreenTestHost
     }
 
     [Fact]
+    public void ASecondConnectWhileTheFirstIsOpeningIsRefusedAndTheFirstConnects()
+    {
+        LogInAsNewPlayer();
+        string url = Wait<string>(done => NetworkManager.Instance.RequestEntryPoint(EntryPoint, (err, data) => done(data)));
+        NetworkManager.Instance.Disconnect();
+        Host.Frame();
+
+        string first = "none", second = null;
+        NetworkManager.Instance.Connect(url, Credentials.Instance.UserName, Credentials.Instance.Password, (err, data) => first = err);
+        NetworkManager.Instance.Connect(url, Credentials.Instance.UserName, Credentials.Instance.Password, (err, data) => second = err);
+        Assert.True(Host.RunUntil(() => first != "none", 10f));
+
+        Assert.Null(first);
+        Assert.NotNull(second);
+        Assert.True(NetworkManager.Instance.IsConnected);
+    }
+
+    [Fact]
     public void PendingCallbacksFailWithTheReasonWhenTheConnectionIsLost()
     {
         LogInAsNewPlayer();

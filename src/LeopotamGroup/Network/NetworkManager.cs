@@ -161,7 +161,7 @@ namespace LeopotamGroup.Network {
 	    }
         
         public void Connect(string address, string login = null, string password = null, CallbackHandler cb = null) {
-		    if (IsConnected) {
+		    if (IsConnected || (_ws != null && _ws.ReadyState == WebSocketState.Connecting)) {
 			    if (cb != null) {
 				    cb("Already connected", null);
 			    }
