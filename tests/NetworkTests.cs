@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using Data;
 using LeopotamGroup.Network;
 using LeopotamGroup.Serialization;
@@ -51,6 +52,43 @@ public class NetworkTests : ScreenTestHost
         Assert.Null(first);
         Assert.NotNull(second);
         Assert.True(NetworkManager.Instance.IsConnected);
+    }
+
+    [Fact]
+    public void AnObjectsStateReachesTheGroupWithoutTheBytesOfAnEarlierLongerOne()
+    {
+        string login = LogInAsNewPlayer();
+        var joined = new List<string>();
+        NetworkManager.Instance.OnJoinedGroupEvent += (user, group) => joined.Add(user);
+        NetworkManager.Instance.JoinToGroup("room");
+        Assert.True(Host.RunUntil(() => joined.Contains(login), 10f));
+        Peer peer = new Peer("NetworkTests", "ReceiveStates", EntryPoint, Path.Combine(Host.DataPath, "peer"));
+        Assert.True(Host.RunUntil(() => joined.Count == 2, 20f));
+
+        int sent = 0;
+        NetworkObject unit = new GameObject("Unit").AddComponent<NetworkObject>();
+        unit.OnSendEvent += writer => writer.Write(sent++ == 0 ? "a longer state" : "short");
+        unit.ID = 5;
+        unit.Group = "room";
+        unit.IsOwner = true;
+        Assert.True(Host.RunUntil(() => sent == 2, 10f));
+
+        Assert.Equal("15 6", peer.Join());
+    }
+
+    // The other device in the group: its copy of object 5 notes the length of each state it receives.
+    public static string ReceiveStates(string entryPoint, string dataPath)
+    {
+        Host.DataPath = dataPath;
+        ShopScenes.StartOnMainMenu(entryPoint);
+        var lengths = new List<long>();
+        NetworkObject unit = new GameObject("Unit").AddComponent<NetworkObject>();
+        unit.ID = 5;
+        unit.OnReceiveEvent += reader => lengths.Add(reader.BaseStream.Length);
+        NetworkManager.Instance.JoinToGroup("room");
+        Host.RunUntil(() => lengths.Count == 2, 20f);
+        Host.Quit();
+        return string.Join(" ", lengths);
     }
 
     [Fact]

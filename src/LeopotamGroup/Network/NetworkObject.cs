@@ -76,7 +76,7 @@ namespace LeopotamGroup.Network {
 		    if (IsOwner) {
 			    while (true) {
 				    if (OnSendEvent != null) {
-					    _stream.Position = 0;
+					    _stream.SetLength(0);
 					    OnSendEvent(_writer);
 					    _writer.Flush ();
 					    Send();
@@ -123,7 +123,7 @@ namespace LeopotamGroup.Network {
 				    case "_":
 					    if (OnReceiveEvent != null)
 					    {
-						    _stream.Position = 0;
+						    _stream.SetLength(0);
 						    byte[] bytes = Convert.FromBase64String(msg.Payload);
 						    _stream.Write(bytes, 0, bytes.Length);
 						    _stream.Flush();
