@@ -24,6 +24,8 @@ public class ShopServerTests : ScreenTestHost
         Wait(done => UnlockUnit(2, (err, data) => done()));
         Assert.Equal(new[] { 0, 2 }, PlayerProfile.Current.Units);
         Assert.Equal(2, PlayerProfile.Current.ActiveUnit);
+        Wait(done => UnlockUnits(new[] { 1, 2 }, (err, data) => done()));
+        Assert.Equal(new[] { 0, 2, 1 }, RequestProfile().Units);
     }
 
     [Fact]

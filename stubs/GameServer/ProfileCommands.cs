@@ -82,6 +82,21 @@ namespace GameServer
             return Reply("activeUnit", profile.ActiveUnit, "units", profile.Units);
         }
 
+        // The payload is the units' IDs as a JSON array; those unlocked with money are added.
+        string UnlockUnits(Connection client, string payload)
+        {
+            PlayerProfile profile = client.Account.Profile;
+            foreach (int id in JsonSerialization.Deserialize<int[]>(payload))
+            {
+                UnitItem unit = Array.Find(ItemsCollection.Units, item => item.ID_INT == id);
+                if (unit != null && !string.IsNullOrEmpty(unit.IapItemID) && !profile.Units.Contains(id))
+                {
+                    profile.Units.Add(id);
+                }
+            }
+            return Reply("units", profile.Units);
+        }
+
         string BuyPowerup(Connection client, string payload)
         {
             PlayerProfile profile = client.Account.Profile;

@@ -54,8 +54,7 @@ namespace GameServer
                 { "bunc", BuyUnit },
                 { "aun", ActivateUnit },
                 { "unu", UnlockUnit },
-                // its payload is int[].ToString(), which names no unit
-                { "uluns", (client, payload) => null },
+                { "uluns", UnlockUnits },
                 { "bpu", BuyPowerup },
                 { "eqp", EquipPowerup },
                 { "cpu", ConsumePowerup },

@@ -218,8 +218,10 @@ namespace TiledObjects.MovingObjects
 
         public static void UnlockUnits(int[] unitIDs, CallbackHandler cb)
         {            
-            NetworkManager.Instance.Send("uluns", (unitIDs).ToString(), (string err, string message) =>
+            NetworkManager.Instance.Send("uluns", JsonSerialization.Serialize(unitIDs), (string err, string message) =>
             {
+                if(cb != null)
+                    cb(err, message);
             }
             );
         }
