@@ -4,6 +4,7 @@ using Data;
 using LeopotamGroup.Network;
 using LeopotamGroup.Serialization;
 using Player;
+using TiledObjects.MovingObjects;
 using UnityEngine;
 using Xunit;
 
@@ -105,6 +106,8 @@ public class NetworkTests : ScreenTestHost
         Assert.Equal(NetworkManager.UnknownError, disconnected);
         Assert.Equal(NetworkManager.UnknownError, error);
         Assert.Equal(NetworkManager.DisconnectedError, Wait<string>(done => NetworkManager.Instance.Send("gst", "x", (err, data) => done(err))));
+        Assert.Equal(NetworkManager.DisconnectedError, Wait<string>(done => UnitNetworkController.RequestProfile((err, data) => done(err))));
+        Assert.Equal(NetworkManager.DisconnectedError, Wait<string>(done => UnitNetworkController.BuySlot(1, (err, data) => done(err))));
     }
 
     [Fact]

@@ -134,7 +134,7 @@ namespace TiledObjects.MovingObjects
 					else
                     	Debug.LogError(err);
                     
-					cb(null, null);
+					cb(err, null);
                 }
             );
 		}
@@ -507,7 +507,7 @@ namespace TiledObjects.MovingObjects
                     response = JsonSerialization.Deserialize<PurchaseSlotResponse>(message);
 
                 }
-                else
+                else if (string.IsNullOrEmpty(err))
                     err = message;
 
                 cb(err, response);
