@@ -309,7 +309,7 @@ namespace TiledObjects.MovingObjects
             var msg = new NetworkMessage();
 			msg.Target = Player.Credentials.Instance.DisplayName;
 			msg.Command = winState.ToString();
-			msg.Payload = elapsedSeconds.ToString();
+			msg.Payload = elapsedSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture);
             var msgStr = JsonSerialization.Serialize(msg);
             NetworkManager.Instance.Send("smr", msgStr, (string err, string message) =>
             {
@@ -331,7 +331,7 @@ namespace TiledObjects.MovingObjects
                     topTen.Scores = new List<UserScore>();
 					
 					for (int i = 0; i < info.TopTen.Count; i+=2) {
-						topTen.Scores.Add (new UserScore() {name = info.TopTen[i], score = float.Parse(info.TopTen[i+1])});
+						topTen.Scores.Add (new UserScore() {name = info.TopTen[i], score = float.Parse(info.TopTen[i+1], System.Globalization.CultureInfo.InvariantCulture)});
 					}
 					
 					if(cb != null) {
