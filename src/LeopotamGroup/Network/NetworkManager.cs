@@ -316,6 +316,7 @@ namespace LeopotamGroup.Network {
 			    if (cb != null) {
 				    cb(null, null);
 			    }
+			    return;
 		    }
 
 		    NetworkMessage msg = new NetworkMessage { Command = "leaveGroup", Payload = groupName };
@@ -533,7 +534,7 @@ namespace LeopotamGroup.Network {
 				    CallbackHandler cb = PopCallback (msg.ID.GetValueOrDefault());
 				    if (cb != null) {
 					    cb (null, msg.Payload);
-					    return;
+					    continue;
 				    }
 				    if (!string.IsNullOrEmpty (msg.Command)) {
 					    RaiseEvent (msg.Command, msg.Payload);
@@ -630,7 +631,7 @@ namespace LeopotamGroup.Network {
 					    result(nickname, statistics);
 
 			    }
-			    else
+			    else if (result != null)
 				    result(null, null);
 		    });
 
@@ -649,7 +650,7 @@ namespace LeopotamGroup.Network {
 					    result(cData);
 				    }
 			    }
-			    else
+			    else if (result != null)
 				    result(null);
 		    });
 	    }

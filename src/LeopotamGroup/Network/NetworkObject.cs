@@ -139,8 +139,9 @@ namespace LeopotamGroup.Network {
 					    break;
 			    }
 		    }
-		    catch (Exception)
+		    catch (Exception e)
 		    {
+			    Debug.LogError(e);
 		    }
 	    }
 
