@@ -161,7 +161,7 @@ namespace LeopotamGroup.Network {
 	    }
         
         public void Connect(string address, string login = null, string password = null, CallbackHandler cb = null) {
-		    if (IsConnected) {
+		    if (IsConnected || (_ws != null && _ws.ReadyState == WebSocketState.Connecting)) {
 			    if (cb != null) {
 				    cb("Already connected", null);
 			    }
@@ -316,6 +316,7 @@ namespace LeopotamGroup.Network {
 			    if (cb != null) {
 				    cb(null, null);
 			    }
+			    return;
 		    }
 
 		    NetworkMessage msg = new NetworkMessage { Command = "leaveGroup", Payload = groupName };
@@ -533,7 +534,7 @@ namespace LeopotamGroup.Network {
 				    CallbackHandler cb = PopCallback (msg.ID.GetValueOrDefault());
 				    if (cb != null) {
 					    cb (null, msg.Payload);
-					    return;
+					    continue;
 				    }
 				    if (!string.IsNullOrEmpty (msg.Command)) {
 					    RaiseEvent (msg.Command, msg.Payload);
@@ -630,7 +631,7 @@ namespace LeopotamGroup.Network {
 					    result(nickname, statistics);
 
 			    }
-			    else
+			    else if (result != null)
 				    result(null, null);
 		    });
 
@@ -649,7 +650,7 @@ namespace LeopotamGroup.Network {
 					    result(cData);
 				    }
 			    }
-			    else
+			    else if (result != null)
 				    result(null);
 		    });
 	    }

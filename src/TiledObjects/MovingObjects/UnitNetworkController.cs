@@ -134,7 +134,7 @@ namespace TiledObjects.MovingObjects
 					else
                     	Debug.LogError(err);
                     
-					cb(null, null);
+					cb(err, null);
                 }
             );
 		}
@@ -218,8 +218,10 @@ namespace TiledObjects.MovingObjects
 
         public static void UnlockUnits(int[] unitIDs, CallbackHandler cb)
         {            
-            NetworkManager.Instance.Send("uluns", (unitIDs).ToString(), (string err, string message) =>
+            NetworkManager.Instance.Send("uluns", JsonSerialization.Serialize(unitIDs), (string err, string message) =>
             {
+                if(cb != null)
+                    cb(err, message);
             }
             );
         }
@@ -307,7 +309,7 @@ namespace TiledObjects.MovingObjects
             var msg = new NetworkMessage();
 			msg.Target = Player.Credentials.Instance.DisplayName;
 			msg.Command = winState.ToString();
-			msg.Payload = elapsedSeconds.ToString();
+			msg.Payload = elapsedSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture);
             var msgStr = JsonSerialization.Serialize(msg);
             NetworkManager.Instance.Send("smr", msgStr, (string err, string message) =>
             {
@@ -329,7 +331,7 @@ namespace TiledObjects.MovingObjects
                     topTen.Scores = new List<UserScore>();
 					
 					for (int i = 0; i < info.TopTen.Count; i+=2) {
-						topTen.Scores.Add (new UserScore() {name = info.TopTen[i], score = float.Parse(info.TopTen[i+1])});
+						topTen.Scores.Add (new UserScore() {name = info.TopTen[i], score = float.Parse(info.TopTen[i+1], System.Globalization.CultureInfo.InvariantCulture)});
 					}
 					
 					if(cb != null) {
@@ -505,7 +507,7 @@ namespace TiledObjects.MovingObjects
                     response = JsonSerialization.Deserialize<PurchaseSlotResponse>(message);
 
                 }
-                else
+                else if (string.IsNullOrEmpty(err))
                     err = message;
 
                 cb(err, response);
