@@ -1,4 +1,6 @@
+using System.Linq;
 using AI;
+using GamePlay;
 using LevelBuilder;
 using TiledObjects;
 using TiledObjects.MovingObjects;
@@ -59,6 +61,23 @@ public class LevelTests : LevelTestHost
         Object.DestroyImmediate(GameObject.Find("Block"));
         Assert.NotNull(finder.FindPathPoints(new Vector3(3.5f, 3.5f, 1.25f), new Vector3(7.5f, 3.5f, 1.25f)));
         Assert.Null(finder.FindPathPoints(new Vector3(3.5f, 0.5f, 0.25f), new Vector3(17.5f, 0.5f, 0.25f)));
+    }
+
+    [Fact]
+    public void PathsTakeTheCheaperWayToANodeFoundFirstTheDearerWay()
+    {
+        // A step on the floor at the ladder's foot: the way diagonally onto it and across to the ladder (34) is found first, the way across, along the floor and up the ladder (30) after.
+        LevelScene.Build();
+        TiledObject step = new GameObject("Step").AddComponent<TiledObject>();
+        step.tag = Tags.PlatformStone1m1m;
+        step.Tile = new Vector3(4f, 1f, 0f);
+        step.Size = Vector3.one;
+        GameObject.Find("Platforms").GetComponent<Layer>().AddTiledObject(step);
+        Level.PrepareSceneCollidersForAIGrid();
+        Map.Instance.GetComponent<Grid>().BuildMap();
+        Host.Frames(3);
+        PathFinder.PathPoint[] path = Game.Instance.ActiveUnit.PathFinder.FindPathPoints(new Vector3(3.5f, 0.5f, 0.25f), new Vector3(4.5f, 1.5f, 0.75f));
+        Assert.Equal(new[] { new Vector3(3.5f, 0.5f, 0.75f), new Vector3(4.5f, 0.5f, 0.75f), new Vector3(4.5f, 1.5f, 0.75f) }, path.Select(p => p.Node.Position));
     }
 
     [Fact]

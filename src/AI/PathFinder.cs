@@ -440,9 +440,11 @@ namespace AI
                     float cost = this.C(fromNode, openNode);
                     if (fromNode.G + cost < openNode.G)
                     {
+                        this._sortedOpenList.RemoveAt(this._sortedOpenList.IndexOfValue(openNode));
                         openNode.parent = fromNode;
                         openNode.G = fromNode.G + cost;
                         openNode.F = openNode.G + openNode.H;
+                        this._sortedOpenList.Add(openNode, openNode);
                     }
                 }
             }
