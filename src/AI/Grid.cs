@@ -78,7 +78,8 @@ namespace AI
                                 if(to == null)
                                 {
                                     Transform parent = hitPoints[hit].transform.parent;
-                                    to = parent.GetComponent<TiledObject>();
+                                    if (parent != null)
+                                        to = parent.GetComponent<TiledObject>();
                                 }
                                 tiledObjects.Add(to);
                             }
