@@ -28,8 +28,11 @@ public class LevelTests : LevelTestHost
         TiledObject wide = new GameObject("Wide").AddComponent<TiledObject>();
         wide.Tile = new Vector3(1f, 0f, 1f);
         wide.Size = new Vector3(2f, 1f, 0.5f);
+        Assert.Null(moved.GetAtTile(wide.Tile));
         moved.AddTiledObject(wide);
         Assert.Equal(new Vector3(4f, 1.5f, 1.5f), wide.transform.position);
+        Assert.Same(wide, moved.GetAtTile(wide.Tile));
+        Assert.Equal(new[] { wide }, Layer.GetCloseTiledObjects(wide, moved, null));
 
         TiledObject bottom = Find("Ladder", Tags.LadderBottomWood), top = Find("Ladder", Tags.LadderTopWood);
         Assert.Equal(new Vector3(4.5f, 2.5f, 0.75f), Layer.GetLadderTop(bottom).Position);
@@ -51,6 +54,8 @@ public class LevelTests : LevelTestHost
     [Fact]
     public void PathsClimbLaddersAndStairsButGoNotThroughBlocksNorGaps()
     {
+        // A collider at the scene's root that is no tile: the grid leaves it out.
+        new GameObject("Rock").AddComponent<BoxCollider>().transform.position = new Vector3(15.5f, 0.5f, 0.25f);
         PathFinder finder = StartOffline().PathFinder;
         PathFinder.PathPoint[] up = finder.FindPathPoints(new Vector3(2.5f, 0.5f, 0.25f), new Vector3(5.5f, 3.5f, 1.25f));
         Assert.Contains(up, p => p.Node.HasLadder());

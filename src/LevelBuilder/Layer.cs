@@ -95,7 +95,7 @@ namespace LevelBuilder
         public static Layer Instantiate()
         {
             Map map = Map.Instance;
-            var go = new GameObject("layer " + map.transform.childCount + 1);
+            var go = new GameObject("layer " + (map.transform.childCount + 1));
             go.transform.parent = map.transform;
             go.transform.Reset(true, true);
 
@@ -162,6 +162,7 @@ namespace LevelBuilder
             {
                 to.transform.parent = _objectsGo.transform;
                 Layer.SpawnOnLayer(to, this);
+                _tiledObjects = null;
             }
         }
 
@@ -269,6 +270,8 @@ namespace LevelBuilder
             AI.Node startNode = grid.GetNodeAtWorldPosition(ladderBottom.transform.position
                                                          - (ladderBottom.transform.TransformDirection(Vector3.forward)));
 
+            if( startNode == null )
+                return null;
             if( startNode.HasLadderTop() )
             {
                 return startNode;
@@ -307,6 +310,8 @@ namespace LevelBuilder
             AI.Node startNode = grid.GetNodeAtWorldPosition(ladderPiece.transform.position
                                                          - (ladderPiece.transform.TransformDirection(Vector3.forward)));
 
+            if( startNode == null )
+                return null;
             if( startNode.HasLadderBottom() )
             {
                 return startNode;
@@ -432,10 +437,10 @@ namespace LevelBuilder
             }
             return null;
         }
-        public static void GetCloseTiledObjects( TiledObject to, Layer layer, List<TiledObject> closeTos, float closeDistance = 1.5f )
+        public static List<TiledObject> GetCloseTiledObjects( TiledObject to, Layer layer, List<TiledObject> closeTos, float closeDistance = 1.5f )
         {
             if( layer == null || to == null )
-                return;
+                return closeTos;
 
             TiledObject[] tiledObjects = layer.transform.GetComponentsInChildren<TiledObject>();
             foreach( TiledObject item in tiledObjects )
@@ -447,6 +452,7 @@ namespace LevelBuilder
                     closeTos.Add( item );
                 }
             }
+            return closeTos;
         }
         public bool IsTileEmpty( TiledObject entity, Direction direction )
         {
