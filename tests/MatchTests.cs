@@ -117,5 +117,13 @@ public class MatchTests : LevelTestHost
         Assert.Equal(3.5f, camera.position.x, 2);
         Assert.Equal(1.7f, camera.position.y, 2);
         Assert.Equal(0f, back.alpha);
+
+        // Switched off and on again, it still pans.
+        CameraFollow follow = camera.GetComponent<CameraFollow>();
+        follow.enabled = false;
+        follow.enabled = true;
+        GameObject.Find("CenterEvents").SendMessage("OnDrag", new Vector2(-300f, 0f));
+        Host.Seconds(1f);
+        Assert.Equal(6.5f, camera.position.x, 2);
     }
 }

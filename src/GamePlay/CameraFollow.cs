@@ -173,6 +173,13 @@ namespace GamePlay {
 			CenterEvents.Current.OnTap -= OnTap;
 		}
 
+		private void OnEnable()
+		{
+			// Start attaches them the first time; here they come back after OnDisable
+			if (_levelZInfo != null)
+				AttachGestureHandlers();
+		}
+
 		private void OnDisable()
 		{
 			DetatchGestureHandlers();
