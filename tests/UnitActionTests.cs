@@ -36,6 +36,23 @@ public class UnitActionTests : LevelTestHost
     }
 
     [Fact]
+    public void LaylaJumpsToAPlatformTwoTilesAsideWithTheTwoMetreJump()
+    {
+        Unit unit = StartOffline(1);
+        // Walking past the artefact would end the match.
+        Object.Destroy(Game.Instance.CurrentLevel.Artefact.gameObject);
+        TapAndWalk(unit, LevelScene.Front(7, 0, 0));
+        TapAndWalk(unit, LevelScene.Front(9, 0, 0));
+        Assert.Equal(9.5f, unit.transform.position.x);
+        LevelScene.Click("PowerUpsButton");
+        LevelScene.Click("JumpPowerUp");
+        Assert.Equal(MovingObject.States.JumpSide, unit.Fsm.CurrentState.StateID);
+        Assert.True(unit.Animator.Animator.GetBool(UnitAnimator.Parameters.Is2m));
+        Host.Seconds(0.3f);
+        Assert.Equal("female attack grunt fight 2", SoundManager.Instance.GetComponents<AudioSource>()[1].clip.name);
+    }
+
+    [Fact]
     public void PullingALeverBringsItsPlatformOverTheGapAndItCarriesTheUnitBack()
     {
         Unit unit = StartOffline();

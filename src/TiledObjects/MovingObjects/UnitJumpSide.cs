@@ -79,7 +79,7 @@ namespace TiledObjects.MovingObjects
             {
                 return false;
             }
-            bool is2m = false;
+            bool is2m = true;
             Node seekNode = grid.GetNeighborNode(currentNode, new Universal.Math.Vector3i(entity.Animator.IsMirror ? -2 : 2, 0, 0));
             Node nextSeekNode = grid.GetNeighborNode(currentNode, new Universal.Math.Vector3i(entity.Animator.IsMirror ? -3 : 3, 0, 0));
             Node[] seekValues = new Node[]
@@ -98,7 +98,7 @@ namespace TiledObjects.MovingObjects
                 {
                     break;
                 }
-                is2m = true;
+                is2m = false;
             }
             if (targetNode == null)
             {
