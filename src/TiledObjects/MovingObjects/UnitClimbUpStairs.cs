@@ -101,7 +101,7 @@ namespace TiledObjects.MovingObjects
         {
             if (UnitClimbUpStairs.TransitionCheck(entity))
             {
-                entity.Fsm.ChangeState(MovingObject.States.ClimbUpStairs,entity.PathFinder.Path[entity.NextPointIndex].Node.GetStairs());
+                entity.Fsm.ChangeState(MovingObject.States.ClimbUpStairs,entity.PathFinder.Path[entity.NextPointIndex].Node.GetStairs() ?? entity.PathFinder.Path[entity.CurrentPointIndex].Node.GetStairs());
                 return true;
             }
             return false;
