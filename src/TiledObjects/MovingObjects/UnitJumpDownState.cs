@@ -26,6 +26,7 @@ namespace TiledObjects.MovingObjects
         public override void Enter(object arg = null)
         {
             _is3MDown = false;
+            _jumpHorizentialOffset = 0;
             _targetTransform = (Transform)arg; //this the platform
             entity.Animator.Animator.SetBool(UnitAnimator.Parameters.MOVE, false);
             entity.Animator.OnAnimationDoneEvent += OnJumpDownDone;
