@@ -81,7 +81,7 @@ namespace BattleScene
 				GameObject spawnPoint = Map.Instance.GetSpawnPointForLocalPlayer (0);
 				Unit lp = Unit.InstantiateOfflineUnit (spawnPoint.transform, "LocalPlayer", -1, PlayerProfile.Current.ActiveUnit);
 				UnityEngine.Random.InitState( (int)DateTime.Now.Ticks );
-				lp.ColorID = UnityEngine.Random.Range (0, AvailableMaterials.Count - 1);
+				lp.ColorID = UnityEngine.Random.Range (0, AvailableMaterials.Count);
 				LevelCamera.trackedObject = lp.transform;
 				Game.Instance.ActiveUnit = lp;
 				yield return Globals.Instance.FixedUpdateWaiter;
