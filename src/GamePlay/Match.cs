@@ -552,6 +552,7 @@ namespace GamePlay
         if (!string.IsNullOrEmpty(ggucErr))
         {
           Debug.LogError(ggucErr);
+          return;
         }
 
         var userCount = int.Parse(userCountData);
