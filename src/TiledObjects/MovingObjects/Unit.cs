@@ -79,9 +79,9 @@ namespace TiledObjects.MovingObjects
       {
         this.MadeMoves = 3;
         Debug.Log((object) "Reset made moves to 3");
-        if (GamePlay.Game.PlayMode == GamePlay.Game.Mode.Offline)
-          this.ResetMoves();
       }
+      if (GamePlay.Game.PlayMode == GamePlay.Game.Mode.Offline)
+        this.ResetMoves();
     }
 
     private void OnDisable()
