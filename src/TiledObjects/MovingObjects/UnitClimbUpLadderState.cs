@@ -230,7 +230,7 @@ namespace TiledObjects.MovingObjects
               if (entity.CachedTransform.localEulerAngles.y != 0)
             {
                 entity.Target.z = entity.CachedTransform.position.z;
-                if (entity.CachedTransform.localEulerAngles.y == 270f)
+                if (entity.CachedTransform.localEulerAngles.y.WithinRange(269f, 271f))
                 {
                     entity.Target.x += 0.25f;
                 }
