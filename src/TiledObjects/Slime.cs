@@ -40,19 +40,18 @@ namespace TiledObjects
 			foreach(TiledObject tiledObject in tiledObjects){
 				if(Tags.IsMetal (tiledObject.tag) && UnityEngine.Mathf.Abs(UnityEngine.Vector3.Distance(player.position, tiledObject.transform.position)) > 1.0f
 				   && (enemy == null || UnityEngine.Mathf.Abs(UnityEngine.Vector3.Distance(enemy.position, tiledObject.transform.position)) > 1.0f)){
-					Create(tiledObject, parent);
+					Create(tiledObject, parent, rand);
 				}
 				rand++;
 			}
 		}
 
-		static public UnityEngine.GameObject Create(TiledObject tiledObject, UnityEngine.Transform parent){
+		static public UnityEngine.GameObject Create(TiledObject tiledObject, UnityEngine.Transform parent, int rand = 0){
 			if( parent == null ){
 				parent = UnityEngine.Object.FindObjectOfType<MatchController>().PowerUps;
 			}
 			UnityEngine.GameObject go = null;
 			Slime[] slimes = UnityEngine.Object.FindObjectOfType<MatchController>().PowerUps.GetComponentsInChildren<Slime>();
-			int rand = 0;
 			if (Tags.IsPlatform (tiledObject.tag) && tiledObject.Size.x == 2) {//Just for 2 - 1 platforms
 				if(Array.Exists(slimes, sl => sl.transform.position == tiledObject.transform.position)){
 					return null;
