@@ -11,6 +11,7 @@ namespace TiledObjects
 	public class Trampoline : MonoBehaviour
 	{
 		public float PingSeconds = 0.3f;
+		private Vector3 _scale;
 
 		public static Trampoline InstantiateAt(Vector3 position)
 		{
@@ -40,6 +41,11 @@ namespace TiledObjects
 			}
 		}
 
+		private void Awake()
+		{
+			_scale = transform.localScale;
+		}
+
 		public void Ping()
 		{
 			StartCoroutine(Bounce());
@@ -47,7 +53,7 @@ namespace TiledObjects
 
 		private IEnumerator Bounce()
 		{
-			Vector3 scale = transform.localScale;
+			Vector3 scale = _scale;
 			for (float t = 0f; t < PingSeconds; t += Time.deltaTime)
 			{
 				transform.localScale = new Vector3(scale.x, scale.y * (1f - 0.4f * Mathf.Sin(Mathf.PI * t / PingSeconds)), scale.z);
