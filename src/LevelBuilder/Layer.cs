@@ -353,6 +353,8 @@ namespace LevelBuilder
             AI.Grid grid = Map.Instance.GetComponent<AI.Grid>();
 
             AI.Node ladderBottom = Layer.GetLadderTop( ladderPiece );
+            if( ladderBottom == null )
+                return null;
             AI.Node platformNode = grid.GetNeighborNode( ladderBottom, new Vector3i( 0, 1, 1 ) );
             return platformNode;
         }
@@ -365,6 +367,8 @@ namespace LevelBuilder
 
 
             AI.Node ladderBottom = Layer.GetLadderBottom( ladderPiece );
+            if( ladderBottom == null )
+                return null;
             AI.Node platformNode = grid.GetNeighborNode( ladderBottom, new Vector3i( 0, 0, -1 ) );
             return platformNode;
         }
