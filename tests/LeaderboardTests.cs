@@ -27,4 +27,18 @@ public class LeaderboardTests : ScreenTestHost
         Assert.False(items[0].StatisticsRoot.gameObject.activeSelf);
         Assert.False(Globals.Instance.UILocked);
     }
+
+    [Fact]
+    public void GlobalTabTappedWhileTheFirstLoadIsAwaitedIsFilledAndUnlocked()
+    {
+        string login = LogInAsNewPlayer();
+        Load("Leaderboard");
+        Controller leaderboard = ShopScenes.Leaderboard();
+        Assert.True(Host.RunUntil(() => GameObject.Find("LoadingIndicator") != null, 10f));
+        leaderboard.GlobalButton.SendMessage("OnClick");
+        Assert.True(Globals.Instance.UILocked);
+
+        Assert.True(Host.RunUntil(() => !Globals.Instance.UILocked, 10f));
+        Assert.Equal(new[] { login }, leaderboard.TopTenNonPrizePopulator.ScoresViewer.GetComponentsInChildren<UserScoreVisualItem>().Select(item => item.UserName.text));
+    }
 }

@@ -98,7 +98,7 @@ namespace Leaderboard
                                 {
                                     _myRank = (GetRankResponse)getRankResponse;
                                     newCachedCouple.Rank = _myRank;
-                                    _cachedResults.Add(leaderboardType, newCachedCouple);
+                                    _cachedResults[leaderboardType] = newCachedCouple;
                                     Populate(_topTen, _myRank, SingletonBehaviour<Credentials>.Instance.DisplayName, UserScoreVisualItemPrefab);
                                     _popupWindow.alpha = 1f;
                                     LoadingIndicator.Instance().SetHiddenDelayed(1f);
@@ -125,7 +125,7 @@ namespace Leaderboard
                         else
                         {
                             newCachedCouple.Rank = null;
-                            _cachedResults.Add(leaderboardType, newCachedCouple);
+                            _cachedResults[leaderboardType] = newCachedCouple;
                             Populate(_topTen, null, SingletonBehaviour<Credentials>.Instance.DisplayName, UserScoreVisualItemPrefab);
                             _popupWindow.alpha = 1f;
                             LoadingIndicator.Instance().Visible = false;
