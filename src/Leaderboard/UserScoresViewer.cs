@@ -135,6 +135,10 @@ namespace Leaderboard
                             }
                         }
                     }
+                    else
+                    {
+                        GamePlay.Game.BackToMainScreen();
+                    }
                 });
             }
         }
