@@ -24,6 +24,14 @@ public class StartUpTests : TestHost
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.True(Settings.IsSfxEnabled);
         Assert.False(Settings.IsMusicEnabled);
+
+        Host.Quit();
+        Settings.IsMusicEnabled = true;
+        Settings.IsSfxEnabled = false;
+        new GameObject("StartUpScreen").AddComponent<StartUpScreen>();
+        Host.Seconds(4.1f);
+        Assert.True(Settings.IsMusicEnabled);
+        Assert.False(Settings.IsSfxEnabled);
     }
 
     [Fact]

@@ -23,12 +23,16 @@ namespace StartUp
         {
             Application.targetFrameRate = 30;
 
+            var firstStart = PlayerPrefs.GetInt(StartUpKey) == 0;
             PlayerPrefs.SetInt(StartUpKey, 1);
 
             IntervalTracker.Instance.Touch();
 
-            Settings.IsMusicEnabled = false;
-            Settings.IsSfxEnabled = true;
+            if (firstStart)
+            {
+                Settings.IsMusicEnabled = false;
+                Settings.IsSfxEnabled = true;
+            }
 
 
             yield return new WaitForSeconds(4);
