@@ -36,7 +36,10 @@ namespace Universal.NGUI
                     _grid.transform.GetChild(0).SendMessage("OnClick");
             }
 
-            _scroller.ResetPosition();
+            if (_scroller != null)
+            {
+                _scroller.ResetPosition();
+            }
         }
 
         // Prefixes each child's name with its place, so that a grid sorted by name keeps the order laid out.
