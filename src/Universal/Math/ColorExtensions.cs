@@ -5,7 +5,7 @@ namespace Universal.Math
 {
     public static class ColorExtensions
     {
-        public static void FromHex(this Color32 col, int HexVal)
+        public static void FromHex(this ref Color32 col, int HexVal)
         {
             var R = (byte)((HexVal >> 16) & 0xFF);
             var G = (byte)((HexVal >> 8) & 0xFF);
@@ -16,7 +16,7 @@ namespace Universal.Math
             col.a = 255;
         }
 
-        public static void FromHex(this Color col, int HexVal)
+        public static void FromHex(this ref Color col, int HexVal)
         {
             var _32Col = new Color32();
             _32Col.FromHex(HexVal);
