@@ -81,6 +81,7 @@ public class DialogTests : TestHost
         dialog.OkButton.SendMessage("OnClick");
         Assert.False(dialog.Visible);
         Assert.Equal(0f, LoadingIndicator.Instance().GetComponent<UISprite>().alpha);
+        Assert.False(LoadingIndicator.Instance().Visible);
         GameObject error = GameObject.Find("ErrorDialog2");
         Assert.True(error.activeSelf);
         error.transform.Find("Close").SendMessage("OnClick");

@@ -37,7 +37,7 @@ namespace Universal.NGUI
 
         public bool Visible
         {
-            get { return gameObject.activeSelf && ScreenPanel.Instance().gameObject.activeSelf; }
+            get { return _sprite.alpha > 0f && gameObject.activeSelf && ScreenPanel.Instance().gameObject.activeSelf; }
             set { _sprite.alpha = value ? 0.588f : 0f; }
         }
 
