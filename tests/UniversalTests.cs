@@ -9,6 +9,8 @@ using UnityEngine;
 using Universal.Deployment;
 using Universal.Imaging;
 using Universal.Localization;
+using Universal.Math;
+using Universal.NGUI;
 using Xunit;
 
 public class UniversalTests : TestHost
@@ -76,5 +78,32 @@ public class UniversalTests : TestHost
         }
         server.Wait();
         listener.Stop();
+    }
+
+    [Fact]
+    public void HexValueSetsTheColour()
+    {
+        var colour32 = new Color32();
+        colour32.FromHex(0x336699);
+        Assert.Equal(new byte[] { 0x33, 0x66, 0x99, 255 }, new[] { colour32.r, colour32.g, colour32.b, colour32.a });
+        Color colour = Color.black;
+        colour.FromHex(0xFF0000);
+        Assert.Equal(Color.red, colour);
+    }
+
+    [Fact]
+    public void FirstItemOfAGridOutsideAScrollViewIsSelected()
+    {
+        var grid = new GameObject("Grid", typeof(UIGrid), typeof(GridExtensions));
+        var item = new GameObject("Item", typeof(UIButton));
+        item.transform.parent = grid.transform;
+        bool clicked = false;
+        item.GetComponent<UIButton>().onClick.Add(new EventDelegate(() => clicked = true));
+        Host.Frame();
+
+        grid.GetComponent<GridExtensions>().SelectFirstItem();
+        Assert.True(Host.RunUntil(() => clicked));
+        Host.Frame();
+        Assert.Empty(Host.Exceptions);
     }
 }
