@@ -371,7 +371,7 @@ namespace UI.Shop
 
         void Update()
         {
-            if (Input.GetKeyDown(KeyCode.Escape))
+            if (Input.GetKeyDown(KeyCode.Escape) && !_powerupsGrid.gameObject.activeSelf)
             {
                 ExitTapped();
             }
