@@ -253,6 +253,8 @@ namespace UI.Shop
             if (dataItem == null)
             {
                 Debug.Log("No dataitem with the id = " + targetID);
+                Destroy(item.gameObject);
+                return null;
             }
 
             item.DataItem = dataItem;
