@@ -48,10 +48,6 @@ namespace UI.Shop
             }
 
             PlayVideoButton.onClick.Add(new EventDelegate(OnPlayVideoTapped));
-        }
-
-        void Start()
-        {
             _savedX = Icon.transform.localPosition.x;
         }
 
