@@ -75,6 +75,8 @@ namespace UI.Dialogs
 
             tweenPosition.from = tStart.localPosition;
             tweenPosition.to = tEnd.localPosition;
+            UnityEngine.Object.Destroy(startMarker);
+            UnityEngine.Object.Destroy(endMarker);
 
             playCount = 0;
             tweenPosition.StartCoroutine(StartSwiping());
