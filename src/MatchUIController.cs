@@ -205,7 +205,7 @@ public class MatchUIController : MonoBehaviour
 	private void Update()
 	{
 	
-		if(Input.GetKeyUp(KeyCode.Space))
+		if(Input.GetKeyUp(KeyCode.Space) && SkipTurnButton.gameObject.activeSelf)
 		{
 			OnSkipTurnButtonTapped();
 		}
@@ -266,7 +266,7 @@ public class MatchUIController : MonoBehaviour
 			}
 			else // Проверка - справа экрана
 			{
-				if (angle.WithinRange(315, 359)) 
+				if (angle.WithinRange(315, 360)) 
 				{
 					angle = angle - 360;
 				}
