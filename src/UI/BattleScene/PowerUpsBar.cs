@@ -69,6 +69,9 @@ namespace UI.BattleScene
             _superpilButton = Names.FindComponentOfName<UIButton>("SuperpilPowerUp");
             _trampolineButton = Names.FindComponentOfName<UIButton>("TrampolinePowerUp");
             _matchesButton = Names.FindComponentOfName<UIButton>("MatchesPowerUp");
+            foreach (var button in new[] { _tntButton, _slimeButton, _whipButton, _superpilButton, _trampolineButton, _matchesButton })
+                if (button != null)
+                    _buttons.Add(button);
             
             Powerups[ItemsCollection.Tnt] = _tntButton;
             Powerups[ItemsCollection.Trampoline] = _trampolineButton;
@@ -575,12 +578,13 @@ namespace UI.BattleScene
 
         public void Hide()
         {
+            if (_visible)
+                CameraFollow.Current.Offset.y += 0.7f;
             _visible = false;
             
             _matchController.ClearPowerUpPlaceHodlers();
 
             Ghost.alpha = 0f;
-            CameraFollow.Current.Offset.y += 0.7f;
         }
 
         public bool Locked { get; set; }
