@@ -62,6 +62,7 @@ namespace Universal.Imaging
             Destroy(renderTexture);
 
             var bytes = snapshot.EncodeToPNG();
+            Destroy(snapshot);
             if( !_history.ContainsKey(SceneManager.GetActiveScene().buildIndex))
                 _history[SceneManager.GetActiveScene().buildIndex] = 0;
             var fileName = targetPath + "/" + SceneManager.GetActiveScene().name +"_"+ resWidth + "_" + resHeight + "_" + _history[SceneManager.GetActiveScene().buildIndex] + ".png";
