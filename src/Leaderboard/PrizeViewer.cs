@@ -32,6 +32,8 @@ namespace Leaderboard {
 
 	    void UpdateRemainingTime () {
 			this._diffDate = this._competitionEndDate - DateTime.Now;
+			if (this._diffDate < TimeSpan.Zero)
+				this._diffDate = TimeSpan.Zero;
 			//display in days unless it's over
 			if (this._diffDate.Days > 0) {
 				this.RemainingTime.text = String.Format ("{0}d : {1}h : {2}m : {3}s",
