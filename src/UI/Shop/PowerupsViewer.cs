@@ -253,6 +253,8 @@ namespace UI.Shop
             if (dataItem == null)
             {
                 Debug.Log("No dataitem with the id = " + targetID);
+                Destroy(item.gameObject);
+                return null;
             }
 
             item.DataItem = dataItem;
@@ -371,7 +373,7 @@ namespace UI.Shop
 
         void Update()
         {
-            if (Input.GetKeyDown(KeyCode.Escape))
+            if (Input.GetKeyDown(KeyCode.Escape) && !_powerupsGrid.gameObject.activeSelf)
             {
                 ExitTapped();
             }
