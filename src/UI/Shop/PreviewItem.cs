@@ -48,6 +48,10 @@ namespace UI.Shop
             }
 
             PlayVideoButton.onClick.Add(new EventDelegate(OnPlayVideoTapped));
+        }
+
+        void Start()
+        {
             _savedX = Icon.transform.localPosition.x;
         }
 
