@@ -81,6 +81,7 @@ public class PlayerInfoTests : ScreenTestHost
             Assert.Equal(new[] { 0, 1 }, profile.Units);
             Assert.Equal(1, profile.ActiveUnit);
         }
+        screen.OnCharacterTapped(1);
         Find("SwipeArea").SendMessage("OnDrag", new Vector2(-100f, 0f));
         Host.Seconds(0.5f);
         Assert.Equal("Dwayne", screen.CharacterFrame.CharacterData.Name);

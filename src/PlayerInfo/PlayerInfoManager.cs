@@ -686,6 +686,8 @@ namespace PlayerInfo
 			
 				if (prevIndex == i)
 					Next();
+				else
+					_uiLocked = false;
 			}
 		}
 	}
