@@ -30,7 +30,7 @@ public class PlayerInfoTests : ScreenTestHost
     }
 
     [Fact]
-    public void NicknameIsChangedButAnEmptyOrTakenOneIsRefused()
+    public void NicknameIsChangedButAnEmptyOrTakenOneOrOneWithoutConnectionIsRefused()
     {
         LogInAsNewPlayer();
         Wait(done => UnitNetworkController.ChangeNickName("Bob", (err, data) => done()));
@@ -58,6 +58,13 @@ public class PlayerInfoTests : ScreenTestHost
         Click("QuestionDialog1/YesButton");
         Assert.True(Host.RunUntil(() => Credentials.Instance.DisplayName == "Digger", 10f));
         Assert.Equal("Digger", RequestProfile().Nickname);
+
+        screen.NickNameField.value = "Sam";
+        screen.NickNameField.Submit();
+        NetworkManager.Instance.Disconnect();
+        Click("QuestionDialog1/YesButton");
+        Assert.Equal("Digger", Credentials.Instance.DisplayName);
+        Assert.Equal(NetworkManager.DisconnectedError, Find("ErrorDialog1/DialogText").GetComponent<UILabel>().text);
     }
 
     [Fact]

@@ -532,11 +532,11 @@ namespace PlayerInfo
 			UnitNetworkController.ChangeNickName(NickNameField.value, (err, data) =>
 				{
 					Universal.NGUI.LoadingIndicator.Instance().Visible = false;
-					if (!string.IsNullOrEmpty(data))
+					if (!string.IsNullOrEmpty(err) || !string.IsNullOrEmpty(data))
 					{
 						if(!string.IsNullOrEmpty(err))
 							Debug.LogError(err);
-						ShowError(data,()=>{OnCloseNicknameAlreadyUsedDialogTapped();});
+						ShowError(data ?? err,()=>{OnCloseNicknameAlreadyUsedDialogTapped();});
 					}
 					else if (string.IsNullOrEmpty(data))
 					{
