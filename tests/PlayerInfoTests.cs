@@ -54,6 +54,12 @@ public class PlayerInfoTests : ScreenTestHost
         screen.NickNameField.value = "Digger!";
         Assert.Equal("Digger", screen.NickNameField.value);
         screen.NickNameField.Submit();
+        Click("RenameButton");
+        Click("QuestionDialog1/YesButton");
+        Assert.True(Host.RunUntil(() => NetworkManager.Instance.IsConnected && !NetworkManager.Instance.HasMessages, 10f));
+        Assert.Equal(login, Credentials.Instance.DisplayName);
+
+        screen.NickNameField.Submit();
         Assert.Equal("Change your nickname to Digger?", Find("QuestionDialog1/DialogText").GetComponent<UILabel>().text);
         Click("QuestionDialog1/YesButton");
         Assert.True(Host.RunUntil(() => Credentials.Instance.DisplayName == "Digger", 10f));

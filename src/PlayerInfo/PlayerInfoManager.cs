@@ -343,6 +343,8 @@ namespace PlayerInfo
 
 			if (_questionDialog == null)
 				_questionDialog = new QuestionDialog("QuestionDialog1");
+			_questionDialog.CancelButton.onClick.Clear();
+			_questionDialog.OkButton.onClick.Clear();
 			_questionDialog.CancelButton.onClick.Add(new EventDelegate(OnCloseChangeNameDialogTapped));
 			_questionDialog.OkButton.onClick.Add(new EventDelegate(OnOkChangeNameTapped));
 			_questionDialog.Text.text = string.Format(Localization.Get("player-info.change-nickname.text"), ItemsCollection.ChangeNickName.RealCurrencyPrice).FixRtl();
@@ -452,6 +454,8 @@ namespace PlayerInfo
 			if (_questionDialog == null)
 				_questionDialog = new QuestionDialog("QuestionDialog1");
 			_questionDialog.Text.text = string.Format(Localization.Get("change-nickname.confirm"), NickNameField.value).FixRtl();
+			_questionDialog.CancelButton.onClick.Clear();
+			_questionDialog.OkButton.onClick.Clear();
 			_questionDialog.CancelButton.onClick.Add(new EventDelegate(OnUserResumeChangeNickname));
 			_questionDialog.OkButton.onClick.Add(new EventDelegate(OnUserConfirmNewNickname));
 			_questionDialog.Visible = true;
