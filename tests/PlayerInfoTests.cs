@@ -101,10 +101,16 @@ public class PlayerInfoTests : ScreenTestHost
     }
 
     [Fact]
-    public void CharacterPaidInTheStoreIsAddedOnce()
+    public void CharacterPaidInTheStoreAfterARenamePaidThereIsAddedOnce()
     {
         LogInAsNewPlayer();
         PlayerInfoManager screen = OpenScreen();
+        StoreInventory.PayNextPurchase("change_nickname");
+        Click("RenameButton");
+        Click("QuestionDialog1/YesButton");
+        Assert.True(Host.RunUntil(() => screen.NickNameField.GetComponent<BoxCollider>().enabled, 10f));
+        Assert.Equal(1, RequestProfile().Chances);
+
         SwipeToLayla(screen);
         StoreInventory.PayNextPurchase("unlock_layla");
         Click("UnlockDialog/UsdUnlock");

@@ -463,6 +463,7 @@ namespace PlayerInfo
 
 		void OnNickNameItemBoughtSuccessfully()
 		{
+			_isBuying = false;
 			AllowUserToChangeNickName();
 		}
 
