@@ -135,15 +135,20 @@ public class PlayerInfoTests : ScreenTestHost
     }
 
     [Fact]
-    public void TheUnlockDialogOpensAgainAfterItWasClosed()
+    public void TheUnlockDialogOpensAgainAfterItWasClosedAndTakesCoinsOnceThereAreEnough()
     {
         LogInAsNewPlayer();
-        SwipeToLayla(OpenScreen());
+        PlayerInfoManager screen = OpenScreen();
+        SwipeToLayla(screen);
         Click("UnlockDialog/Close");
+        Wait(done => UnitNetworkController.AddCoins(1500, (err, data) => done()));
+        RequestProfile();
         Host.Seconds(1f);
         Click("CharacterFrame/Lock");
         Assert.True(Find("UnlockDialog").activeSelf);
         Assert.Equal("2000", Find("UnlockDialog/CoinsUnlock/Price").GetComponent<UILabel>().text);
+        Click("UnlockDialog/CoinsUnlock");
+        Assert.True(Host.RunUntil(() => !screen.CharacterFrame.IsLocked, 10f));
     }
 
     [Fact]

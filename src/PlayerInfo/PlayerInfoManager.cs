@@ -594,6 +594,11 @@ namespace PlayerInfo
 					_unlockDialog.CoinsUnlockButton.GetComponent<BoxCollider>().enabled = false;
 					_unlockDialog.CoinsUnlockButton.SetState(UIButtonColor.State.Disabled, true);
 				}
+				else
+				{
+					_unlockDialog.CoinsUnlockButton.GetComponent<BoxCollider>().enabled = true;
+					_unlockDialog.CoinsUnlockButton.SetState(UIButtonColor.State.Normal, true);
+				}
 			}
 		}
 
