@@ -485,7 +485,7 @@ namespace PlayerInfo
 
 		void OnStoreError(int errorCode)
 		{
-			OnUserCancelledPurchase(null);
+			NetworkManager.Instance.ReConnect((reconnectErr, reconnectData) => OnUserCancelledPurchase(null));
 		}
 		void OnUserCancelledPurchase(PurchasableVirtualItem item)
 		{
