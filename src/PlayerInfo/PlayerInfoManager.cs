@@ -230,6 +230,8 @@ namespace PlayerInfo
 				UnitNetworkController.ActivateUnit(unitID,
                 (err, data) =>
 				{
+					if (!string.IsNullOrEmpty(err))
+						Debug.LogError(err);
 					Universal.NGUI.LoadingIndicator.Instance().SetHiddenDelayed(0.5f);
 				});
 			}
