@@ -6,6 +6,7 @@ using Shop;
 using Soomla.Store;
 using TiledObjects.MovingObjects;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using static ShopScenes;
 
@@ -165,5 +166,26 @@ public class PlayerInfoTests : ScreenTestHost
         Assert.False(restored);
         Assert.Equal("Your purchases could not be restored.", Find("ErrorDialog1/DialogText").GetComponent<UILabel>().text);
         Assert.True(NetworkManager.Instance.IsConnected);
+    }
+
+    [Fact]
+    public void TheScreenLeftForALostConnectionNoLongerTakesTheShopBackToTheMainMenu()
+    {
+        LogInAsNewPlayer();
+        OpenScreen();
+        NetworkManager.Instance.Disconnect();
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 10f));
+
+        LogInAsNewPlayer();
+        Load("Shop");
+        ShopScenes.Shop();
+        Host.Frame();
+        Click("CoinsButton");
+        Host.Frames(3);
+        bool cancelled = false;
+        IapManager.Instance.OnPurchaseFailed += item => cancelled = true;
+        Click("BuyButton");
+        Assert.True(Host.RunUntil(() => cancelled, 10f));
+        Assert.Equal("Shop", SceneManager.GetActiveScene().name);
     }
 }

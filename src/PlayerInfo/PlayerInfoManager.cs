@@ -116,7 +116,10 @@ namespace PlayerInfo
 		void OnLostConnection(string reason)
 		{
 			if (!_isBuying && !YoutubeManager.Instance.IsVideoPlaying)
+			{
+				DetachEvents();
 				Game.BackToMainScreen();
+			}
 		}
 
 		IEnumerator Start()
@@ -126,6 +129,7 @@ namespace PlayerInfo
 			{
 				if (!NetworkManager.IsInstanceCreated() || !NetworkManager.Instance.IsConnected)
 				{
+					DetachEvents();
 					Game.BackToMainScreen();
 					yield break;
 				}
