@@ -6,6 +6,7 @@ using Shop;
 using Soomla.Store;
 using TiledObjects.MovingObjects;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using static ShopScenes;
 
@@ -30,7 +31,7 @@ public class PlayerInfoTests : ScreenTestHost
     }
 
     [Fact]
-    public void NicknameIsChangedButAnEmptyOrTakenOneIsRefused()
+    public void NicknameIsChangedButAnEmptyOrTakenOneOrOneWithoutConnectionIsRefused()
     {
         LogInAsNewPlayer();
         Wait(done => UnitNetworkController.ChangeNickName("Bob", (err, data) => done()));
@@ -54,10 +55,23 @@ public class PlayerInfoTests : ScreenTestHost
         screen.NickNameField.value = "Digger!";
         Assert.Equal("Digger", screen.NickNameField.value);
         screen.NickNameField.Submit();
+        Click("RenameButton");
+        Click("QuestionDialog1/YesButton");
+        Assert.True(Host.RunUntil(() => NetworkManager.Instance.IsConnected && !NetworkManager.Instance.HasMessages, 10f));
+        Assert.Equal(login, Credentials.Instance.DisplayName);
+
+        screen.NickNameField.Submit();
         Assert.Equal("Change your nickname to Digger?", Find("QuestionDialog1/DialogText").GetComponent<UILabel>().text);
         Click("QuestionDialog1/YesButton");
         Assert.True(Host.RunUntil(() => Credentials.Instance.DisplayName == "Digger", 10f));
         Assert.Equal("Digger", RequestProfile().Nickname);
+
+        screen.NickNameField.value = "Sam";
+        screen.NickNameField.Submit();
+        NetworkManager.Instance.Disconnect();
+        Click("QuestionDialog1/YesButton");
+        Assert.Equal("Digger", Credentials.Instance.DisplayName);
+        Assert.Equal(NetworkManager.DisconnectedError, Find("ErrorDialog1/DialogText").GetComponent<UILabel>().text);
     }
 
     [Fact]
@@ -81,16 +95,23 @@ public class PlayerInfoTests : ScreenTestHost
             Assert.Equal(new[] { 0, 1 }, profile.Units);
             Assert.Equal(1, profile.ActiveUnit);
         }
+        screen.OnCharacterTapped(1);
         Find("SwipeArea").SendMessage("OnDrag", new Vector2(-100f, 0f));
         Host.Seconds(0.5f);
         Assert.Equal("Dwayne", screen.CharacterFrame.CharacterData.Name);
     }
 
     [Fact]
-    public void CharacterPaidInTheStoreIsAddedOnce()
+    public void CharacterPaidInTheStoreAfterARenamePaidThereIsAddedOnce()
     {
         LogInAsNewPlayer();
         PlayerInfoManager screen = OpenScreen();
+        StoreInventory.PayNextPurchase("change_nickname");
+        Click("RenameButton");
+        Click("QuestionDialog1/YesButton");
+        Assert.True(Host.RunUntil(() => screen.NickNameField.GetComponent<BoxCollider>().enabled, 10f));
+        Assert.Equal(1, RequestProfile().Chances);
+
         SwipeToLayla(screen);
         StoreInventory.PayNextPurchase("unlock_layla");
         Click("UnlockDialog/UsdUnlock");
@@ -115,15 +136,20 @@ public class PlayerInfoTests : ScreenTestHost
     }
 
     [Fact]
-    public void TheUnlockDialogOpensAgainAfterItWasClosed()
+    public void TheUnlockDialogOpensAgainAfterItWasClosedAndTakesCoinsOnceThereAreEnough()
     {
         LogInAsNewPlayer();
-        SwipeToLayla(OpenScreen());
+        PlayerInfoManager screen = OpenScreen();
+        SwipeToLayla(screen);
         Click("UnlockDialog/Close");
+        Wait(done => UnitNetworkController.AddCoins(1500, (err, data) => done()));
+        RequestProfile();
         Host.Seconds(1f);
         Click("CharacterFrame/Lock");
         Assert.True(Find("UnlockDialog").activeSelf);
         Assert.Equal("2000", Find("UnlockDialog/CoinsUnlock/Price").GetComponent<UILabel>().text);
+        Click("UnlockDialog/CoinsUnlock");
+        Assert.True(Host.RunUntil(() => !screen.CharacterFrame.IsLocked, 10f));
     }
 
     [Fact]
@@ -140,5 +166,26 @@ public class PlayerInfoTests : ScreenTestHost
         Assert.False(restored);
         Assert.Equal("Your purchases could not be restored.", Find("ErrorDialog1/DialogText").GetComponent<UILabel>().text);
         Assert.True(NetworkManager.Instance.IsConnected);
+    }
+
+    [Fact]
+    public void TheScreenLeftForALostConnectionNoLongerTakesTheShopBackToTheMainMenu()
+    {
+        LogInAsNewPlayer();
+        OpenScreen();
+        NetworkManager.Instance.Disconnect();
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 10f));
+
+        LogInAsNewPlayer();
+        Load("Shop");
+        ShopScenes.Shop();
+        Host.Frame();
+        Click("CoinsButton");
+        Host.Frames(3);
+        bool cancelled = false;
+        IapManager.Instance.OnPurchaseFailed += item => cancelled = true;
+        Click("BuyButton");
+        Assert.True(Host.RunUntil(() => cancelled, 10f));
+        Assert.Equal("Shop", SceneManager.GetActiveScene().name);
     }
 }

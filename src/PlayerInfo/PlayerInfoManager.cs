@@ -116,7 +116,10 @@ namespace PlayerInfo
 		void OnLostConnection(string reason)
 		{
 			if (!_isBuying && !YoutubeManager.Instance.IsVideoPlaying)
+			{
+				DetachEvents();
 				Game.BackToMainScreen();
+			}
 		}
 
 		IEnumerator Start()
@@ -126,6 +129,7 @@ namespace PlayerInfo
 			{
 				if (!NetworkManager.IsInstanceCreated() || !NetworkManager.Instance.IsConnected)
 				{
+					DetachEvents();
 					Game.BackToMainScreen();
 					yield break;
 				}
@@ -230,6 +234,8 @@ namespace PlayerInfo
 				UnitNetworkController.ActivateUnit(unitID,
                 (err, data) =>
 				{
+					if (!string.IsNullOrEmpty(err))
+						Debug.LogError(err);
 					Universal.NGUI.LoadingIndicator.Instance().SetHiddenDelayed(0.5f);
 				});
 			}
@@ -343,6 +349,8 @@ namespace PlayerInfo
 
 			if (_questionDialog == null)
 				_questionDialog = new QuestionDialog("QuestionDialog1");
+			_questionDialog.CancelButton.onClick.Clear();
+			_questionDialog.OkButton.onClick.Clear();
 			_questionDialog.CancelButton.onClick.Add(new EventDelegate(OnCloseChangeNameDialogTapped));
 			_questionDialog.OkButton.onClick.Add(new EventDelegate(OnOkChangeNameTapped));
 			_questionDialog.Text.text = string.Format(Localization.Get("player-info.change-nickname.text"), ItemsCollection.ChangeNickName.RealCurrencyPrice).FixRtl();
@@ -452,6 +460,8 @@ namespace PlayerInfo
 			if (_questionDialog == null)
 				_questionDialog = new QuestionDialog("QuestionDialog1");
 			_questionDialog.Text.text = string.Format(Localization.Get("change-nickname.confirm"), NickNameField.value).FixRtl();
+			_questionDialog.CancelButton.onClick.Clear();
+			_questionDialog.OkButton.onClick.Clear();
 			_questionDialog.CancelButton.onClick.Add(new EventDelegate(OnUserResumeChangeNickname));
 			_questionDialog.OkButton.onClick.Add(new EventDelegate(OnUserConfirmNewNickname));
 			_questionDialog.Visible = true;
@@ -459,6 +469,7 @@ namespace PlayerInfo
 
 		void OnNickNameItemBoughtSuccessfully()
 		{
+			_isBuying = false;
 			AllowUserToChangeNickName();
 		}
 
@@ -480,7 +491,7 @@ namespace PlayerInfo
 
 		void OnStoreError(int errorCode)
 		{
-			OnUserCancelledPurchase(null);
+			NetworkManager.Instance.ReConnect((reconnectErr, reconnectData) => OnUserCancelledPurchase(null));
 		}
 		void OnUserCancelledPurchase(PurchasableVirtualItem item)
 		{
@@ -532,11 +543,11 @@ namespace PlayerInfo
 			UnitNetworkController.ChangeNickName(NickNameField.value, (err, data) =>
 				{
 					Universal.NGUI.LoadingIndicator.Instance().Visible = false;
-					if (!string.IsNullOrEmpty(data))
+					if (!string.IsNullOrEmpty(err) || !string.IsNullOrEmpty(data))
 					{
 						if(!string.IsNullOrEmpty(err))
 							Debug.LogError(err);
-						ShowError(data,()=>{OnCloseNicknameAlreadyUsedDialogTapped();});
+						ShowError(data ?? err,()=>{OnCloseNicknameAlreadyUsedDialogTapped();});
 					}
 					else if (string.IsNullOrEmpty(data))
 					{
@@ -588,6 +599,11 @@ namespace PlayerInfo
 				{
 					_unlockDialog.CoinsUnlockButton.GetComponent<BoxCollider>().enabled = false;
 					_unlockDialog.CoinsUnlockButton.SetState(UIButtonColor.State.Disabled, true);
+				}
+				else
+				{
+					_unlockDialog.CoinsUnlockButton.GetComponent<BoxCollider>().enabled = true;
+					_unlockDialog.CoinsUnlockButton.SetState(UIButtonColor.State.Normal, true);
 				}
 			}
 		}
@@ -686,6 +702,8 @@ namespace PlayerInfo
 			
 				if (prevIndex == i)
 					Next();
+				else
+					_uiLocked = false;
 			}
 		}
 	}
