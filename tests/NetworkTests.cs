@@ -21,7 +21,7 @@ public class NetworkTests : ScreenTestHost
     }
 
     [Fact]
-    public void WrongCredentialsAreRefusedWithTheirReason()
+    public void WrongCredentialsAndASecondConnectWhileTheFirstIsOpeningAreRefused()
     {
         LogInAsNewPlayer();
         string url = Wait<string>(done => NetworkManager.Instance.RequestEntryPoint(EntryPoint, (err, data) => done(data)));
@@ -35,21 +35,11 @@ public class NetworkTests : ScreenTestHost
         Assert.Equal(NetworkManager.InvalidCredentialsError, error);
         Assert.Equal(NetworkManager.InvalidCredentialsError, disconnected);
         Assert.False(NetworkManager.Instance.IsConnected);
-    }
-
-    [Fact]
-    public void ASecondConnectWhileTheFirstIsOpeningIsRefusedAndTheFirstConnects()
-    {
-        LogInAsNewPlayer();
-        string url = Wait<string>(done => NetworkManager.Instance.RequestEntryPoint(EntryPoint, (err, data) => done(data)));
-        NetworkManager.Instance.Disconnect();
-        Host.Frame();
 
         string first = "none", second = null;
         NetworkManager.Instance.Connect(url, Credentials.Instance.UserName, Credentials.Instance.Password, (err, data) => first = err);
         NetworkManager.Instance.Connect(url, Credentials.Instance.UserName, Credentials.Instance.Password, (err, data) => second = err);
         Assert.True(Host.RunUntil(() => first != "none", 10f));
-
         Assert.Null(first);
         Assert.NotNull(second);
         Assert.True(NetworkManager.Instance.IsConnected);
