@@ -62,17 +62,17 @@ namespace Player
         }
 
 	    private Info _credentials;
-        private bool _accountCreated;
+        private bool _accountCleared;
         public bool AccountCleared
         {
             get
             {
-                return _accountCreated;
+                return _accountCleared;
             }
             private set
             {
-                _accountCreated = value;
-                PlayerPrefs.SetInt(AccountClearedKey, _accountCreated?1:0);
+                _accountCleared = value;
+                PlayerPrefs.SetInt(AccountClearedKey, _accountCleared?1:0);
             }
         }
 
