@@ -40,7 +40,7 @@ namespace UI.Dialogs
 
             _animationPlayer = RootGO.GetComponent<PlayAnimationOnTrigger>();
 
-            _animationPlayer.OnAnimationStartedvent += OnDialogHidden;
+            _animationPlayer.OnAnimationStartedEvent += OnDialogHidden;
 
             Show(true);
             ResolveRefs();
@@ -111,7 +111,7 @@ namespace UI.Dialogs
 
         public void Dispose()
         {
-            _animationPlayer.OnAnimationStartedvent -= OnDialogHidden;
+            _animationPlayer.OnAnimationStartedEvent -= OnDialogHidden;
 
             UnityEngine.Object.Destroy(RootGO);
         }

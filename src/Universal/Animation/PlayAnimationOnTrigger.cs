@@ -6,7 +6,7 @@ namespace Universal.Animation
 {
     public class PlayAnimationOnTrigger : MonoBehaviour
     {
-        public event Action<Direction> OnAnimationStartedvent;
+        public event Action<Direction> OnAnimationStartedEvent;
 
         public void PlayForward()
         {
@@ -32,9 +32,9 @@ namespace Universal.Animation
                 }
             }
 
-            if (OnAnimationStartedvent != null)
+            if (OnAnimationStartedEvent != null)
             {
-                OnAnimationStartedvent(direction);
+                OnAnimationStartedEvent(direction);
             }
         }
     }
