@@ -88,10 +88,10 @@ namespace Universal.Imaging
 
         public void Snap(int w, int h)
         {
-            var flag = Screen.autorotateToPortrait || Screen.autorotateToPortraitUpsideDown
+            var isPortrait = Screen.autorotateToPortrait || Screen.autorotateToPortraitUpsideDown
                 || Screen.orientation == ScreenOrientation.Portrait || Screen.orientation == ScreenOrientation.PortraitUpsideDown;
             
-            StartCoroutine(Snapshot(flag? w: h, flag? h : w, this.Path));
+            StartCoroutine(Snapshot(isPortrait? w: h, isPortrait? h : w, this.Path));
         }
 
         IEnumerator Unlock()
