@@ -16,7 +16,7 @@ namespace Common
             T asset = LoadAssetAtPath<T>(path);
             if (asset != null)
             {
-                T instance = UnityEngine.Object.Instantiate(asset) as T;
+                T instance = UnityEngine.Object.Instantiate(asset);
                 instance.name = asset.name;
                 return instance;
             }

@@ -19,7 +19,7 @@ namespace Universal.NGUI
                 if (_instance == null)
                 {
                     var prefab = Resources.Load<LoadingIndicator>(LoadingIndicatorPath);
-                    _instance = (LoadingIndicator) Instantiate(prefab);
+                    _instance = Instantiate(prefab);
                     _instance.transform.parent = ScreenPanel.Instance().Panel.transform;
                     _instance.transform.localPosition = Vector3.zero;
                     _instance.transform.localScale = Vector3.one;
