@@ -92,8 +92,7 @@ public class Level : MonoBehaviour
 			if (box == null)
 			{			
 				box = tobj.gameObject.AddComponent<BoxCollider>();
-				Vector3 mysize = new Vector3(Mathf.Abs(tobj.Size.x), Mathf.Abs(tobj.Size.y), Mathf.Abs(tobj.Size.z));
-				box.size = mysize;
+				box.size = new Vector3(Mathf.Abs(tobj.Size.x), Mathf.Abs(tobj.Size.y), Mathf.Abs(tobj.Size.z));
 			}
 
 			

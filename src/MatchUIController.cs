@@ -162,12 +162,11 @@ public class MatchUIController : MonoBehaviour
 
 	private void Surrender()
 	{
-		var cnt = string.Empty;
 		SetSkipButtonVisible(false);
 		
 		CloseQuestionDialog();
 		Match.Instance.EndMatch(Match.MatchStatusEnum.RETREAT, null);
-		GoogleAnalyticsV4Extensions.LogEvent(@"Match", @"Retreat", cnt);
+		GoogleAnalyticsV4Extensions.LogEvent(@"Match", @"Retreat", string.Empty);
 	}
 
 	private void CloseQuestionDialog()

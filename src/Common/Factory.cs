@@ -7,8 +7,7 @@ namespace Common
 	{
 		public static T LoadAssetAtPath<T>(string path) where T : UnityEngine.Object
 		{
-			T asset = Resources.Load<T>(path);
-			return asset;
+			return Resources.Load<T>(path);
 		}
 
         public static T CreateAssetAtPath<T>(string path) where T : UnityEngine.Object
