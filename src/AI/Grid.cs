@@ -206,7 +206,7 @@ namespace AI
             float minZ = float.MaxValue;
             for (int z = 0; z < NoDepthSlices; z++)
             {
-                Node node = this[at.x, at.y, (float)z];
+                Node node = this[at.x, at.y, z];
                 if (node != null)
                 {
                     if (node.Position.z < minZ) minZ = node.Position.z;

@@ -402,7 +402,7 @@ namespace AI
 
             for (int i = 0; i < neighbours.Count; i++)
             {
-                point = (Vector3)neighbours[i];
+                point = neighbours[i];
                 if (point.z < 0)
                     continue;
 

@@ -320,7 +320,7 @@ namespace GamePlay {
 					{
 						float z = ZInfo[(int) xy.x, (int) xy.y];
 						if (z == float.MaxValue) 
-							return ((float?)null);
+							return null;
 
 						return z;
 					}
