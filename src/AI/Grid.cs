@@ -151,13 +151,13 @@ namespace AI
 
         public Node GetNodeAtWorldPosition(Vector3 at)
         {
-            int col = (int)(at.z / 0.5f);
+            int depth = (int)(at.z / 0.5f);
             if (
-                col >= 0 && col < NoDepthSlices &&
+                depth >= 0 && depth < NoDepthSlices &&
                 ((int)at.y).WithinRange(0, GRID_SIZE.y - 1) &&
                 ((int)at.x).WithinRange(0, GRID_SIZE.x - 1))
             {
-                Node node = AIMap[(int)at.x, (int)at.y, col];
+                Node node = AIMap[(int)at.x, (int)at.y, depth];
                 if (node == null || !node.HasATiledObject())
                     return null;
 
