@@ -61,13 +61,13 @@ namespace AI
                 {
                     for (int column = 0; column < GRID_SIZE.x; ++column)
                     {
-                        Vector3 foot = new Vector3(column + 0.5f, row + 0.9f, worldDepth);
-                        Vector3 head = foot + Vector3.down * 0.9f;
+                        Vector3 top = new Vector3(column + 0.5f, row + 0.9f, worldDepth);
+                        Vector3 bottom = top + Vector3.down * 0.9f;
 
-                        ray.origin = foot;
-                        ray.direction = head - foot;
+                        ray.origin = top;
+                        ray.direction = bottom - top;
 
-                        hitPoints = Physics.RaycastAll(ray, Vector3.Magnitude(head - foot), layerMask);
+                        hitPoints = Physics.RaycastAll(ray, Vector3.Magnitude(bottom - top), layerMask);
                         if (hitPoints.Length != 0)
                         {
                             tiledObjects.Clear();
@@ -86,7 +86,7 @@ namespace AI
 
                             if (tiledObjects.Count > 0)
                             {
-                                Node node = new Node(tiledObjects, new Vector3(foot.x, row + 0.5f, worldDepth), new Vector3i(column, row, depth));
+                                Node node = new Node(tiledObjects, new Vector3(top.x, row + 0.5f, worldDepth), new Vector3i(column, row, depth));
                                 AIMap[column, row, depth] = node;
                                 ActualSize++;
                             }
