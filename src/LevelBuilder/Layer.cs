@@ -261,14 +261,14 @@ namespace LevelBuilder
             }
             return ladders;
         }
-        public static AI.Node GetLadderTop(TiledObject ladderBottom)
+        public static AI.Node GetLadderTop(TiledObject ladderPiece)
         {
-            if( ladderBottom == null )
+            if( ladderPiece == null )
                 return null;
 
             AI.Grid grid = Map.Instance.GetComponent<AI.Grid>();
-            AI.Node startNode = grid.GetNodeAtWorldPosition(ladderBottom.transform.position
-                                                         - (ladderBottom.transform.TransformDirection(Vector3.forward)));
+            AI.Node startNode = grid.GetNodeAtWorldPosition(ladderPiece.transform.position
+                                                         - (ladderPiece.transform.TransformDirection(Vector3.forward)));
 
             if( startNode == null )
                 return null;
@@ -352,10 +352,10 @@ namespace LevelBuilder
 
             AI.Grid grid = Map.Instance.GetComponent<AI.Grid>();
 
-            AI.Node ladderBottom = Layer.GetLadderTop( ladderPiece );
-            if( ladderBottom == null )
+            AI.Node ladderTop = Layer.GetLadderTop( ladderPiece );
+            if( ladderTop == null )
                 return null;
-            AI.Node platformNode = grid.GetNeighborNode( ladderBottom, new Vector3i( 0, 1, 1 ) );
+            AI.Node platformNode = grid.GetNeighborNode( ladderTop, new Vector3i( 0, 1, 1 ) );
             return platformNode;
         }
         public static AI.Node GetBelowPlatformNode( TiledObject ladderPiece )
