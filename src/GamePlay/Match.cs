@@ -639,7 +639,7 @@ namespace GamePlay
       SwitchTurn();
     }
 
-    bool NeetToWaitRemove
+    bool NeedToWaitRemote
     {
       get
       {
