@@ -547,11 +547,11 @@ namespace GamePlay
 
     void RequestMatchUsersCount()
     {
-      NetworkManager.Instance.GetGroupUserCount(_matchGroupAddress, (ggucErr, userCountData) =>
+      NetworkManager.Instance.GetGroupUserCount(_matchGroupAddress, (err, userCountData) =>
       {
-        if (!string.IsNullOrEmpty(ggucErr))
+        if (!string.IsNullOrEmpty(err))
         {
-          Debug.LogError(ggucErr);
+          Debug.LogError(err);
           return;
         }
 
