@@ -78,7 +78,7 @@ namespace BattleScene
 					PlayerProfile.CreateOfflineMatchInstance ();
 				}
 				PlayerProfile.Current.ActiveUnit = DesiredUnitIndex % 3;
-				GameObject spawnPoint = Map.Instance.GetSpawnPointForLocalPlayer (0);
+				GameObject spawnPoint = Map.Instance.GetSpawnPointForLocalPlayer (Match.INITIATOR_SIDE);
 				Unit lp = Unit.InstantiateOfflineUnit (spawnPoint.transform, "LocalPlayer", -1, PlayerProfile.Current.ActiveUnit);
 				UnityEngine.Random.InitState( (int)DateTime.Now.Ticks );
 				lp.ColorID = UnityEngine.Random.Range (0, AvailableMaterials.Count);
