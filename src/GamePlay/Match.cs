@@ -547,11 +547,11 @@ namespace GamePlay
 
     void RequestMatchUsersCount()
     {
-      NetworkManager.Instance.GetGroupUserCount(_matchGroupAddress, (ggucErr, userCountData) =>
+      NetworkManager.Instance.GetGroupUserCount(_matchGroupAddress, (err, userCountData) =>
       {
-        if (!string.IsNullOrEmpty(ggucErr))
+        if (!string.IsNullOrEmpty(err))
         {
-          Debug.LogError(ggucErr);
+          Debug.LogError(err);
           return;
         }
 
@@ -639,7 +639,7 @@ namespace GamePlay
       SwitchTurn();
     }
 
-    bool NeetToWaitRemove
+    bool NeedToWaitRemote
     {
       get
       {
