@@ -46,9 +46,9 @@ namespace TiledObjects.MovingObjects
     [HideInInspector]
     public UnitAnimator Animator;
 
-    public event Action<Collider> OnTrigerEnter;
+    public event Action<Collider> OnTriggerEntered;
 
-    public event Action<Collider> OnTrigerExit;
+    public event Action<Collider> OnTriggerExited;
 
     public Unit.UnitType UnitType1 { get; set; }
 
@@ -218,22 +218,22 @@ namespace TiledObjects.MovingObjects
         this.Fsm.Dispose();
         this.Fsm = (Patterns.FiniteStateMachine<Unit, MovingObject.States>) null;
       }
-      this.OnTrigerEnter = (Action<Collider>) (a => { }
+      this.OnTriggerEntered = (Action<Collider>) (a => { }
       );
-      this.OnTrigerExit = (Action<Collider>) (a => { }
+      this.OnTriggerExited = (Action<Collider>) (a => { }
       );
     }
 
     private void OnTriggerEnter(Collider other)
     {
-      if (this.OnTrigerEnter != null)
-        this.OnTrigerEnter(other);
+      if (this.OnTriggerEntered != null)
+        this.OnTriggerEntered(other);
     }
 
     private void OnTriggerExit(Collider other)
     {
-      if (this.OnTrigerExit != null)
-        this.OnTrigerExit(other);
+      if (this.OnTriggerExited != null)
+        this.OnTriggerExited(other);
     }
 
     private void Explode()

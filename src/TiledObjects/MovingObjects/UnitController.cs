@@ -61,7 +61,7 @@ namespace TiledObjects.MovingObjects
 
             _unit.Fsm.ChangeState(MovingObject.States.Idle, null);
 
-            _unit.OnTrigerEnter += OnTriggerEnter;
+            _unit.OnTriggerEntered += OnTriggerEnter;
 
             MatchController = UnityEngine.Object.FindObjectOfType<BattleScene.MatchController>();
             _cameraBehaviour = UnityEngine.Object.FindObjectOfType<GamePlay.CameraFollow>();
@@ -966,7 +966,7 @@ namespace TiledObjects.MovingObjects
 
         public void RemoveListenerFunctions()
         {
-            _unit.OnTrigerEnter -= OnTriggerEnter;
+            _unit.OnTriggerEntered -= OnTriggerEnter;
             if (Universal.Patterns.SingletonBehaviour<Game>.IsInstanceCreated())
             {
                 if (Game.PlayMode == Game.Mode.Offline)
