@@ -50,7 +50,7 @@ namespace TiledObjects.MovingObjects
 
     public event Action<Collider> OnTriggerExited;
 
-    public Unit.UnitType UnitType1 { get; set; }
+    public Unit.UnitType Type { get; set; }
 
     public Node TargetNode => this._targetNode;
 
@@ -276,7 +276,7 @@ namespace TiledObjects.MovingObjects
       component.name = name;
       if (colorID != -1)
         component.ColorID = colorID;
-      component.UnitType1 = (Unit.UnitType) unitID;
+      component.Type = (Unit.UnitType) unitID;
       Universal.Patterns.SingletonBehaviour<PathViewer>.Instance.ActiveUnit = component;
       return component;
     }
@@ -291,7 +291,7 @@ namespace TiledObjects.MovingObjects
       Unit unit = Unit.InstantiateUnit(spawnPoint, name, Unit.BotUnitsPrefabsPaths[botID] + "_" + colorID.ToString());
       unit.ColorID = colorID;
       unit.DifficultyLevel = difficultyLevel;
-      unit.UnitType1 = (Unit.UnitType) botID;
+      unit.Type = (Unit.UnitType) botID;
       Universal.Patterns.SingletonBehaviour<PathViewer>.Instance.ActiveUnit = unit;
       return unit;
     }

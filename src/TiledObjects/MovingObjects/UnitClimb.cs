@@ -73,7 +73,7 @@ namespace TiledObjects.MovingObjects
 
     public static bool TransitionTry(Unit entity)
     {
-      if (entity.UnitType1 != Unit.UnitType.Brutal || !entity.Animator.IsIdle() || entity.GetController().IsFeatureConsumed)
+      if (entity.Type != Unit.UnitType.Brutal || !entity.Animator.IsIdle() || entity.GetController().IsFeatureConsumed)
         return false;
       AI.Grid grid = LevelBuilder.Map.Instance.GetComponent<AI.Grid>();
       Node entityNode = entity.GetController().EntityNode;

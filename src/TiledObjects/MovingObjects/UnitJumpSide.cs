@@ -69,7 +69,7 @@ namespace TiledObjects.MovingObjects
 
         public static bool TransitionTry(Unit entity)
         {
-            if (entity.UnitType1 != Unit.UnitType.Girl || !entity.Animator.IsIdle() || entity.GetController().IsFeatureConsumed)
+            if (entity.Type != Unit.UnitType.Girl || !entity.Animator.IsIdle() || entity.GetController().IsFeatureConsumed)
             {
                 return false;
             }

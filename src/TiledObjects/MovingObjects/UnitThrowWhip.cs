@@ -95,7 +95,7 @@ namespace TiledObjects.MovingObjects
 
         public static bool TransitionTry( Unit entity )
 		{
-			if ( entity.UnitType1 != Unit.UnitType.Cowboy ||
+			if ( entity.Type != Unit.UnitType.Cowboy ||
 				 !entity.Animator.IsIdle() ||
 				 entity.GetController().IsFeatureConsumed )
 			{
