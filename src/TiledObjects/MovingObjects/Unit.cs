@@ -69,10 +69,10 @@ namespace TiledObjects.MovingObjects
 
     public void ConsumeMoves(float seconds)
     {
-      this.StartCoroutine(this.ConsumeMoves2(seconds));
+      this.StartCoroutine(this.DelayedConsumeMoves(seconds));
     }
 
-    private IEnumerator ConsumeMoves2(float seconds)
+    private IEnumerator DelayedConsumeMoves(float seconds)
     {
       yield return (object) new WaitForSeconds(seconds);
       if (GamePlay.Game.PlayMode != GamePlay.Game.Mode.Offline)
@@ -123,11 +123,11 @@ namespace TiledObjects.MovingObjects
       this.tweenConfig.clearProperties();
       this.tweenConfig.clearEvents();
       this.tweenConfig.position(to, false);
-      float b = Mathf.Abs(Vector3.Magnitude(to - this.CachedTransform.position)) / speed;
+      float duration = Mathf.Abs(Vector3.Magnitude(to - this.CachedTransform.position)) / speed;
       Action<AbstractGoTween> action = new Action<AbstractGoTween>(this.OnStepped);
       action += OnDone;
       this.tweenConfig.onComplete(action);
-      Go.to(this.transform, b, this.tweenConfig);
+      Go.to(this.transform, duration, this.tweenConfig);
     }
 
     private void OnStepped(AbstractGoTween tweener)
