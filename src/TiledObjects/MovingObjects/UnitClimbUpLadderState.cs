@@ -14,7 +14,7 @@ namespace TiledObjects.MovingObjects
     {
         private bool _first = true;
         private Int32 _ladderTopIndex;
-        private Single _jumpHorizentialOffset;
+        private Single _jumpHorizontalOffset;
         private Lever _lever;
         private TiledObject _ladderStep;
 
@@ -29,7 +29,7 @@ namespace TiledObjects.MovingObjects
             _first = true;
             RegisterAnimationEvents();
 
-            _jumpHorizentialOffset = 0f;
+            _jumpHorizontalOffset = 0f;
             _ladderTopIndex = entity.GetController().FetchLadderTopIndex();
 
             entity.Animator.FinishClimbDownLadder();
@@ -173,7 +173,7 @@ namespace TiledObjects.MovingObjects
 
         IEnumerator MoveTargetByX()
         {
-            Single finalX = entity.CachedTransform.position.x + _jumpHorizentialOffset;
+            Single finalX = entity.CachedTransform.position.x + _jumpHorizontalOffset;
 
             while (Mathf.Abs(entity.CachedTransform.position.x - finalX) > 0.01f)
             {
@@ -199,7 +199,7 @@ namespace TiledObjects.MovingObjects
                         TiledObject tobject = Game.Instance.CurrentLevel.Blocks.GetContainerTiledObject(right.Position);
                         if (tobject == null)
                         {
-                            _jumpHorizentialOffset = 0.5f;
+                            _jumpHorizontalOffset = 0.5f;
                             entity.Animator.IsMirror = true;
                             return;
                         }
@@ -212,7 +212,7 @@ namespace TiledObjects.MovingObjects
                         TiledObject tobject = Game.Instance.CurrentLevel.Blocks.GetContainerTiledObject(left.Position);
                         if (tobject == null)
                         {
-                            _jumpHorizentialOffset = -0.5f;
+                            _jumpHorizontalOffset = -0.5f;
                             entity.Animator.IsMirror = false;
                         }
                         else
@@ -289,7 +289,7 @@ namespace TiledObjects.MovingObjects
 
             DetectLever();
 
-            if (_jumpHorizentialOffset != 0)
+            if (_jumpHorizontalOffset != 0)
             {
                 entity.StartCoroutine(MoveTargetByX());
             }

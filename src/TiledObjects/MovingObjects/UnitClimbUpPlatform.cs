@@ -11,7 +11,7 @@ namespace TiledObjects.MovingObjects
 {
     public class UnitClimbUpPlatform : FSMState<Unit, MovingObject.States>
     {
-        private Single _jumpHorizentialOffset;
+        private Single _jumpHorizontalOffset;
         private Boolean _targetRot;
         private TiledObject _platform;
         private Single _delay = .8f;
@@ -34,7 +34,7 @@ namespace TiledObjects.MovingObjects
                     AI.Node right = entity.PathFinder.Grid.GetNodeAtWorldPosition(entity.PathFinder.Path[entity.NextPointIndex].Node.Position + Vector3.right);
                     if (right != null)
                     {
-                        _jumpHorizentialOffset = 0.5f;
+                        _jumpHorizontalOffset = 0.5f;
                         entity.Animator.IsMirror = true;
                         return;
                     }
@@ -42,7 +42,7 @@ namespace TiledObjects.MovingObjects
                     AI.Node left = entity.PathFinder.Grid.GetNodeAtWorldPosition(entity.PathFinder.Path[entity.NextPointIndex].Node.Position - Vector3.right);
                     if (left != null)
                     {
-                        _jumpHorizentialOffset = -0.5f;
+                        _jumpHorizontalOffset = -0.5f;
                         entity.Animator.IsMirror = false;
                         return;
                     }
@@ -52,7 +52,7 @@ namespace TiledObjects.MovingObjects
 
         IEnumerator MoveTargetByX()
         {
-            Single finalX = entity.Target.x + _jumpHorizentialOffset;
+            Single finalX = entity.Target.x + _jumpHorizontalOffset;
 
             while (Mathf.Abs(entity.Target.x - finalX) > 0.01f)
             {
@@ -64,7 +64,7 @@ namespace TiledObjects.MovingObjects
         public override void Enter(object arg = null)
         {
             _platform = arg as TiledObject;
-            _jumpHorizentialOffset = 0f;
+            _jumpHorizontalOffset = 0f;
             _delay = 1f;
             _targetRot = false;
 
@@ -73,7 +73,7 @@ namespace TiledObjects.MovingObjects
             HandleTargetRot();
             DetectLever();
 
-            if (_jumpHorizentialOffset != 0)
+            if (_jumpHorizontalOffset != 0)
             {
                 entity.StartCoroutine(MoveTargetByX());
             }
@@ -164,7 +164,7 @@ namespace TiledObjects.MovingObjects
 
             entity.GetController().ConsumeStep(true);
 
-            if (_jumpHorizentialOffset != 0)
+            if (_jumpHorizontalOffset != 0)
             {
                 entity.CachedTransform.SetX(Mathf.Round(entity.CachedTransform.position.x));
             }

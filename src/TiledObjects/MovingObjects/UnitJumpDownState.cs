@@ -15,7 +15,7 @@ namespace TiledObjects.MovingObjects
     {
         private Transform _targetTransform;
         private bool _is3MDown;
-        private float _jumpHorizentialOffset;
+        private float _jumpHorizontalOffset;
         #region Properties
         public override States StateID
         {
@@ -26,7 +26,7 @@ namespace TiledObjects.MovingObjects
         public override void Enter(object arg = null)
         {
             _is3MDown = false;
-            _jumpHorizentialOffset = 0;
+            _jumpHorizontalOffset = 0;
             _targetTransform = (Transform)arg; //this the platform
             entity.Animator.Animator.SetBool(UnitAnimator.Parameters.MOVE, false);
             entity.Animator.OnAnimationDoneEvent += OnJumpDownDone;
@@ -69,7 +69,7 @@ namespace TiledObjects.MovingObjects
                     var leverNode = entity.PathFinder.Grid.GetNodeAtWorldPosition(entity.PathFinder.Path[entity.NextPointIndex].Node.Position + Vector3.right);
                     if (leverNode != null)
                     {
-                        _jumpHorizentialOffset = .5f;
+                        _jumpHorizontalOffset = .5f;
                         entity.Animator.IsMirror = true;
                         entity.Target.z -= .25f;
                     }
@@ -78,7 +78,7 @@ namespace TiledObjects.MovingObjects
                         leverNode = entity.PathFinder.Grid.GetNodeAtWorldPosition(entity.PathFinder.Path[entity.NextPointIndex].Node.Position - Vector3.right);
                         if (leverNode != null)
                         {
-                            _jumpHorizentialOffset = -.5f;
+                            _jumpHorizontalOffset = -.5f;
                             entity.Animator.IsMirror = false;
                             entity.Target.z -= .25f;
                         }
@@ -109,7 +109,7 @@ namespace TiledObjects.MovingObjects
         }
         private IEnumerator MoveTargetByX()
         {
-            float finalX = entity.Target.x + _jumpHorizentialOffset;
+            float finalX = entity.Target.x + _jumpHorizontalOffset;
             while (Mathf.Abs(entity.Target.x - finalX) > 1e-2f)
             {
                 entity.Target.x = Mathf.Lerp(entity.Target.x, finalX, Time.deltaTime * 10);
@@ -129,7 +129,7 @@ namespace TiledObjects.MovingObjects
             {
                 _is3MDown = true;
             }
-            if (_jumpHorizentialOffset != 0)
+            if (_jumpHorizontalOffset != 0)
             {
                 entity.StartCoroutine(MoveTargetByX());
             }

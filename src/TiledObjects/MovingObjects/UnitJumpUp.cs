@@ -85,7 +85,7 @@ namespace TiledObjects.MovingObjects
             _trampoline.Ping();
         }
 
-        public static bool CanTransiteTo(Unit entity)
+        public static bool CanTransitTo(Unit entity)
         {
             if (entity.GetController().IsTriggerHit)
             {
@@ -110,7 +110,7 @@ namespace TiledObjects.MovingObjects
         }
         public static bool TransitionTry(Unit entity)
         {
-            if (CanTransiteTo(entity))
+            if (CanTransitTo(entity))
             {
                 TransitTo(entity, null);
                 return true;

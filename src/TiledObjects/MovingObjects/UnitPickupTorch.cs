@@ -56,7 +56,7 @@ namespace TiledObjects.MovingObjects
 
 		//---------------------------------
 
-		private void UnRegisgerEvents()
+		private void UnRegisterEvents()
 		{
 			entity.Animator.OnAnimationDoneEvent -= OnTorchThrown;
 			entity.Animator.OnHandOnGroundEvent -= OnHandOnGround;
@@ -66,7 +66,7 @@ namespace TiledObjects.MovingObjects
 
 		public override void Exit()
 		{
-			UnRegisgerEvents();
+			UnRegisterEvents();
 		}
 
 		//---------------------------------

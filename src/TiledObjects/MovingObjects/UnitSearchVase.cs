@@ -25,7 +25,7 @@ namespace TiledObjects.MovingObjects
 
 			entity.Animator.SearchVase();
 
-			entity.StartCoroutine( DelayedTransiteToIdle() );
+			entity.StartCoroutine( DelayedTransitToIdle() );
 
 			if ( vaseCoins > 0 &&
 				 GamePlay.Match.Instance.LocalPlayerTurn )
@@ -36,7 +36,7 @@ namespace TiledObjects.MovingObjects
 
 		//---------------------------
 
-		private IEnumerator DelayedTransiteToIdle()
+		private IEnumerator DelayedTransitToIdle()
 		{
 			yield return new WaitForSeconds( 4f );
 

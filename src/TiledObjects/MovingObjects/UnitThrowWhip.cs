@@ -22,7 +22,7 @@ namespace TiledObjects.MovingObjects
 			CameraFollow.Current.ResetOffset();
 			_targetNode = (Node)arg;
 
-			entity.Animator.OnAnimationDoneEvent += OnWhipThrewn;
+			entity.Animator.OnAnimationDoneEvent += OnWhipThrown;
 
 			GetClose();
 		}
@@ -31,7 +31,7 @@ namespace TiledObjects.MovingObjects
 
         public override void Exit()
 		{
-			entity.Animator.OnAnimationDoneEvent -= OnWhipThrewn;
+			entity.Animator.OnAnimationDoneEvent -= OnWhipThrown;
 		}
 
 		//----------------------------------
@@ -69,14 +69,14 @@ namespace TiledObjects.MovingObjects
 
 		//--------------------------------
 
-		private void OnWhipThrewn()
+		private void OnWhipThrown()
 		{
-			entity.StartCoroutine( OnWhipThrewnRoutine() );
+			entity.StartCoroutine( OnWhipThrownRoutine() );
 		}
 
 		//--------------------------------
 
-		private IEnumerator OnWhipThrewnRoutine()
+		private IEnumerator OnWhipThrownRoutine()
 		{
 			yield return Globals.Instance.NextFrameWaiter;
 			yield return Globals.Instance.NextFrameWaiter;
