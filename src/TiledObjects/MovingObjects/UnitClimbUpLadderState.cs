@@ -335,10 +335,10 @@ namespace TiledObjects.MovingObjects
 
             if (nextPointIndex == 0)
             {
-                Single yDIff = entity.PathFinder.Path[nextPointIndex].Point.y - entity.CachedTransform.position.y;
+                Single yDiff = entity.PathFinder.Path[nextPointIndex].Point.y - entity.CachedTransform.position.y;
                 Single zDiff = Mathf.Abs(entity.PathFinder.Path[nextPointIndex].Point.z - entity.CachedTransform.position.z);
 
-                if (yDIff > 1 && zDiff > 0.5f)
+                if (yDiff > 1 && zDiff > 0.5f)
                 {
                     standard = false;
                 }
@@ -348,8 +348,8 @@ namespace TiledObjects.MovingObjects
             {
                 if (standard && entity.PathFinder.Path[nextPointIndex].Node.HasLadderBottom())
                 {
-                    int ladderBAtTop = entity.GetController().FetchLadderBottomIndex();
-                    if (ladderBAtTop != nextPointIndex)
+                    int ladderBottomIndex = entity.GetController().FetchLadderBottomIndex();
+                    if (ladderBottomIndex != nextPointIndex)
                     {
                         return false;
                     }

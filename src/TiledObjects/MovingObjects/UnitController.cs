@@ -840,9 +840,9 @@ namespace TiledObjects.MovingObjects
                 var target = new SerializableVector(_cachedHit.point);
                 var myPos = new SerializableVector(_unit.transform.position);
 
-                var rawTargetnPos = JsonSerialization.Serialize(target);
+                var rawTargetPos = JsonSerialization.Serialize(target);
                 var rawUnitPos = JsonSerialization.Serialize(myPos);
-                var netMsg = new NetworkMessage() { Command = rawUnitPos, Target = rawTargetnPos };
+                var netMsg = new NetworkMessage() { Command = rawUnitPos, Target = rawTargetPos };
                 var finalMsg = JsonSerialization.Serialize(netMsg);
 
                 _unit.NetworkController.NetworkObject.CallRpcMethod("FindPathRPC", finalMsg);

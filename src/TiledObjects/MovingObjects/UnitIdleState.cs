@@ -54,8 +54,8 @@ namespace TiledObjects.MovingObjects
 
             transition = new Transition<Unit, States>(this, entity.Fsm.GetState(States.Move), entity.Fsm, delegate ()
                 {
-                    var xDif = Mathf.Abs(entity.Target.y - entity.CachedTransform.position.y);
-                    return xDif < .3f;
+                    var yDif = Mathf.Abs(entity.Target.y - entity.CachedTransform.position.y);
+                    return yDif < .3f;
                 });
             _exitTransition.Add(transition);
         }

@@ -84,8 +84,8 @@ namespace TiledObjects.MovingObjects
 
         private void OnSegmentMoveDone(AbstractGoTween tween)
         {
-            var pathViewr = Universal.Patterns.SingletonBehaviour<PathViewer>.Instance;
-            pathViewr.RemovePathBallAt(entity.NextPointIndex);
+            var pathViewer = Universal.Patterns.SingletonBehaviour<PathViewer>.Instance;
+            pathViewer.RemovePathBallAt(entity.NextPointIndex);
 
             entity.GetController().CalculateEntityNode();
 

@@ -182,13 +182,13 @@ namespace TiledObjects.MovingObjects
 		{
 			if ( entity.GetController().IsTriggerHit )
 			{
-				Transform twrTrig = entity.GetController().TriggerHitsInfo[0].transform;
+				Transform torchTrans = entity.GetController().TriggerHitsInfo[0].transform;
 
-				if ( twrTrig.name == "Torch" )
+				if ( torchTrans.name == "Torch" )
 				{
-					if ( Mathf.Abs( entity.CachedTransform.position.x - twrTrig.position.x ) == 0.5f )
+					if ( Mathf.Abs( entity.CachedTransform.position.x - torchTrans.position.x ) == 0.5f )
 					{
-						entity.Fsm.ChangeState( MovingObject.States.PickUpTorch, twrTrig.GetComponent<TiledObject>() );
+						entity.Fsm.ChangeState( MovingObject.States.PickUpTorch, torchTrans.GetComponent<TiledObject>() );
 
 						return true;
 					}
