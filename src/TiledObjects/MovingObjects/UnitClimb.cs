@@ -36,7 +36,7 @@ namespace TiledObjects.MovingObjects
       this.entity.Animator.Animator.SetBool(UnitAnimator.Parameters.MOVE, true);
       Vector3 position = this.entity.CachedTransform.position;
       position.z = this._targetNode.GetPlatform().transform.position.z - 1.1f;
-      this.entity.MoveTo(position, 3.5f, (System.Action<AbstractGoTween>) (tweener => this.OnClose()));
+      this.entity.MoveTo(position, Unit.RunSpeed, (System.Action<AbstractGoTween>) (tweener => this.OnClose()));
     }
 
     private void OnClose()

@@ -50,7 +50,7 @@ namespace TiledObjects.MovingObjects
             entity.Target = _ladderStep.transform.position + (_ladderStep.transform.TransformDirection(Vector3.forward) * 0.05f);
             entity.Target.y = entity.CachedTransform.position.y;
 
-            entity.MoveToNextTarget(3.5f, (tweener) =>
+            entity.MoveToNextTarget(Unit.RunSpeed, (tweener) =>
             {
                 entity.Animator.Animator.SetBool(UnitAnimator.Parameters.MOVE, false);
                 ClimbDownPlatform();

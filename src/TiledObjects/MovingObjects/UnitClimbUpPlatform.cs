@@ -89,7 +89,7 @@ namespace TiledObjects.MovingObjects
                 Vector3 target = entity.CachedTransform.position;
                 target.z = _platform.transform.position.z - 1.1f;
 
-                entity.MoveTo(target, 3.5f, (tweener) =>
+                entity.MoveTo(target, Unit.RunSpeed, (tweener) =>
                 {
                     OnClose();
                 });

@@ -38,7 +38,7 @@ namespace TiledObjects.MovingObjects
             entity.Target = entity.CachedTransform.position;
             entity.Target.x = entity.PathFinder.Path[entity.NextPointIndex].Node.Position.x;
 
-            entity.MoveToNextTarget(3.5f, tweener =>
+            entity.MoveToNextTarget(Unit.RunSpeed, tweener =>
             {
                 entity.Animator.Animator.SetBool(UnitAnimator.Parameters.MOVE, false);
                 entity.StartCoroutine(OnStairsClimbed());

@@ -29,7 +29,7 @@ namespace TiledObjects.MovingObjects
             entity.Target = _trampoline.transform.position + Vector3.up * .2f;
             entity.Animator.IsMirror = entity.CachedTransform.position.x > entity.Target.x;
             entity.Animator.Animator.SetBool(UnitAnimator.Parameters.MOVE, true);
-            entity.MoveToNextTarget(3.5f, OnAboveTrampoline);
+            entity.MoveToNextTarget(Unit.RunSpeed, OnAboveTrampoline);
             if (Game.PlayMode != Game.Mode.Offline)
             {
                 UnitNetworkController.ConsumePowerup(Data.ItemsCollection.Trampoline.ID_INT, null);

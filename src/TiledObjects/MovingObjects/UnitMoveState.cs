@@ -34,7 +34,7 @@ namespace TiledObjects.MovingObjects
             }
             entity.Animator.AdjustDirection();
             entity.Animator.Animator.SetBool(UnitAnimator.Parameters.MOVE, true);
-            entity.MoveToNextTarget(3.5f, OnSegmentMoveDone);
+            entity.MoveToNextTarget(Unit.RunSpeed, OnSegmentMoveDone);
             entity.Animator.Animator.SetBool(UnitAnimator.Parameters.LADDER_END_DOWN, false);
         }
         public override States StateID
@@ -96,7 +96,7 @@ namespace TiledObjects.MovingObjects
                     if (entity.Target.y == entity.CachedTransform.position.y)
                     {
                         CheckProps();
-                        entity.MoveToNextTarget(3.5f, OnSegmentMoveDone);
+                        entity.MoveToNextTarget(Unit.RunSpeed, OnSegmentMoveDone);
                     }
                     else
                     {

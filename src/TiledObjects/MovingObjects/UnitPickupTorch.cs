@@ -75,7 +75,7 @@ namespace TiledObjects.MovingObjects
 		{
 			entity.Animator.Animator.SetBool( UnitAnimator.Parameters.MOVE, true );
 
-			entity.MoveToX( _torchNode.Position.x, 3.5f, ( tweener ) =>
+			entity.MoveToX( _torchNode.Position.x, Unit.RunSpeed, ( tweener ) =>
 				{
 					entity.Animator.Animator.SetBool( UnitAnimator.Parameters.MOVE, false );
 

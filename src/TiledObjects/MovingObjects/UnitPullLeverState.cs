@@ -134,7 +134,7 @@ namespace TiledObjects.MovingObjects
 			entity.Animator.IsMirror = entity.CachedTransform.position.x > entity.Target.x ? true : false;
 			entity.Animator.Animator.SetBool( UnitAnimator.Parameters.MOVE, true );
 
-			entity.MoveToNextTarget( 3.5f, ( x ) =>
+			entity.MoveToNextTarget( Unit.RunSpeed, ( x ) =>
 				{
 					entity.Animator.Animator.SetBool( UnitAnimator.Parameters.MOVE, false );
 				}, true );

@@ -44,7 +44,7 @@ namespace TiledObjects.MovingObjects
 
 			tempTarget.z = _targetNode.GetPlatform().transform.position.z - 1.1f;
 
-			entity.MoveTo( tempTarget, 3.5f, ( tweener ) =>
+			entity.MoveTo( tempTarget, Unit.RunSpeed, ( tweener ) =>
 				{
 					entity.Animator.Animator.SetBool( UnitAnimator.Parameters.MOVE, false );
 
