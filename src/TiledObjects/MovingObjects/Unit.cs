@@ -12,7 +12,7 @@ namespace TiledObjects.MovingObjects
     [HideInInspector]
     public const int OriginalTurnMoves = 3;
     [HideInInspector]
-    public int TurnMoves = 3;
+    public int TurnMoves = OriginalTurnMoves;
     protected GoTweenConfig tweenConfig = new GoTweenConfig();
     private static string[] UnitsPrefabsPaths = new string[3]{ "Cowboy", "Layla", "Brutal" };
     private static string[] BotUnitsPrefabsPaths = new string[3]{ "AJBot", "LaylaBot", "BrutalBot" };
@@ -77,7 +77,7 @@ namespace TiledObjects.MovingObjects
       yield return (object) new WaitForSeconds(seconds);
       if (GamePlay.Game.PlayMode != GamePlay.Game.Mode.Offline)
       {
-        this.MadeMoves = 3;
+        this.MadeMoves = Unit.OriginalTurnMoves;
         Debug.Log((object) "Reset made moves to 3");
       }
       if (GamePlay.Game.PlayMode == GamePlay.Game.Mode.Offline)
@@ -96,7 +96,7 @@ namespace TiledObjects.MovingObjects
     {
       this.CurrentPointIndex = 0;
       this.MadeMoves = 0;
-      this.TurnMoves = 3;
+      this.TurnMoves = Unit.OriginalTurnMoves;
       if (this.GetController() == null)
         return;
       this.GetController().Busy = false;
@@ -238,7 +238,7 @@ namespace TiledObjects.MovingObjects
 
     private void Explode()
     {
-      this.MadeMoves = 3;
+      this.MadeMoves = Unit.OriginalTurnMoves;
       if (GamePlay.Game.PlayMode != GamePlay.Game.Mode.Offline)
         return;
       this.ResetMoves();
