@@ -74,11 +74,11 @@ namespace TiledObjects.MovingObjects
 
     private IEnumerator DelayedConsumeMoves(float seconds)
     {
-      yield return (object) new WaitForSeconds(seconds);
+      yield return new WaitForSeconds(seconds);
       if (GamePlay.Game.PlayMode != GamePlay.Game.Mode.Offline)
       {
         this.MadeMoves = Unit.OriginalTurnMoves;
-        Debug.Log((object) "Reset made moves to 3");
+        Debug.Log("Reset made moves to 3");
       }
       if (GamePlay.Game.PlayMode == GamePlay.Game.Mode.Offline)
         this.ResetMoves();
@@ -139,12 +139,12 @@ namespace TiledObjects.MovingObjects
     {
       if (this.CachedTransform.position == this.Target)
       {
-        OnDone.Invoke((AbstractGoTween) null);
+        OnDone.Invoke(null);
         return false;
       }
       if (countMoves)
         ++this.MadeMoves;
-      if ((double) this.Target.x == (double) this.CachedTransform.position.x)
+      if (this.Target.x == this.CachedTransform.position.x)
         this.Animator.AdjustDirectionForTargetIndex(this.NextPointIndex + 1);
       this.MoveTo(this.Target, speed, OnDone);
       return true;
@@ -216,11 +216,11 @@ namespace TiledObjects.MovingObjects
       if (this.Fsm != null)
       {
         this.Fsm.Dispose();
-        this.Fsm = (Patterns.FiniteStateMachine<Unit, MovingObject.States>) null;
+        this.Fsm = null;
       }
-      this.OnTriggerEntered = (Action<Collider>) (a => { }
+      this.OnTriggerEntered = (a => { }
       );
-      this.OnTriggerExited = (Action<Collider>) (a => { }
+      this.OnTriggerExited = (a => { }
       );
     }
 
@@ -247,14 +247,14 @@ namespace TiledObjects.MovingObjects
     private static Unit InstantiateUnit(Transform spawnPoint, string name, string prefabName)
     {
       GameObject original = Resources.Load(prefabName) as GameObject;
-      if ((UnityEngine.Object) original == (UnityEngine.Object) null)
+      if (original == null)
       {
-        Debug.LogError((object) ("Missing prefab at: " + prefabName));
-        return (Unit) null;
+        Debug.LogError("Missing prefab at: " + prefabName);
+        return null;
       }
       GameObject gameObject = UnityEngine.Object.Instantiate((UnityEngine.Object) original, spawnPoint.transform.position - Vector3.up / 2f, Quaternion.identity) as GameObject;
       Unit component = gameObject.GetComponent<Unit>();
-      component.Animator.IsMirror = (double) spawnPoint.transform.localScale.x < 0.0;
+      component.Animator.IsMirror = spawnPoint.transform.localScale.x < 0.0;
       component.name = name;
       return gameObject.GetComponent<Unit>();
     }
@@ -272,7 +272,7 @@ namespace TiledObjects.MovingObjects
       GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Unit.LoadUnitPrefab(unitID));
       gameObject.transform.position = spawnPoint.transform.position - Vector3.up / 2f;
       Unit component = gameObject.GetComponent<Unit>();
-      component.Animator.IsMirror = (double) spawnPoint.transform.localScale.x < 0.0;
+      component.Animator.IsMirror = spawnPoint.transform.localScale.x < 0.0;
       component.name = name;
       if (colorID != -1)
         component.ColorID = colorID;
@@ -309,10 +309,10 @@ namespace TiledObjects.MovingObjects
       if (name == "LocalPlayer")
         Universal.Patterns.SingletonBehaviour<PathViewer>.Instance.ActiveUnit = unit;
       UnitNetworkController component = unit.gameObject.GetComponent<UnitNetworkController>();
-      if ((UnityEngine.Object) component == (UnityEngine.Object) null)
+      if (component == null)
       {
-        Debug.LogError((object) "Missing Network Controller component for :Cowboy");
-        return (Unit) null;
+        Debug.LogError("Missing Network Controller component for :Cowboy");
+        return null;
       }
       component.name = name;
       component.NetworkObject.ID = networkObjectId;

@@ -40,7 +40,7 @@ namespace TiledObjects.MovingObjects
       return currentAnimationHash == UnitAnimator.AnimationsHashes.RUN || currentAnimationHash == UnitAnimator.AnimationsHashes.RUN_MIRROR;
     }
 
-    public bool IsIdle() => (UnityEngine.Object) this.Animator != (UnityEngine.Object) null && (this.CurrentAnimationHash == UnitAnimator.AnimationsHashes.IDLE || this.CurrentAnimationHash == UnitAnimator.AnimationsHashes.IDLE_MIRROR || this.CurrentAnimationHash == UnitAnimator.AnimationsHashes.HARRY || this.CurrentAnimationHash == UnitAnimator.AnimationsHashes.HARRY_MIRROR);
+    public bool IsIdle() => this.Animator != null && (this.CurrentAnimationHash == UnitAnimator.AnimationsHashes.IDLE || this.CurrentAnimationHash == UnitAnimator.AnimationsHashes.IDLE_MIRROR || this.CurrentAnimationHash == UnitAnimator.AnimationsHashes.HARRY || this.CurrentAnimationHash == UnitAnimator.AnimationsHashes.HARRY_MIRROR);
 
     public bool IsIdleGeneric() => this.IsIdle() || this.IsLadderIdle();
 
@@ -84,19 +84,19 @@ namespace TiledObjects.MovingObjects
     {
       if (this._entity.PathFinder.Path == null)
       {
-        Debug.LogWarning((object) "path is null......");
+        Debug.LogWarning("path is null......");
       }
       else
       {
         if (this._entity.NextPointIndex >= this._entity.PathFinder.Path.Length)
         {
-          Debug.LogWarning((object) "nextpoint index is out of path already......");
+          Debug.LogWarning("nextpoint index is out of path already......");
         }
         else
         {
-          if (!(bool) (Universal.Core.NullableCheck) this._entity.TargetNode || Mathf.Abs(this._entity.CachedTransform.position.x - this._entity.TargetNode.Position.x) <= 0.001f)
+          if (!(bool) this._entity.TargetNode || Mathf.Abs(this._entity.CachedTransform.position.x - this._entity.TargetNode.Position.x) <= 0.001f)
             return;
-          this.IsMirror = (double) this._entity.CachedTransform.position.x > (double) this._entity.TargetNode.Position.x;
+          this.IsMirror = this._entity.CachedTransform.position.x > this._entity.TargetNode.Position.x;
         }
       }
     }
@@ -105,7 +105,7 @@ namespace TiledObjects.MovingObjects
     {
       if (this._entity.PathFinder.IsEmpty || targetIndex >= this._entity.PathFinder.Path.Length)
         return;
-      this.IsMirror = (double) this._entity.CachedTransform.position.x > (double) this._entity.PathFinder.Path[targetIndex].Node.Position.x;
+      this.IsMirror = this._entity.CachedTransform.position.x > this._entity.PathFinder.Path[targetIndex].Node.Position.x;
     }
 
     public bool IsMirror

@@ -36,39 +36,39 @@ namespace TiledObjects.MovingObjects
       this.entity.Animator.Animator.SetBool(UnitAnimator.Parameters.MOVE, true);
       Vector3 position = this.entity.CachedTransform.position;
       position.z = this._targetNode.GetPlatform().transform.position.z - 1.1f;
-      this.entity.MoveTo(position, Unit.RunSpeed, (System.Action<AbstractGoTween>) (tweener => this.OnClose()));
+      this.entity.MoveTo(position, Unit.RunSpeed, tweener => this.OnClose());
     }
 
     private void OnClose()
     {
       this.entity.Animator.Animator.SetBool(UnitAnimator.Parameters.MOVE, false);
       this.entity.Animator.Animator.SetBool(UnitAnimator.Parameters.CLIMB, true);
-      this.entity.Animator.OnAnimationDoneEvent += new System.Action(this.OnClimbUp2MDone);
+      this.entity.Animator.OnAnimationDoneEvent += this.OnClimbUp2MDone;
       this.entity.StartCoroutine(this.DelayPlaySound(0.25f));
     }
 
     private IEnumerator DelayPlaySound(float delaySeconds)
     {
-      yield return (object) new WaitForSeconds(delaySeconds);
+      yield return new WaitForSeconds(delaySeconds);
       SingletonBehaviour<SoundManager>.Instance.SoundVolume = 0.2f;
       if (this._is3M)
         SingletonBehaviour<SoundManager>.Instance.PlayFX(this._climbup3M, true);
       else
         SingletonBehaviour<SoundManager>.Instance.PlayFX(this._climbup2M, true);
-      yield return (object) SingletonBehaviour<Common.Globals>.Instance.OneSecWaiter;
+      yield return SingletonBehaviour<Common.Globals>.Instance.OneSecWaiter;
       SingletonBehaviour<SoundManager>.Instance.SoundVolume = 1f;
     }
 
-    public override void Exit() => this.entity.Animator.OnAnimationDoneEvent -= new System.Action(this.OnClimbUp2MDone);
+    public override void Exit() => this.entity.Animator.OnAnimationDoneEvent -= this.OnClimbUp2MDone;
 
     private void OnClimbUp2MDone() => this.entity.StartCoroutine(this.OnClimbDone());
 
     private IEnumerator OnClimbDone()
     {
-      yield return (object) SingletonBehaviour<Common.Globals>.Instance.NextFrameWaiter;
+      yield return SingletonBehaviour<Common.Globals>.Instance.NextFrameWaiter;
       this.entity.GetController().ClampOnGround();
       this.entity.Animator.Animator.SetBool(UnitAnimator.Parameters.CLIMB, false);
-      this.entity.Fsm.ChangeState(MovingObject.States.Idle, (object) null);
+      this.entity.Fsm.ChangeState(MovingObject.States.Idle, null);
     }
 
     public static bool TransitionTry(Unit entity)
@@ -77,7 +77,7 @@ namespace TiledObjects.MovingObjects
         return false;
       AI.Grid grid = LevelBuilder.Map.Instance.GetComponent<AI.Grid>();
       Node entityNode = entity.GetController().EntityNode;
-      if (!(bool) (Universal.Core.NullableCheck) entityNode || !entityNode.HasPlatform())
+      if (!(bool) entityNode || !entityNode.HasPlatform())
         return false;
       Node up2Near = grid.GetNeighborNode(entityNode, new Universal.Math.Vector3i(0, 2, 1));
       Node up2Far = grid.GetNeighborNode(entityNode, new Universal.Math.Vector3i(0, 2, 2));
@@ -90,18 +90,18 @@ namespace TiledObjects.MovingObjects
         up3Near,
         up3Far
       };
-      Node targetNode = (Node) null;
+      Node targetNode = null;
       for (int index = 0; index < nodeArray.Length; ++index)
       {
         targetNode = nodeArray[index];
         if (targetNode == null || !targetNode.HasPlatform() || targetNode.HasStair())
-          targetNode = (Node) null;
+          targetNode = null;
         else
           break;
       }
-      if (targetNode == null || (bool) (Object) Universal.Patterns.SingletonBehaviour<Game>.Instance.CurrentLevel.Blocks.Contains3D(targetNode.Position) || ((bool) (Object) Universal.Patterns.SingletonBehaviour<Game>.Instance.CurrentLevel.Props.Contains3D(targetNode.Position) || (bool) (Object) Universal.Patterns.SingletonBehaviour<Game>.Instance.CurrentLevel.Fences.Contains3D(targetNode.Position)))
+      if (targetNode == null || (bool) Universal.Patterns.SingletonBehaviour<Game>.Instance.CurrentLevel.Blocks.Contains3D(targetNode.Position) || ((bool) Universal.Patterns.SingletonBehaviour<Game>.Instance.CurrentLevel.Props.Contains3D(targetNode.Position) || (bool) Universal.Patterns.SingletonBehaviour<Game>.Instance.CurrentLevel.Fences.Contains3D(targetNode.Position)))
         return false;
-      entity.Fsm.ChangeState(MovingObject.States.Climb, (object) targetNode);
+      entity.Fsm.ChangeState(MovingObject.States.Climb, targetNode);
       return true;
     }
   }

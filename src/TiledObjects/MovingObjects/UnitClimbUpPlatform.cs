@@ -182,12 +182,12 @@ namespace TiledObjects.MovingObjects
             var currentNode = entity.GetController().EntityNode;
             var nextNode = entity.PathFinder.Path[nextPointIndex].Node;
 
-            if ((Boolean)(NullableCheck)currentNode == false) //wrong point index is supplied..
+            if ((Boolean)currentNode == false) //wrong point index is supplied..
             {
                 return false;
             }
 
-            if ((Boolean)(NullableCheck)nextNode == false) //wrong point index is supplied..
+            if ((Boolean)nextNode == false) //wrong point index is supplied..
             {
                 return false;
             }

@@ -792,7 +792,7 @@ namespace TiledObjects.MovingObjects
 
             if (endNode && endNode.HasPlatform())
             {
-                toPosition = (Vector3?)endNode.Position;
+                toPosition = endNode.Position;
                 return toPosition;
             }
 
@@ -800,7 +800,7 @@ namespace TiledObjects.MovingObjects
             {
                 var node = _unit.transform.position.y > to.transform.position.y ? LevelBuilder.Layer.GetBelowPlatformNode(to) : LevelBuilder.Layer.GetTopPlatformNode(to);
                 if (node != null && node.HasPlatform())
-                    toPosition = (Vector3?)node.Position;
+                    toPosition = node.Position;
                 else
                     toPosition = null;
             }
@@ -809,7 +809,7 @@ namespace TiledObjects.MovingObjects
             {
                 var node = _unit.transform.position.y > to.transform.position.y ? LevelBuilder.Layer.GetBelowPlatformNodeForStair(to) : LevelBuilder.Layer.GetTopPlatformNodeForStair(to);
                 if (node != null && node.HasPlatform())
-                    toPosition = (Vector3?)node.Position;
+                    toPosition = node.Position;
                 else
                     toPosition = null;
             }
