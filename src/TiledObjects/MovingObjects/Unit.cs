@@ -12,7 +12,7 @@ namespace TiledObjects.MovingObjects
     [HideInInspector]
     public const int OriginalTurnMoves = 3;
     [HideInInspector]
-    public int TurnMoves = 3;
+    public int TurnMoves = OriginalTurnMoves;
     protected GoTweenConfig tweenConfig = new GoTweenConfig();
     private static string[] UnitsPrefabsPaths = new string[3]{ "Cowboy", "Layla", "Brutal" };
     private static string[] BotUnitsPrefabsPaths = new string[3]{ "AJBot", "LaylaBot", "BrutalBot" };
@@ -46,11 +46,11 @@ namespace TiledObjects.MovingObjects
     [HideInInspector]
     public UnitAnimator Animator;
 
-    public event Action<Collider> OnTrigerEnter;
+    public event Action<Collider> OnTriggerEntered;
 
-    public event Action<Collider> OnTrigerExit;
+    public event Action<Collider> OnTriggerExited;
 
-    public Unit.UnitType UnitType1 { get; set; }
+    public Unit.UnitType Type { get; set; }
 
     public Node TargetNode => this._targetNode;
 
@@ -69,16 +69,16 @@ namespace TiledObjects.MovingObjects
 
     public void ConsumeMoves(float seconds)
     {
-      this.StartCoroutine(this.ConsumeMoves2(seconds));
+      this.StartCoroutine(this.DelayedConsumeMoves(seconds));
     }
 
-    private IEnumerator ConsumeMoves2(float seconds)
+    private IEnumerator DelayedConsumeMoves(float seconds)
     {
-      yield return (object) new WaitForSeconds(seconds);
+      yield return new WaitForSeconds(seconds);
       if (GamePlay.Game.PlayMode != GamePlay.Game.Mode.Offline)
       {
-        this.MadeMoves = 3;
-        Debug.Log((object) "Reset made moves to 3");
+        this.MadeMoves = Unit.OriginalTurnMoves;
+        Debug.Log("Reset made moves to 3");
       }
       if (GamePlay.Game.PlayMode == GamePlay.Game.Mode.Offline)
         this.ResetMoves();
@@ -96,7 +96,7 @@ namespace TiledObjects.MovingObjects
     {
       this.CurrentPointIndex = 0;
       this.MadeMoves = 0;
-      this.TurnMoves = 3;
+      this.TurnMoves = Unit.OriginalTurnMoves;
       if (this.GetController() == null)
         return;
       this.GetController().Busy = false;
@@ -123,11 +123,11 @@ namespace TiledObjects.MovingObjects
       this.tweenConfig.clearProperties();
       this.tweenConfig.clearEvents();
       this.tweenConfig.position(to, false);
-      float b = Mathf.Abs(Vector3.Magnitude(to - this.CachedTransform.position)) / speed;
+      float duration = Mathf.Abs(Vector3.Magnitude(to - this.CachedTransform.position)) / speed;
       Action<AbstractGoTween> action = new Action<AbstractGoTween>(this.OnStepped);
       action += OnDone;
       this.tweenConfig.onComplete(action);
-      Go.to(this.transform, b, this.tweenConfig);
+      Go.to(this.transform, duration, this.tweenConfig);
     }
 
     private void OnStepped(AbstractGoTween tweener)
@@ -139,12 +139,12 @@ namespace TiledObjects.MovingObjects
     {
       if (this.CachedTransform.position == this.Target)
       {
-        OnDone.Invoke((AbstractGoTween) null);
+        OnDone.Invoke(null);
         return false;
       }
       if (countMoves)
         ++this.MadeMoves;
-      if ((double) this.Target.x == (double) this.CachedTransform.position.x)
+      if (this.Target.x == this.CachedTransform.position.x)
         this.Animator.AdjustDirectionForTargetIndex(this.NextPointIndex + 1);
       this.MoveTo(this.Target, speed, OnDone);
       return true;
@@ -216,29 +216,29 @@ namespace TiledObjects.MovingObjects
       if (this.Fsm != null)
       {
         this.Fsm.Dispose();
-        this.Fsm = (Patterns.FiniteStateMachine<Unit, MovingObject.States>) null;
+        this.Fsm = null;
       }
-      this.OnTrigerEnter = (Action<Collider>) (a => { }
+      this.OnTriggerEntered = (a => { }
       );
-      this.OnTrigerExit = (Action<Collider>) (a => { }
+      this.OnTriggerExited = (a => { }
       );
     }
 
     private void OnTriggerEnter(Collider other)
     {
-      if (this.OnTrigerEnter != null)
-        this.OnTrigerEnter(other);
+      if (this.OnTriggerEntered != null)
+        this.OnTriggerEntered(other);
     }
 
     private void OnTriggerExit(Collider other)
     {
-      if (this.OnTrigerExit != null)
-        this.OnTrigerExit(other);
+      if (this.OnTriggerExited != null)
+        this.OnTriggerExited(other);
     }
 
     private void Explode()
     {
-      this.MadeMoves = 3;
+      this.MadeMoves = Unit.OriginalTurnMoves;
       if (GamePlay.Game.PlayMode != GamePlay.Game.Mode.Offline)
         return;
       this.ResetMoves();
@@ -247,14 +247,14 @@ namespace TiledObjects.MovingObjects
     private static Unit InstantiateUnit(Transform spawnPoint, string name, string prefabName)
     {
       GameObject original = Resources.Load(prefabName) as GameObject;
-      if ((UnityEngine.Object) original == (UnityEngine.Object) null)
+      if (original == null)
       {
-        Debug.LogError((object) ("Missing prefab at: " + prefabName));
-        return (Unit) null;
+        Debug.LogError("Missing prefab at: " + prefabName);
+        return null;
       }
       GameObject gameObject = UnityEngine.Object.Instantiate((UnityEngine.Object) original, spawnPoint.transform.position - Vector3.up / 2f, Quaternion.identity) as GameObject;
       Unit component = gameObject.GetComponent<Unit>();
-      component.Animator.IsMirror = (double) spawnPoint.transform.localScale.x < 0.0;
+      component.Animator.IsMirror = spawnPoint.transform.localScale.x < 0.0;
       component.name = name;
       return gameObject.GetComponent<Unit>();
     }
@@ -272,11 +272,11 @@ namespace TiledObjects.MovingObjects
       GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Unit.LoadUnitPrefab(unitID));
       gameObject.transform.position = spawnPoint.transform.position - Vector3.up / 2f;
       Unit component = gameObject.GetComponent<Unit>();
-      component.Animator.IsMirror = (double) spawnPoint.transform.localScale.x < 0.0;
+      component.Animator.IsMirror = spawnPoint.transform.localScale.x < 0.0;
       component.name = name;
       if (colorID != -1)
         component.ColorID = colorID;
-      component.UnitType1 = (Unit.UnitType) unitID;
+      component.Type = (Unit.UnitType) unitID;
       Universal.Patterns.SingletonBehaviour<PathViewer>.Instance.ActiveUnit = component;
       return component;
     }
@@ -291,7 +291,7 @@ namespace TiledObjects.MovingObjects
       Unit unit = Unit.InstantiateUnit(spawnPoint, name, Unit.BotUnitsPrefabsPaths[botID] + "_" + colorID.ToString());
       unit.ColorID = colorID;
       unit.DifficultyLevel = difficultyLevel;
-      unit.UnitType1 = (Unit.UnitType) botID;
+      unit.Type = (Unit.UnitType) botID;
       Universal.Patterns.SingletonBehaviour<PathViewer>.Instance.ActiveUnit = unit;
       return unit;
     }
@@ -309,10 +309,10 @@ namespace TiledObjects.MovingObjects
       if (name == "LocalPlayer")
         Universal.Patterns.SingletonBehaviour<PathViewer>.Instance.ActiveUnit = unit;
       UnitNetworkController component = unit.gameObject.GetComponent<UnitNetworkController>();
-      if ((UnityEngine.Object) component == (UnityEngine.Object) null)
+      if (component == null)
       {
-        Debug.LogError((object) "Missing Network Controller component for :Cowboy");
-        return (Unit) null;
+        Debug.LogError("Missing Network Controller component for :Cowboy");
+        return null;
       }
       component.name = name;
       component.NetworkObject.ID = networkObjectId;

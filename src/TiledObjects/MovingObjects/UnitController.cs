@@ -61,7 +61,7 @@ namespace TiledObjects.MovingObjects
 
             _unit.Fsm.ChangeState(MovingObject.States.Idle, null);
 
-            _unit.OnTrigerEnter += OnTriggerEnter;
+            _unit.OnTriggerEntered += OnTriggerEnter;
 
             MatchController = UnityEngine.Object.FindObjectOfType<BattleScene.MatchController>();
             _cameraBehaviour = UnityEngine.Object.FindObjectOfType<GamePlay.CameraFollow>();
@@ -792,7 +792,7 @@ namespace TiledObjects.MovingObjects
 
             if (endNode && endNode.HasPlatform())
             {
-                toPosition = (Vector3?)endNode.Position;
+                toPosition = endNode.Position;
                 return toPosition;
             }
 
@@ -800,7 +800,7 @@ namespace TiledObjects.MovingObjects
             {
                 var node = _unit.transform.position.y > to.transform.position.y ? LevelBuilder.Layer.GetBelowPlatformNode(to) : LevelBuilder.Layer.GetTopPlatformNode(to);
                 if (node != null && node.HasPlatform())
-                    toPosition = (Vector3?)node.Position;
+                    toPosition = node.Position;
                 else
                     toPosition = null;
             }
@@ -809,7 +809,7 @@ namespace TiledObjects.MovingObjects
             {
                 var node = _unit.transform.position.y > to.transform.position.y ? LevelBuilder.Layer.GetBelowPlatformNodeForStair(to) : LevelBuilder.Layer.GetTopPlatformNodeForStair(to);
                 if (node != null && node.HasPlatform())
-                    toPosition = (Vector3?)node.Position;
+                    toPosition = node.Position;
                 else
                     toPosition = null;
             }
@@ -840,9 +840,9 @@ namespace TiledObjects.MovingObjects
                 var target = new SerializableVector(_cachedHit.point);
                 var myPos = new SerializableVector(_unit.transform.position);
 
-                var rawTargetnPos = JsonSerialization.Serialize(target);
+                var rawTargetPos = JsonSerialization.Serialize(target);
                 var rawUnitPos = JsonSerialization.Serialize(myPos);
-                var netMsg = new NetworkMessage() { Command = rawUnitPos, Target = rawTargetnPos };
+                var netMsg = new NetworkMessage() { Command = rawUnitPos, Target = rawTargetPos };
                 var finalMsg = JsonSerialization.Serialize(netMsg);
 
                 _unit.NetworkController.NetworkObject.CallRpcMethod("FindPathRPC", finalMsg);
@@ -966,7 +966,7 @@ namespace TiledObjects.MovingObjects
 
         public void RemoveListenerFunctions()
         {
-            _unit.OnTrigerEnter -= OnTriggerEnter;
+            _unit.OnTriggerEntered -= OnTriggerEnter;
             if (Universal.Patterns.SingletonBehaviour<Game>.IsInstanceCreated())
             {
                 if (Game.PlayMode == Game.Mode.Offline)

@@ -34,7 +34,7 @@ namespace TiledObjects.MovingObjects
             }
             entity.Animator.AdjustDirection();
             entity.Animator.Animator.SetBool(UnitAnimator.Parameters.MOVE, true);
-            entity.MoveToNextTarget(3.5f, OnSegmentMoveDone);
+            entity.MoveToNextTarget(Unit.RunSpeed, OnSegmentMoveDone);
             entity.Animator.Animator.SetBool(UnitAnimator.Parameters.LADDER_END_DOWN, false);
         }
         public override States StateID
@@ -84,8 +84,8 @@ namespace TiledObjects.MovingObjects
 
         private void OnSegmentMoveDone(AbstractGoTween tween)
         {
-            var pathViewr = Universal.Patterns.SingletonBehaviour<PathViewer>.Instance;
-            pathViewr.RemovePathBallAt(entity.NextPointIndex);
+            var pathViewer = Universal.Patterns.SingletonBehaviour<PathViewer>.Instance;
+            pathViewer.RemovePathBallAt(entity.NextPointIndex);
 
             entity.GetController().CalculateEntityNode();
 
@@ -96,7 +96,7 @@ namespace TiledObjects.MovingObjects
                     if (entity.Target.y == entity.CachedTransform.position.y)
                     {
                         CheckProps();
-                        entity.MoveToNextTarget(3.5f, OnSegmentMoveDone);
+                        entity.MoveToNextTarget(Unit.RunSpeed, OnSegmentMoveDone);
                     }
                     else
                     {

@@ -56,7 +56,7 @@ namespace TiledObjects.MovingObjects
 
 		//---------------------------------
 
-		private void UnRegisgerEvents()
+		private void UnRegisterEvents()
 		{
 			entity.Animator.OnAnimationDoneEvent -= OnTorchThrown;
 			entity.Animator.OnHandOnGroundEvent -= OnHandOnGround;
@@ -66,7 +66,7 @@ namespace TiledObjects.MovingObjects
 
 		public override void Exit()
 		{
-			UnRegisgerEvents();
+			UnRegisterEvents();
 		}
 
 		//---------------------------------
@@ -75,7 +75,7 @@ namespace TiledObjects.MovingObjects
 		{
 			entity.Animator.Animator.SetBool( UnitAnimator.Parameters.MOVE, true );
 
-			entity.MoveToX( _torchNode.Position.x, 3.5f, ( tweener ) =>
+			entity.MoveToX( _torchNode.Position.x, Unit.RunSpeed, ( tweener ) =>
 				{
 					entity.Animator.Animator.SetBool( UnitAnimator.Parameters.MOVE, false );
 
@@ -182,13 +182,13 @@ namespace TiledObjects.MovingObjects
 		{
 			if ( entity.GetController().IsTriggerHit )
 			{
-				Transform twrTrig = entity.GetController().TriggerHitsInfo[0].transform;
+				Transform torchTrans = entity.GetController().TriggerHitsInfo[0].transform;
 
-				if ( twrTrig.name == "Torch" )
+				if ( torchTrans.name == "Torch" )
 				{
-					if ( Mathf.Abs( entity.CachedTransform.position.x - twrTrig.position.x ) == 0.5f )
+					if ( Mathf.Abs( entity.CachedTransform.position.x - torchTrans.position.x ) == 0.5f )
 					{
-						entity.Fsm.ChangeState( MovingObject.States.PickUpTorch, twrTrig.GetComponent<TiledObject>() );
+						entity.Fsm.ChangeState( MovingObject.States.PickUpTorch, torchTrans.GetComponent<TiledObject>() );
 
 						return true;
 					}

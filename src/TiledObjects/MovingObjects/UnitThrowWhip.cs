@@ -22,7 +22,7 @@ namespace TiledObjects.MovingObjects
 			CameraFollow.Current.ResetOffset();
 			_targetNode = (Node)arg;
 
-			entity.Animator.OnAnimationDoneEvent += OnWhipThrewn;
+			entity.Animator.OnAnimationDoneEvent += OnWhipThrown;
 
 			GetClose();
 		}
@@ -31,7 +31,7 @@ namespace TiledObjects.MovingObjects
 
         public override void Exit()
 		{
-			entity.Animator.OnAnimationDoneEvent -= OnWhipThrewn;
+			entity.Animator.OnAnimationDoneEvent -= OnWhipThrown;
 		}
 
 		//----------------------------------
@@ -44,7 +44,7 @@ namespace TiledObjects.MovingObjects
 
 			tempTarget.z = _targetNode.GetPlatform().transform.position.z - 1.1f;
 
-			entity.MoveTo( tempTarget, 3.5f, ( tweener ) =>
+			entity.MoveTo( tempTarget, Unit.RunSpeed, ( tweener ) =>
 				{
 					entity.Animator.Animator.SetBool( UnitAnimator.Parameters.MOVE, false );
 
@@ -69,14 +69,14 @@ namespace TiledObjects.MovingObjects
 
 		//--------------------------------
 
-		private void OnWhipThrewn()
+		private void OnWhipThrown()
 		{
-			entity.StartCoroutine( OnWhipThrewnRoutine() );
+			entity.StartCoroutine( OnWhipThrownRoutine() );
 		}
 
 		//--------------------------------
 
-		private IEnumerator OnWhipThrewnRoutine()
+		private IEnumerator OnWhipThrownRoutine()
 		{
 			yield return Globals.Instance.NextFrameWaiter;
 			yield return Globals.Instance.NextFrameWaiter;
@@ -95,7 +95,7 @@ namespace TiledObjects.MovingObjects
 
         public static bool TransitionTry( Unit entity )
 		{
-			if ( entity.UnitType1 != Unit.UnitType.Cowboy ||
+			if ( entity.Type != Unit.UnitType.Cowboy ||
 				 !entity.Animator.IsIdle() ||
 				 entity.GetController().IsFeatureConsumed )
 			{
