@@ -109,14 +109,14 @@ namespace MainScreen
 		public void Never()
 		{
 			_state = RateUsState.Never;
-			Zhimer();
+			DeleteDayKeys();
 			Save();
 		}
 
 		public void Done()
 		{
 			_state = RateUsState.Done;
-			Zhimer();
+			DeleteDayKeys();
 			Save();
 		}
 		#endregion
@@ -132,7 +132,7 @@ namespace MainScreen
 			}
 		}
 
-		void Zhimer()
+		void DeleteDayKeys()
 		{
 			PlayerPrefs.DeleteKey(LastDateKey);
 			PlayerPrefs.DeleteKey(PassedDaysKey);
