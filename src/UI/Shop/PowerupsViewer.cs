@@ -18,7 +18,7 @@ namespace UI.Shop
 {
     public class PowerupsViewer : MonoBehaviour
     {
-        BuySlotDialog _buyShopDialog;
+        BuySlotDialog _buySlotDialog;
 
         public PlayerProfileVisualItem PlayerProfileVisualItemPrefab;
         public PowerupVisualItem PowerupVisualItemPrefab;
@@ -280,14 +280,14 @@ namespace UI.Shop
             var dataItem = Array.Find(Data.ItemsCollection.Extensions, it => it.ID_INT == (PlayerProfile.Current.NewSlots + 1));
 
 
-            if (_buyShopDialog == null)
+            if (_buySlotDialog == null)
             {
-                _buyShopDialog = new BuySlotDialog((int)dataItem.Price, "BuySlotDialog");
-                _buyShopDialog.Set("shop.popup.buyslot", this, OnCloseBuySlotClicked, OnConfirmBuySlotClicked);
+                _buySlotDialog = new BuySlotDialog((int)dataItem.Price, "BuySlotDialog");
+                _buySlotDialog.Set("shop.popup.buyslot", this, OnCloseBuySlotClicked, OnConfirmBuySlotClicked);
             }
 
-            _buyShopDialog.SlotPrice = (int)dataItem.Price;
-            _buyShopDialog.Visible = true;
+            _buySlotDialog.SlotPrice = (int)dataItem.Price;
+            _buySlotDialog.Visible = true;
 
             Invoke("UnlockInput", 0.1f);
         }
@@ -306,7 +306,7 @@ namespace UI.Shop
 
             _inputLocked = true;
 
-            _buyShopDialog.Visible = false;
+            _buySlotDialog.Visible = false;
             Invoke("UnlockInput", 2.0f);
         }
 
@@ -337,7 +337,7 @@ namespace UI.Shop
                     Debug.Log(err);
                 }
 
-                _buyShopDialog.Visible = false;
+                _buySlotDialog.Visible = false;
 
                 if (err == "not enough coins")
                 {
