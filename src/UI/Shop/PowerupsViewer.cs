@@ -147,7 +147,7 @@ namespace UI.Shop
             }
 
             NGUITools.DestroyChildren(_playerProfileGrid.transform);
-            PlayerProfileVisualItem lastItem = null;
+            PlayerProfileVisualItem firstItem = null;
 
 
             var numOfEmptySlots = PlayerProfile.Current.NewSlots - PlayerProfile.Current.Powerups.Count;
@@ -160,7 +160,7 @@ namespace UI.Shop
 
                 if (i == 0)
                 {
-                    lastItem = AddPowerupItem(PlayerProfile.Current.Powerups[i].ToString(), isEquipped);
+                    firstItem = AddPowerupItem(PlayerProfile.Current.Powerups[i].ToString(), isEquipped);
                 }
                 else
                 {
@@ -170,9 +170,9 @@ namespace UI.Shop
 
             for (int i = 0; i < numOfEmptySlots; i++)
             {
-                if (lastItem == null && i == 0)
+                if (firstItem == null && i == 0)
                 {
-                    lastItem = AddPowerupItem(string.Empty, false);
+                    firstItem = AddPowerupItem(string.Empty, false);
                 }
                 else
                 {
@@ -181,9 +181,9 @@ namespace UI.Shop
             }
 
 
-            if (lastItem != null)
+            if (firstItem != null)
             {
-                Destroy(lastItem.GetComponent<UICenterOnClick>());
+                Destroy(firstItem.GetComponent<UICenterOnClick>());
             }
 
             if (_buySlotButton != null)
