@@ -124,10 +124,10 @@ namespace UI.Shop
         {
             yield return Globals.Instance.NextFrameWaiter;
 
-            SelectFirstItem2(grid, scroller);
+            SelectFirstItemNow(grid, scroller);
         }
 
-        void SelectFirstItem2(UIGrid grid, UIScrollView scroller)
+        void SelectFirstItemNow(UIGrid grid, UIScrollView scroller)
         {
             if (grid != null && grid.transform.childCount > 0)
             {
