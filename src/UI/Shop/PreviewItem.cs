@@ -44,7 +44,7 @@ namespace UI.Shop
             _current = this;
             if (BuyButton != null)
             {
-                BuyButton.onClick.Add(new EventDelegate(OnBuyTapped1));
+                BuyButton.onClick.Add(new EventDelegate(OnBuyButtonTapped));
             }
 
             PlayVideoButton.onClick.Add(new EventDelegate(OnPlayVideoTapped));
@@ -55,7 +55,7 @@ namespace UI.Shop
             _savedX = Icon.transform.localPosition.x;
         }
 
-        void OnBuyTapped1()
+        void OnBuyButtonTapped()
         {
             if (OnBuyTapped != null)
             {
