@@ -22,11 +22,11 @@ namespace UI.Shop
 		void PopulateIaps()
 		{		
 			NGUITools.DestroyChildren(_grid.transform);
-			bool found = true;
+			bool noCoinsPacks = true;
             PowerupVisualItem lastItem = null;
 			for (int i = 0; i < ItemsCollection.IapItems.Length; i++) 
 			{
-				found &= ItemsCollection.IapItems[i].CoinsGained <= 0;
+				noCoinsPacks &= ItemsCollection.IapItems[i].CoinsGained <= 0;
 				if(ItemsCollection.IapItems[i].CoinsGained > 0)
 				{
 					lastItem = AddIapItem(ItemsCollection.IapItems[i]);
@@ -38,7 +38,7 @@ namespace UI.Shop
                 Destroy(lastItem.GetComponent<UICenterOnClick>());
 		    }
 
-		    if (found)
+		    if (noCoinsPacks)
 				Debug.Log("Handle here rediect back to inventory screen...");
 
 			_grid.Reposition();
