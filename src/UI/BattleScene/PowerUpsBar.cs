@@ -537,7 +537,7 @@ namespace UI.BattleScene
             get { return _powerupsButton.transform; }
         }
 
-        public void ClearOnPowerupsTabbedSubscribers()
+        public void ClearOnPowerupsTappedSubscribers()
         {
             OnPowerupsTapped = () => { };
         }
