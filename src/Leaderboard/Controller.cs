@@ -43,7 +43,7 @@ namespace Leaderboard {
 		/// The prefix Attach denotes the passsive nature of the tasks as they dont store any user data that can be deteached later
 		/// This attachment only happens once, while the object is active, unlike attachTemporary which reattaches events
 		///</summary>
-		private void AttatchDelegates()
+		private void AttachDelegates()
 		{
 			GlobalButton.onClick.Add (new EventDelegate (OnGlobalBtnTapped));
 			CountryButton.onClick.Add (new EventDelegate(OnCountryBtnTapped));
@@ -56,7 +56,7 @@ namespace Leaderboard {
 		//  Remove the listener data at each event From the Object. use This to detach child objects values from events of the parent
 		/// Since we attach each events only once, they have to be deteached. All Deteach functions should be called in the OnDestruct() to be safe
 		///</summary>
-		private void DetatchDelegates()
+		private void DetachDelegates()
 		{
 			GlobalButton.onClick.Clear();
 			CountryButton.onClick.Clear();
@@ -71,12 +71,12 @@ namespace Leaderboard {
 
 		protected override void OnAwake () {
 			AssertReferences();
-			AttatchDelegates();
+			AttachDelegates();
 			_activeTopTenPopulator = TopTenNonPrizePopulator;
 		}
 
 		protected override void OnDestruct() {
-			DetatchDelegates();
+			DetachDelegates();
 		}
 
 		private void OnConnectionLost(string reason) {
