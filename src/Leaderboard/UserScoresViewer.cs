@@ -53,10 +53,10 @@ namespace Leaderboard
                 fakeTopten.Scores.Add(fakeScore);
             }
 
-            GetRankResponse grr = new GetRankResponse();
-            grr.rank = 1000;
+            GetRankResponse fakeRank = new GetRankResponse();
+            fakeRank.rank = 1000;
 
-            Populate(fakeTopten, grr, "sampleUser", UserScoreVisualItemPrefab);
+            Populate(fakeTopten, fakeRank, "sampleUser", UserScoreVisualItemPrefab);
         }
 
         public void FillOnline(LeaderboardType leaderboardType, UserScoreVisualItem UserScoreVisualItemPrefab, Action OnDone)

@@ -122,9 +122,9 @@ namespace UI.Dialogs
             IsButtonsEnabled = true;
             OkButton.onClick.Clear();
             
-            EventDelegate del_1 = new EventDelegate(okMethod);
-            del_1.target = receiver;
-            OkButton.onClick.Add(del_1);
+            EventDelegate okDelegate = new EventDelegate(okMethod);
+            okDelegate.target = receiver;
+            OkButton.onClick.Add(okDelegate);
         }
     }
 }

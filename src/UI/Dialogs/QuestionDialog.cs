@@ -54,10 +54,10 @@ namespace UI.Dialogs
             cancelCb.target = receiver;
             CancelButton.onClick.Add(cancelCb);
 
-            var okLb = new EventDelegate(okMethod);
+            var okCb = new EventDelegate(okMethod);
 
-            okLb.target = receiver;
-            OkButton.onClick.Add(okLb);
+            okCb.target = receiver;
+            OkButton.onClick.Add(okCb);
         }
 
     }
