@@ -17,8 +17,8 @@ namespace UI.Dialogs
         private UILabel  _opponentName;
         private UILocalizeRtlSupport _title;
         private Transform _ankhRoot;
-        private Transform _ScarabRoot;
-        private Transform _SacredTabletRoot;
+        private Transform _scarabRoot;
+        private Transform _sacredTabletRoot;
         
         private Transform _stars;
         private UILabel _elapsedTime;
@@ -34,8 +34,8 @@ namespace UI.Dialogs
             _title = RootGO.transform.SeekChild("Title").GetComponent<UILocalizeRtlSupport>();
             _stars = _title.transform.GetChild(0);
             _ankhRoot = RootGO.transform.SeekChild("AnkhRoot");
-            _ScarabRoot = RootGO.transform.SeekChild("ScarabRoot");
-            _SacredTabletRoot = RootGO.transform.SeekChild("SacredTabletRoot");
+            _scarabRoot = RootGO.transform.SeekChild("ScarabRoot");
+            _sacredTabletRoot = RootGO.transform.SeekChild("SacredTabletRoot");
             _elapsedTime = RootGO.transform.SeekChild("ElapsedTime").GetComponent<UILabel>();
             _opponentName.text = Match.IsInstanceCreated() ? Match.Instance.OpponentName : "None";
             _matchScoreValue = RootGO.transform.SeekChild("MatchScoreValue").GetComponent<UILabel>();
@@ -67,12 +67,12 @@ namespace UI.Dialogs
                 
                 if (TiledObjects.Props.Artefact.Collected.name.Contains(ItemsCollection.Scarab.Name))
                 {
-                    TiledObjects.Props.Artefact.Collected.transform.parent = _ScarabRoot;
+                    TiledObjects.Props.Artefact.Collected.transform.parent = _scarabRoot;
                 }
                 
                 if (TiledObjects.Props.Artefact.Collected.name.Contains(ItemsCollection.SacredTablet.Name))
                 {
-                    TiledObjects.Props.Artefact.Collected.transform.parent = _SacredTabletRoot;
+                    TiledObjects.Props.Artefact.Collected.transform.parent = _sacredTabletRoot;
                 }
 
                  TiledObjects.Props.Artefact.Collected.transform.Reset(); 
