@@ -137,7 +137,7 @@ namespace PlayerInfo
 
 			Globals.Instance.UILocked = true;
 			_uiLocked = true;
-			CharactersRoot.localScale = Vector3.one * ((float)CharacterFrame.GetComponent<UIWidget>().height / CharacterFrameOriginalHeight);
+			CharactersRoot.localScale = Vector3.one * (CharacterFrame.GetComponent<UIWidget>().height / CharacterFrameOriginalHeight);
 			for (int i = 0; i < CharactersRoot.childCount; i++)
 			{
 				_distances[i].DistanceToRight = WrappingManager.Instance.WrappedDistance(_neighbourInfo[i].Trans.position.x, _neighbourInfo[NextIndex(i)].Trans.position.x);

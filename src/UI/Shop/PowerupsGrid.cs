@@ -63,7 +63,7 @@ namespace UI.Shop
 
         PowerupVisualItem AddPowerupItem(Data.Item dataItem)
         {
-            var item = (PowerupVisualItem)Instantiate(Viewer.PowerupVisualItemPrefab);
+            var item = Instantiate(Viewer.PowerupVisualItemPrefab);
             item.DataItem = dataItem;
 
             var firstChild = false;

@@ -237,7 +237,7 @@ namespace UI.Shop
 
         PlayerProfileVisualItem AddPowerupItem(string targetID, bool isEquipped)
         {
-            var item = (PlayerProfileVisualItem)Instantiate(PlayerProfileVisualItemPrefab);
+            var item = Instantiate(PlayerProfileVisualItemPrefab);
 
             Data.Item dataItem = null;
 
