@@ -183,8 +183,7 @@ namespace UI{
 
         public static GameObject CreateLanguageBar(GameObject parent, Vector3 localPosition = new Vector3(), Vector3? localScale = null) {
 
-            GameObject languageBar = CreateWidget("Prefabs/UITheme/Bars/LanguageBar", parent, localPosition, localScale);
-            return languageBar;
+            return CreateWidget("Prefabs/UITheme/Bars/LanguageBar", parent, localPosition, localScale);
         }
     }
 }
