@@ -18,7 +18,7 @@ namespace UI.Shop
 {
     public class PowerupsViewer : MonoBehaviour
     {
-        BuySlotDialog _buyShopDialog;
+        BuySlotDialog _buySlotDialog;
 
         public PlayerProfileVisualItem PlayerProfileVisualItemPrefab;
         public PowerupVisualItem PowerupVisualItemPrefab;
@@ -124,10 +124,10 @@ namespace UI.Shop
         {
             yield return Globals.Instance.NextFrameWaiter;
 
-            SelectFirstItem2(grid, scroller);
+            SelectFirstItemNow(grid, scroller);
         }
 
-        void SelectFirstItem2(UIGrid grid, UIScrollView scroller)
+        void SelectFirstItemNow(UIGrid grid, UIScrollView scroller)
         {
             if (grid != null && grid.transform.childCount > 0)
             {
@@ -147,7 +147,7 @@ namespace UI.Shop
             }
 
             NGUITools.DestroyChildren(_playerProfileGrid.transform);
-            PlayerProfileVisualItem lastItem = null;
+            PlayerProfileVisualItem firstItem = null;
 
 
             var numOfEmptySlots = PlayerProfile.Current.NewSlots - PlayerProfile.Current.Powerups.Count;
@@ -160,7 +160,7 @@ namespace UI.Shop
 
                 if (i == 0)
                 {
-                    lastItem = AddPowerupItem(PlayerProfile.Current.Powerups[i].ToString(), isEquipped);
+                    firstItem = AddPowerupItem(PlayerProfile.Current.Powerups[i].ToString(), isEquipped);
                 }
                 else
                 {
@@ -170,9 +170,9 @@ namespace UI.Shop
 
             for (int i = 0; i < numOfEmptySlots; i++)
             {
-                if (lastItem == null && i == 0)
+                if (firstItem == null && i == 0)
                 {
-                    lastItem = AddPowerupItem(string.Empty, false);
+                    firstItem = AddPowerupItem(string.Empty, false);
                 }
                 else
                 {
@@ -181,9 +181,9 @@ namespace UI.Shop
             }
 
 
-            if (lastItem != null)
+            if (firstItem != null)
             {
-                Destroy(lastItem.GetComponent<UICenterOnClick>());
+                Destroy(firstItem.GetComponent<UICenterOnClick>());
             }
 
             if (_buySlotButton != null)
@@ -237,7 +237,7 @@ namespace UI.Shop
 
         PlayerProfileVisualItem AddPowerupItem(string targetID, bool isEquipped)
         {
-            var item = (PlayerProfileVisualItem)Instantiate(PlayerProfileVisualItemPrefab);
+            var item = Instantiate(PlayerProfileVisualItemPrefab);
 
             Data.Item dataItem = null;
 
@@ -280,14 +280,14 @@ namespace UI.Shop
             var dataItem = Array.Find(Data.ItemsCollection.Extensions, it => it.ID_INT == (PlayerProfile.Current.NewSlots + 1));
 
 
-            if (_buyShopDialog == null)
+            if (_buySlotDialog == null)
             {
-                _buyShopDialog = new BuySlotDialog((int)dataItem.Price, "BuySlotDialog");
-                _buyShopDialog.Set("shop.popup.buyslot", this, OnCloseBuySlotClicked, OnConfirmBuySlotClicked);
+                _buySlotDialog = new BuySlotDialog((int)dataItem.Price, "BuySlotDialog");
+                _buySlotDialog.Set("shop.popup.buyslot", this, OnCloseBuySlotClicked, OnConfirmBuySlotClicked);
             }
 
-            _buyShopDialog.SlotPrice = (int)dataItem.Price;
-            _buyShopDialog.Visible = true;
+            _buySlotDialog.SlotPrice = (int)dataItem.Price;
+            _buySlotDialog.Visible = true;
 
             Invoke("UnlockInput", 0.1f);
         }
@@ -306,7 +306,7 @@ namespace UI.Shop
 
             _inputLocked = true;
 
-            _buyShopDialog.Visible = false;
+            _buySlotDialog.Visible = false;
             Invoke("UnlockInput", 2.0f);
         }
 
@@ -337,7 +337,7 @@ namespace UI.Shop
                     Debug.Log(err);
                 }
 
-                _buyShopDialog.Visible = false;
+                _buySlotDialog.Visible = false;
 
                 if (err == "not enough coins")
                 {
