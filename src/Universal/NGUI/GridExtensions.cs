@@ -26,10 +26,10 @@ namespace Universal.NGUI
         IEnumerator DelayedSelectFirst()
         {
             yield return SingletonBehaviour<global::Common.Globals>.Instance.NextFrameWaiter;
-            SelectFirstItem2();
+            SelectFirstItemNow();
         }
 
-        private void SelectFirstItem2()
+        private void SelectFirstItemNow()
         {
             if (_grid != null &&  _grid.transform.childCount > 0)
             {
