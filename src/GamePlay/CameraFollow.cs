@@ -167,7 +167,7 @@ namespace GamePlay {
 			CenterEvents.Current.OnTap += OnTap;
 		}
 
-		private void DetatchGestureHandlers()
+		private void DetachGestureHandlers()
 		{
 			CenterEvents.Current.OnPan -= OnPan;
 			CenterEvents.Current.OnTap -= OnTap;
@@ -182,12 +182,12 @@ namespace GamePlay {
 
 		private void OnDisable()
 		{
-			DetatchGestureHandlers();
+			DetachGestureHandlers();
 		}
 
 		private void OnDestroy()
 		{
-			DetatchGestureHandlers();
+			DetachGestureHandlers();
 		}
 
 		private void LateUpdate()
