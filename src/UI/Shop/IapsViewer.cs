@@ -11,7 +11,7 @@ namespace UI.Shop
 
 		void Awake()
 		{
-			_grid = transform.SeekComponentInAllChilddren<IapsGrid>();
+			_grid = transform.SeekComponentInAllChildren<IapsGrid>();
 		}
 		
 		void Start()

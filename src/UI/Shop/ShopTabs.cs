@@ -24,9 +24,9 @@ namespace UI.Shop
 		{
 			Current = this;
 
-			_powerupsViewer = transform.SeekComponentInAllChilddren<PowerupsViewer>();
-			_artefactsViewer = transform.SeekComponentInAllChilddren<ArtefactsViewer>();
-			_iapsViewer = transform.SeekComponentInAllChilddren<IapsViewer>();
+			_powerupsViewer = transform.SeekComponentInAllChildren<PowerupsViewer>();
+			_artefactsViewer = transform.SeekComponentInAllChildren<ArtefactsViewer>();
+			_iapsViewer = transform.SeekComponentInAllChildren<IapsViewer>();
 
 			if (PlayerProfile.Current == null)
 			{

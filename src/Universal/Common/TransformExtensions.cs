@@ -25,7 +25,7 @@ namespace Universal.Common
             return child != null ? child.GetComponent<T>() : default(T);
         }
 
-        public static T SeekComponentInAllChilddren<T>(this Transform transform)
+        public static T SeekComponentInAllChildren<T>(this Transform transform)
         {
             return transform.GetComponentInChildren<T>(true);
         }
