@@ -94,7 +94,7 @@ namespace BattleScene
 		{
 		}
 
-		public void ClearPowerUpPlaceHodlers ()
+		public void ClearPowerUpPlaceHolders ()
 		{
 			if (PowerupsPlaceHolders != null) {
 				NGUITools.DestroyChildren(PowerupsPlaceHolders);

@@ -279,7 +279,7 @@ namespace GamePlay
         PowerUpsBar.Instance().Hide();
       }
      
-      _localPlayer.GetController().MatchController.ClearPowerUpPlaceHodlers();
+      _localPlayer.GetController().MatchController.ClearPowerUpPlaceHolders();
 
       // change turn.
       if (_matchInitiated)

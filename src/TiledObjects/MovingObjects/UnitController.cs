@@ -541,7 +541,7 @@ namespace TiledObjects.MovingObjects
         void ActualConsumeMatches(Transform hitTransform)
         {
             hitTransform.parent = null;
-            MatchController.ClearPowerUpPlaceHodlers();
+            MatchController.ClearPowerUpPlaceHolders();
             GameObject powerUpsCont = Names.FindGoOfName("Powerups");
             hitTransform.parent = powerUpsCont.transform;
             InvokeRemoteToFlame(hitTransform.position);
@@ -682,7 +682,7 @@ namespace TiledObjects.MovingObjects
                     {
                         PathViewer.Instance.PopulateViewer();
                         InvokeRemoteToFindPath();
-                        MatchController.ClearPowerUpPlaceHodlers();
+                        MatchController.ClearPowerUpPlaceHolders();
 
                         TryFollowPath();
                     }
@@ -714,7 +714,7 @@ namespace TiledObjects.MovingObjects
             if (_unit.PathFinder.FindPathPoints(startPosition, endPoint.Value) != null)
             {
                 PathViewer.Instance.PopulateViewer();
-                MatchController.ClearPowerUpPlaceHodlers();
+                MatchController.ClearPowerUpPlaceHolders();
 
                 return TryFollowPath();
             }

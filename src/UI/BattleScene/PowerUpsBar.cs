@@ -582,7 +582,7 @@ namespace UI.BattleScene
                 CameraFollow.Current.Offset.y += 0.7f;
             _visible = false;
             
-            _matchController.ClearPowerUpPlaceHodlers();
+            _matchController.ClearPowerUpPlaceHolders();
 
             Ghost.alpha = 0f;
         }
