@@ -50,14 +50,14 @@ namespace Tutorial
 			_controller.Hand.GetComponent<UIButton>().onClick.Clear();
 			_controller.Hand.GetComponent<UIButton>().onClick.Add(new EventDelegate(OnTap));
 			Game.Instance.ActiveUnit.Fsm.OnStateChanged += OnStateChanged;
-			Game.Instance.ActiveUnit.GetController().OnMovesMadeAction += OnAttempMade;
+			Game.Instance.ActiveUnit.GetController().OnMovesMadeAction += OnAttemptMade;
 		}
 		
 		private void UnRegisterEvents()
 		{
 			_controller.Hand.GetComponent<UIButton>().onClick.Clear();
 			Game.Instance.ActiveUnit.Fsm.OnStateChanged -= OnStateChanged; 
-			Game.Instance.ActiveUnit.GetController().OnMovesMadeAction -= OnAttempMade;
+			Game.Instance.ActiveUnit.GetController().OnMovesMadeAction -= OnAttemptMade;
 		}
 
 		private void OnStateChanged(MovingObject.States previous, MovingObject.States current)
@@ -67,7 +67,7 @@ namespace Tutorial
 				current == MovingObject.States.Win ||
 				(previous == MovingObject.States.SearchVase && current == MovingObject.States.Idle))
 			{
-				OnAttempMade();
+				OnAttemptMade();
 			}
 		}
 
@@ -81,7 +81,7 @@ namespace Tutorial
 		}
 		
 		
-		private void OnAttempMade()
+		private void OnAttemptMade()
 		{
 			_numberOfTries--;
 			
