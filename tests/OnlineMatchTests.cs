@@ -51,7 +51,7 @@ public class OnlineMatchTests : ScreenTestHost
         Assert.True(mine.IsOwner);
         Assert.False(theirs.IsOwner);
         Assert.NotEqual(mine.ID, theirs.ID);
-        Assert.Equal(match.MatchGroupAdress, theirs.Group);
+        Assert.Equal(match.MatchGroupAddress, theirs.Group);
         Assert.Equal(new Vector3(12.5f, 0f, 0.5f), match.EnemyPlayer.transform.position);
 
         LevelScene.Tap(LevelScene.Front(6, 0, 0));

@@ -59,7 +59,7 @@ namespace GamePlay
     public Unit EnemyPlayer { get { return _enemyPlayer; } }
     public Unit CurrentTurnUnit { get { return _localPlayerTurn ? _localPlayer : _enemyPlayer; } }
     public float ElapsedSeconds { get { return _elapsedSeconds; } }
-    public string MatchGroupAdress { get { return _matchGroupAddress; } }
+    public string MatchGroupAddress { get { return _matchGroupAddress; } }
     public bool LocalPlayerTurn {
 		get { return _localPlayerTurn || Game.PlayMode == Game.Mode.Offline; }
 	}
@@ -542,7 +542,7 @@ namespace GamePlay
       GoogleAnalyticsV4Extensions.LogEvent("Match", matchResult == MatchStatusEnum.WIN ? "Win" : "Lose", "N/A");
 
       if (matchResult == MatchStatusEnum.WIN && Game.PlayMode == Game.Mode.Online)
-        NetworkManager.Instance.LeaveGroup(SingletonBehaviour<Match>.Instance.MatchGroupAdress);
+        NetworkManager.Instance.LeaveGroup(SingletonBehaviour<Match>.Instance.MatchGroupAddress);
     }
 
     void RequestMatchUsersCount()
@@ -712,9 +712,9 @@ namespace GamePlay
         {
           GoogleAnalyticsV4Extensions.LogEvent("Match", "Minimize App", string.Empty);
         }
-        if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Matching" && !SingletonBehaviour<Match>.Instance.Ready && !string.IsNullOrEmpty(SingletonBehaviour<Match>.Instance.MatchGroupAdress))
+        if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Matching" && !SingletonBehaviour<Match>.Instance.Ready && !string.IsNullOrEmpty(SingletonBehaviour<Match>.Instance.MatchGroupAddress))
         {
-          NetworkManager.Instance.LeaveGroup(SingletonBehaviour<Match>.Instance.MatchGroupAdress);
+          NetworkManager.Instance.LeaveGroup(SingletonBehaviour<Match>.Instance.MatchGroupAddress);
         }
       }
     }
