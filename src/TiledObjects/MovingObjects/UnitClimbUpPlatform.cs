@@ -3,7 +3,6 @@ using System.Collections;
 using TiledObjects.Patterns;
 using UnityEngine;
 using Universal.Common;
-using Universal.Core;
 using Universal.Patterns;
 using Common;
 
